@@ -1065,7 +1065,7 @@ namespace Teeth
         {
             if (burn > 0)
             {
-                loot.elementStacks += to.Ignite(burn, dead.burnSource, dead.burnArtifact, dead.burnCap, fresh: true);
+                loot.elementStacks += to.Ignite(burn, dead.burnSource, dead.burnArtifact, dead.burnCap, spread: true);
             }
             if (poison > 0)
             {

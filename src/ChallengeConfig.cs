@@ -1,0 +1,30 @@
+using System;
+using UnityEngine;
+
+namespace Teeth
+{
+    public enum ChallengeRule
+    {
+        OneLife,
+        NoDash,
+        Darkness,
+        SealedMagic,
+        Loner,
+        Invasion,
+        WanderingMaw,
+    }
+
+    // Испытание: правило, порог Гнева и награда.
+    [CreateAssetMenu(menuName = "Teeth/Challenge Config")]
+    public class ChallengeConfig : ScriptableObject
+    {
+        public string id;
+        public ChallengeRule rule;
+        [Tooltip("Параметр правила")]
+        public float value;
+        public DifficultyConfig tier;
+        public ItemConfig reward;
+
+        public string Name => throw new NotImplementedException();
+    }
+}

@@ -1,0 +1,4 @@
+namespace Teeth
+{
+    public enum Currency { Souls, Gold }
+}

@@ -1,0 +1,4 @@
+namespace Teeth
+{
+    public enum EnemyShape { Circle, Square, Triangle, Diamond }
+}

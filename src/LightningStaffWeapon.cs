@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Teeth
+{
+    // The lightning staff; its shock tint is shared with the enemy view.
+    public class LightningStaffWeapon
+    {
+        public static readonly Color ShockColor = Palette.Hex(10475775);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Teeth
+{
+    // Remains: broken by touch, they give gold.
+    public class RemainsObject : ArenaObject
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Teeth
+{
+    // Scene loading by name.
+    public static class SceneNames
+    {
+        public static void Load(string scene) => throw new NotImplementedException();
+    }
+}
