@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -44,6 +43,6 @@ namespace Teeth
         public int rewardGreatSouls;
         public List<ItemConfig> unlocks = new List<ItemConfig>();
 
-        public bool HasReward => throw new NotImplementedException();
+        public bool HasReward => rewardSouls > 0 || rewardGold > 0 || rewardGreatSouls > 0;
     }
 }

@@ -30,6 +30,8 @@ namespace Teeth
         public string id;
         public AltarEffect effect;
         public float value;
+        [Tooltip("Соседние узлы (связь в обе стороны)")]
+        public List<string> links = new List<string>();
     }
 
     // Алтарь душ: древо странника.
@@ -38,9 +40,15 @@ namespace Teeth
     {
         public string rootId;
         public List<AltarNode> nodes = new List<AltarNode>();
+        [Tooltip("Цена первого узла в душах и прибавка за каждый купленный")]
+        public int baseCost;
+        public int costStep;
 
-        public AltarNode Node(string id) { throw new NotImplementedException(); }
-        public List<AltarNode> Neighbours(AltarNode n) { throw new NotImplementedException(); }
-        public int CostAfter(int bought) { throw new NotImplementedException(); }
+        public AltarNode Node(string id) => id == null ? null : nodes.Find(n => n.id == id);
+
+        public List<AltarNode> Neighbours(AltarNode n) =>
+            nodes.FindAll(o => o != n && (n.links.Contains(o.id) || o.links.Contains(n.id)));
+
+        public int CostAfter(int bought) => baseCost + costStep * Mathf.Max(0, bought);
     }
 }

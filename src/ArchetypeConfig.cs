@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace Teeth
 {
-    public enum CellEnchant { None, Awareness }
+    public enum CellEnchant { None, Superiority, Awareness, Resonance }
 
     public enum ArchetypePassive { None }
 
@@ -26,9 +26,12 @@ namespace Teeth
         public string id;
         public ArchetypeTalent effect;
         public int cost;
+        [Tooltip("Ряд таланта: 0, 1, 2 — открывается на 1, 3, 5 уровне архетипа")]
+        public int row;
 
-        public int Level => throw new NotImplementedException();
-        public bool Soon => throw new NotImplementedException();
+        public int Level => 1 + 2 * row;
+        // A talent without an effect is not designed yet.
+        public bool Soon => effect == ArchetypeTalent.None;
     }
 
     // Архетип: форма рюкзака, зачарованные клетки, пассивы и таланты.
@@ -36,8 +39,11 @@ namespace Teeth
     public class ArchetypeConfig : ScriptableObject
     {
         public string id;
-        [Tooltip("Строки раскладки рюкзака сверху вниз")]
+        [Tooltip("Строки раскладки рюкзака сверху вниз: '.' — нет клетки, '#' — клетка, 'O' — открыта на старте, 'e' — зачарована, 'E' — зачарована и открыта")]
         public string[] layout;
+        [Tooltip("Заговор зачарованных клеток и его имя; действует с EnchantLevel")]
+        public CellEnchant enchant;
+        public string enchantName;
         public List<ItemConfig> starterWeapons = new List<ItemConfig>();
         public List<ArchetypePassiveDef> passives = new List<ArchetypePassiveDef>();
         public List<ArchetypeTalentDef> talents = new List<ArchetypeTalentDef>();
@@ -49,12 +55,19 @@ namespace Teeth
         public string unlockAchievement;
         public bool comingSoon;
 
-        public bool InFirstPick => throw new NotImplementedException();
+        /// <summary>Уровень архетипа, с которого работают зачарованные клетки</summary>
+        public const int EnchantLevel = 3;
 
-        public bool HasCell(int x, int y) { throw new NotImplementedException(); }
-        public bool StartsOpen(int x, int y) { throw new NotImplementedException(); }
-        public bool IsEnchanted(int x, int y) { throw new NotImplementedException(); }
-        public CellEnchant EnchantAtLevel(int level) { throw new NotImplementedException(); }
-        public string EnchantNameAtLevel(int level) { throw new NotImplementedException(); }
+        // The free first pick hands out one of the starter weapons.
+        public bool InFirstPick => starterWeapons.Count > 0;
+
+        private char Cell(int x, int y) =>
+            layout != null && y >= 0 && y < layout.Length && x >= 0 && x < layout[y].Length ? layout[y][x] : '.';
+
+        public bool HasCell(int x, int y) => Cell(x, y) != '.';
+        public bool StartsOpen(int x, int y) => Cell(x, y) == 'O' || Cell(x, y) == 'E';
+        public bool IsEnchanted(int x, int y) => Cell(x, y) == 'e' || Cell(x, y) == 'E';
+        public CellEnchant EnchantAtLevel(int level) => level >= EnchantLevel ? enchant : CellEnchant.None;
+        public string EnchantNameAtLevel(int level) => EnchantAtLevel(level) == CellEnchant.None ? "" : Loc.T(enchantName);
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 namespace Teeth
@@ -11,13 +10,22 @@ namespace Teeth
         public bool alive = true;
         public SpriteObj view;
 
-        public virtual bool CanPickUp => throw new NotImplementedException();
-        public virtual TreeEffect? SilhouetteNode => throw new NotImplementedException();
-        public virtual Sprite SilhouetteSprite => throw new NotImplementedException();
+        // Whether touching it does something; the run checks touches only for these.
+        public virtual bool CanPickUp => true;
+        // The tree node that shows this object's outline in the dark, if any.
+        public virtual TreeEffect? SilhouetteNode => null;
+        public virtual Sprite SilhouetteSprite => view != null ? view.sr.sprite : null;
 
-        public virtual void Tick(RunController run, float dt) => throw new NotImplementedException();
-        public virtual void OnTouch(RunController run) => throw new NotImplementedException();
-        public virtual void OnDash(RunController run) => throw new NotImplementedException();
-        public virtual void Despawn(RunController run) => throw new NotImplementedException();
+        public virtual void Tick(RunController run, float dt) { }
+        public abstract void OnTouch(RunController run);
+        // A dash through the object, before the touch.
+        public virtual void OnDash(RunController run) { }
+
+        public virtual void Despawn(RunController run)
+        {
+            alive = false;
+            run.Pool.Release(view);
+            view = null;
+        }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 namespace Teeth
@@ -19,12 +18,13 @@ namespace Teeth
     public class ChallengeConfig : ScriptableObject
     {
         public string id;
+        public string displayName;
         public ChallengeRule rule;
         [Tooltip("Параметр правила")]
         public float value;
         public DifficultyConfig tier;
         public ItemConfig reward;
 
-        public string Name => throw new NotImplementedException();
+        public string Name => Loc.T(displayName);
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -19,6 +18,10 @@ namespace Teeth
         public float hpMultiplier = 1f;
         public float spawnMultiplier = 1f;
         public EnemyConfig boss;
+        [Tooltip("Боссы на выбор: каждый забег случайный из них, не тот же, что в прошлый раз. Пусто — всегда boss")]
+        public List<EnemyConfig> bosses = new List<EnemyConfig>();
+        [Tooltip("Здоровье босса порога: собственное здоровье босса не учитывается")]
+        public float bossHp = 2500f;
 
         [Header("Награды")]
         public float killRewardMultiplier = 1f;
@@ -31,9 +34,17 @@ namespace Teeth
         public int chestMinLevel = 1;
         public List<ItemConfig> chestPool = new List<ItemConfig>();
 
-        public bool RandomBoss => throw new NotImplementedException();
+        public bool RandomBoss => bosses.Count > 0;
 
-        public EnemyConfig PickBoss(EnemyConfig avoid) { throw new NotImplementedException(); }
-        public float BossHpMultiplier(EnemyConfig boss) { throw new NotImplementedException(); }
+        public EnemyConfig PickBoss(EnemyConfig avoid)
+        {
+            if (!RandomBoss) return boss;
+            var pool = bosses.FindAll(b => b != avoid);
+            if (pool.Count == 0) pool = bosses;
+            return pool[Random.Range(0, pool.Count)];
+        }
+
+        // Scales the boss to the tier's boss health, as the endless path does.
+        public float BossHpMultiplier(EnemyConfig boss) => bossHp / Mathf.Max(1f, boss.hp);
     }
 }

@@ -5,9 +5,21 @@ using UnityEngine;
 namespace Teeth
 {
     // Все данные игры в одном месте.
-    public class GameDatabase : ScriptableObject
+    public partial class GameDatabase : ScriptableObject
     {
-        public static GameDatabase I => throw new NotImplementedException();
+        private static GameDatabase s_I;
+        public static GameDatabase I
+        {
+            get
+            {
+                if (s_I != null) return s_I;
+                var db = CreateInstance<GameDatabase>();
+                // The run content comes first: the meta content refers to its items and enemies.
+                db.AddRunContent();
+                db.AddMetaContent();
+                return s_I = db;
+            }
+        }
 
         public PlayerConfig player;
         public VortexConfig vortex;
@@ -41,12 +53,22 @@ namespace Teeth
         public float spitChestMinFraction;
         public float spitChestMaxFraction;
 
-        public ItemConfig Item(string id) { throw new NotImplementedException(); }
-        public EnemyConfig Enemy(string id) { throw new NotImplementedException(); }
-        public ArchetypeConfig Archetype(string id) { throw new NotImplementedException(); }
-        public ChallengeConfig Challenge(string id) { throw new NotImplementedException(); }
-        public TreeNodeConfig Node(string id) { throw new NotImplementedException(); }
-        public VowConfig Vow(string id) { throw new NotImplementedException(); }
-        public DifficultyConfig WrathTier(int oaths) { throw new NotImplementedException(); }
+        // Lookups by id: null for an unknown or null id.
+        public ItemConfig Item(string id) => id == null ? null : items.Find(x => x.id == id);
+        public EnemyConfig Enemy(string id) => id == null ? null : enemies.Find(x => x.id == id);
+        public ArchetypeConfig Archetype(string id) => id == null ? null : archetypes.Find(x => x.id == id);
+        public ChallengeConfig Challenge(string id) => id == null ? null : challenges.Find(x => x.id == id);
+        public TreeNodeConfig Node(string id) => id == null ? null : treeNodes.Find(x => x.id == id);
+        public VowConfig Vow(string id) => id == null ? null : vows.Find(x => x.id == id);
+
+        /// <summary>Самый высокий порог Гнева, до которого дотягивают клятвы (иначе первый)</summary>
+        public DifficultyConfig WrathTier(int oaths)
+        {
+            DifficultyConfig best = null;
+            foreach (var d in difficulties)
+                if (d.wrathFrom <= oaths && (best == null || d.wrathFrom > best.wrathFrom))
+                    best = d;
+            return best ?? (difficulties.Count > 0 ? difficulties[0] : null);
+        }
     }
 }

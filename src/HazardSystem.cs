@@ -6,15 +6,18 @@ namespace Teeth
     // Hazards on the floor: falling teeth and spit puddles.
     public class HazardSystem
     {
+        private readonly RunController m_Run;
+
+        // No hazards lie on the floor until they are written (issue 6).
         public HazardSystem(RunController run)
         {
-            throw new NotImplementedException();
+            m_Run = run;
         }
 
         public static Color PuddleColor(float fresh) => throw new NotImplementedException();
 
         public void DropTooth(Vector2 at, float delay, float radius) => throw new NotImplementedException();
-        public void Tick(float dt) => throw new NotImplementedException();
-        public void ClearEnemy() => throw new NotImplementedException();
+        public void Tick(float dt) { }
+        public void ClearEnemy() { }
     }
 }

@@ -1,10 +1,12 @@
-using System;
+using UnityEngine;
 
 namespace Teeth
 {
     public class ItemShapeElement
     {
+        private static readonly string[] k_Levels = { "I", "II", "III", "IV", "V", "VI" };
+
         /// <summary>Уровень предмета римской цифрой (I–VI).</summary>
-        public static string LevelText(int level) { throw new NotImplementedException(); }
+        public static string LevelText(int level) { return k_Levels[Mathf.Clamp(level, 1, k_Levels.Length) - 1]; }
     }
 }

@@ -6,11 +6,14 @@ namespace Teeth
     // The hero's shots and the enemies' shots in flight.
     public class ProjectileSystem
     {
-        public int EnemyCount => throw new NotImplementedException();
+        private readonly RunController m_Run;
+
+        // Nothing flies until the shots are written (issues 5 and 6).
+        public int EnemyCount => 0;
 
         public ProjectileSystem(RunController run)
         {
-            throw new NotImplementedException();
+            m_Run = run;
         }
 
         public HeroProjectile SpawnHero(WeaponInstance w, AttackInfo atk, Vector2 origin, Vector2 dir, float speed, float range,
@@ -18,8 +21,8 @@ namespace Teeth
             => throw new NotImplementedException();
 
         public void TrackFlask(EnemyShot shot) => throw new NotImplementedException();
-        public void Tick(float dt) => throw new NotImplementedException();
-        public void ClearEnemy() => throw new NotImplementedException();
+        public void Tick(float dt) { }
+        public void ClearEnemy() { }
     }
 
     // A hero's shot in flight.

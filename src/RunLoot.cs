@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace Teeth
@@ -21,8 +20,24 @@ namespace Teeth
         public int minionKills;
         public float distance;
 
-        public void Add(string key, int amount) => throw new NotImplementedException();
-        public void Best(string key, int value) => throw new NotImplementedException();
-        public int Get(string key) => throw new NotImplementedException();
+        // A counter that adds up over the run.
+        public void Add(string key, int amount)
+        {
+            stats[key] = Get(key) + amount;
+        }
+
+        // A record: only the highest value of the run is kept.
+        public void Best(string key, int value)
+        {
+            int best;
+            if (!bests.TryGetValue(key, out best) || value > best) { bests[key] = value; }
+        }
+
+        public int Get(string key)
+        {
+            int value;
+            stats.TryGetValue(key, out value);
+            return value;
+        }
     }
 }

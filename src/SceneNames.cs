@@ -1,10 +1,10 @@
-using System;
+using UnityEngine.SceneManagement;
 
 namespace Teeth
 {
     // Scene loading by name.
     public static class SceneNames
     {
-        public static void Load(string scene) => throw new NotImplementedException();
+        public static void Load(string scene) => SceneManager.LoadScene(scene);
     }
 }

@@ -8,16 +8,20 @@ namespace Teeth
     {
         public ShrineConfig Config { get; private set; }
         public ShrineObject Current { get; private set; }
-        public float ChoiceTimeScale => throw new NotImplementedException();
+        private readonly RunController m_Run;
+
+        // No shrine rises until they are written (issue 7): no choice slows time.
+        public float ChoiceTimeScale => 1f;
 
         public ShrineSystem(RunController run, ShrineConfig config)
         {
-            throw new NotImplementedException();
+            m_Run = run;
+            Config = config;
         }
 
-        public void Tick(float dt, float unscaledDt, float runTime, bool spawn) => throw new NotImplementedException();
+        public void Tick(float dt, float unscaledDt, float runTime, bool spawn) { }
         public void Apply(ShrineReward reward, Vector2 at) => throw new NotImplementedException();
-        public void Cancel() => throw new NotImplementedException();
+        public void Cancel() { }
     }
 
     // A way of choosing the shrine's reward.

@@ -14,6 +14,7 @@ namespace Teeth
         ArchetypeXp,
         ArchetypePower,
         ArchetypeCellDiscount,
+        BloodAltars,
     }
 
     public enum TreeBranch { Progression, Survival, Arrangement, Archetypes }

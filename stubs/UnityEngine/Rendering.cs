@@ -13,6 +13,10 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
+        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+
+        public int width { get; }
+        public int height { get; }
     }
 
     public class RenderTexture : Texture
@@ -21,22 +25,46 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; }
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Vector2 pivot { get; private set; }
+        public float pixelsPerUnit { get; private set; }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
+        {
+            return new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit };
+        }
+    }
+
+    // Any name is found; the stand-in draws nothing with it.
+    public class Shader : Object
+    {
+        public static Shader Find(string name) { return new Shader { name = name }; }
     }
 
     // Holds a colour; the stand-in's materials all have a _Color property.
     public class Material : Object
     {
         public Color color { get; set; } = Color.white;
+        public Shader shader { get; set; }
+        public Texture mainTexture { get; set; }
 
         internal Material()
         {
+        }
+
+        public Material(Shader shader)
+        {
+            name = shader.name;
+            this.shader = shader;
         }
 
         public Material(Material source)
         {
             name = source.name;
             color = source.color;
+            shader = source.shader;
+            mainTexture = source.mainTexture;
         }
 
         public bool HasProperty(string name) => name == "_Color";
@@ -72,6 +100,18 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public Color backgroundColor { get; set; }
         public RenderTexture targetTexture { get; set; }
+        /// Stand-in: the screen's width over height, 16:9 unless set.
+        public float aspect { get; set; } = 16f / 9f;
+
+        // Orthographic projection about the camera's position and z rotation: (0,0) bottom left, (1,1) top right.
+        public Vector3 WorldToViewportPoint(Vector3 position)
+        {
+            Quaternion q = transform.rotation;
+            float a = -2f * MathF.Atan2(q.z, q.w);
+            Vector3 d = position - transform.position;
+            float x = d.x * MathF.Cos(a) - d.y * MathF.Sin(a), y = d.x * MathF.Sin(a) + d.y * MathF.Cos(a);
+            return new Vector3(0.5f + x / (2f * orthographicSize * aspect), 0.5f + y / (2f * orthographicSize), d.z);
+        }
     }
 
     public class AudioListener : Behaviour

@@ -10,6 +10,18 @@ namespace UnityEngine.UIElements
     public enum LineCap { Butt, Round }
     public enum LineJoin { Miter, Bevel, Round }
     public enum ArcDirection { Clockwise, CounterClockwise }
+    public enum FlexDirection { Column, Row }
+    public enum Align { Auto, FlexStart, Center, FlexEnd, Stretch }
+    public enum LengthUnit { Pixel, Percent }
+
+    public struct Length
+    {
+        public float value;
+        public LengthUnit unit;
+        public Length(float value, LengthUnit unit = LengthUnit.Pixel) { this.value = value; this.unit = unit; }
+        public static Length Percent(float value) => new Length(value, LengthUnit.Percent);
+        public static implicit operator Length(float v) => new Length(v);
+    }
 
     public struct StyleColor
     {
@@ -31,8 +43,9 @@ namespace UnityEngine.UIElements
 
     public struct StyleLength
     {
-        public float value;
+        public Length value;
         public static implicit operator StyleLength(float v) => new StyleLength { value = v };
+        public static implicit operator StyleLength(Length v) => new StyleLength { value = v };
     }
 
     public interface IStyle
@@ -45,6 +58,12 @@ namespace UnityEngine.UIElements
         StyleLength top { get; set; }
         StyleLength right { get; set; }
         StyleLength bottom { get; set; }
+        StyleLength width { get; set; }
+        StyleLength height { get; set; }
+        StyleLength fontSize { get; set; }
+        StyleColor color { get; set; }
+        StyleEnum<FlexDirection> flexDirection { get; set; }
+        StyleEnum<Align> alignItems { get; set; }
     }
 
     class InlineStyle : IStyle
@@ -57,6 +76,12 @@ namespace UnityEngine.UIElements
         public StyleLength top { get; set; }
         public StyleLength right { get; set; }
         public StyleLength bottom { get; set; }
+        public StyleLength width { get; set; }
+        public StyleLength height { get; set; }
+        public StyleLength fontSize { get; set; }
+        public StyleColor color { get; set; }
+        public StyleEnum<FlexDirection> flexDirection { get; set; }
+        public StyleEnum<Align> alignItems { get; set; }
     }
 
     public struct Angle

@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.Rendering.Universal;
+using UnityEngine.UIElements;
+
+namespace Teeth.Host
+{
+    // Plays the engine's part for the Run scene: builds it as the scene asset would and steps its frames.
+    public class Session
+    {
+        public const float Frame = 1f / 60f;
+
+        public RunController Run { get; private set; }
+        public UIDocument Hud { get; private set; }
+        public UIDocument Results { get; private set; }
+        public UIDocument Debug { get; private set; }
+        public Camera Camera { get; private set; }
+        /// <summary>Simulated seconds since the session began, in frames of real time.</summary>
+        public float Clock { get; private set; }
+        public int Scenes { get; private set; }
+        public bool InHub { get; private set; }
+        /// <summary>When the script's last entry falls due; 0 without a script.</summary>
+        public float ScriptEnd => m_Script.Count > 0 ? m_Script[m_Script.Count - 1].at : 0f;
+
+        private readonly List<(float at, Key key, int mode)> m_Script = new List<(float, Key, int)>();
+        private int m_NextKey;
+
+        public Session(string script = null)
+        {
+            EngineLoop.Reset();
+            foreach (Key k in Enum.GetValues(typeof(Key))) { if (k != Key.None) Keyboard.current.Release(k); }
+            Mouse.current.leftButton.Release();
+            if (!string.IsNullOrEmpty(script)) { m_Script.AddRange(ParseScript(script)); }
+            Build();
+        }
+
+        /// <summary>The Run scene: camera, global light, three UI documents and the controller with
+        /// its serialized fields.</summary>
+        public void Build()
+        {
+            var cam = new GameObject("Main Camera");
+            Camera = cam.AddComponent<Camera>();
+            cam.AddComponent<AudioListener>();
+            new GameObject("Global Light 2D").AddComponent<Light2D>().lightType = Light2D.LightType.Global;
+            Hud = new GameObject("HUD").AddComponent<UIDocument>();
+            Results = new GameObject("Results").AddComponent<UIDocument>();
+            Debug = new GameObject("Debug").AddComponent<UIDocument>();
+            var go = new GameObject("Run");
+            go.SetActive(false);
+            Run = go.AddComponent<RunController>();
+            Serialize(Run, "hudDocument", Hud);
+            Serialize(Run, "resultsDocument", Results);
+            Serialize(Run, "debugDocument", Debug);
+            Serialize(Run, "worldCamera", Camera);
+            go.SetActive(true);
+            Scenes++;
+        }
+
+        private static void Serialize(object target, string field, object value)
+        {
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+        }
+
+        /// <summary>One frame: the script's keys due by now, then the player loop.</summary>
+        public void Step()
+        {
+            for (; m_NextKey < m_Script.Count && m_Script[m_NextKey].at <= Clock + 1e-4f; m_NextKey++)
+            {
+                var (_, key, mode) = m_Script[m_NextKey];
+                if (mode >= 0) Keyboard.current.Press(key);
+                if (mode <= 0) Keyboard.current.Release(key);
+            }
+            string next = EngineLoop.Step(Frame);
+            Clock += Frame;
+            if (next == "Run") { Build(); }
+            else if (next != null) { InHub = true; Run = null; }
+        }
+
+        /// <summary>Steps until the time passes or the scene leaves for the hub.</summary>
+        public void Play(float seconds, Action<Session> everySecond = null)
+        {
+            float end = Clock + seconds;
+            int shown = (int)Clock;
+            while (Clock < end - 1e-4f && !InHub)
+            {
+                Step();
+                if (everySecond != null && (int)(Clock + 1e-4f) > shown)
+                {
+                    shown = (int)(Clock + 1e-4f);
+                    everySecond(this);
+                }
+            }
+        }
+
+        public void Press(Key key) { Keyboard.current.Press(key); }
+        public void Release(Key key) { Keyboard.current.Release(key); }
+
+        /// <summary>Taps a key: down for one frame.</summary>
+        public void Tap(Key key)
+        {
+            Keyboard.current.Press(key);
+            Keyboard.current.Release(key);
+            Step();
+        }
+
+        /// <summary>"TIME:KEY" taps, "TIME:+KEY" holds, "TIME:-KEY" lets go; entries apart by spaces or commas.</summary>
+        public static List<(float at, Key key, int mode)> ParseScript(string script)
+        {
+            var list = new List<(float, Key, int)>();
+            foreach (string entry in script.Split(new[] { ' ', ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] p = entry.Split(':');
+                string name = p[1];
+                int mode = name[0] == '+' ? 1 : name[0] == '-' ? -1 : 0;
+                if (mode != 0) { name = name.Substring(1); }
+                if (p.Length != 2 || !Enum.TryParse(name, true, out Key key))
+                    throw new ArgumentException("Bad script entry: " + entry);
+                list.Add((float.Parse(p[0], CultureInfo.InvariantCulture), key, mode));
+            }
+            list.Sort((a, b) => a.Item1.CompareTo(b.Item1));
+            return list;
+        }
+
+        /// <summary>The texts a person would see: the non-empty texts of shown elements.</summary>
+        public static List<string> VisibleTexts(VisualElement root)
+        {
+            var texts = new List<string>();
+            Collect(root, texts);
+            return texts;
+        }
+
+        private static void Collect(VisualElement e, List<string> texts)
+        {
+            if (e.style.display.value == DisplayStyle.None || e.style.opacity.value <= 0f) return;
+            if (e is TextElement t && !string.IsNullOrWhiteSpace(t.text)) texts.Add(t.text.Trim());
+            foreach (VisualElement c in e.Children()) Collect(c, texts);
+        }
+    }
+}

@@ -1,0 +1,276 @@
+using System.Linq;
+using Teeth;
+using UnityEngine;
+using Xunit;
+
+namespace Teeth.Tests
+{
+    public class BackpackTests
+    {
+        static GameDatabase Db => GameDatabase.I;
+        static ItemData Item(string id) => Profile.Data.items.Find(d => d.id == id);
+        static Vector2Int V(int x, int y) => new Vector2Int(x, y);
+        // Build string cells of the mage (5 rows): "..##..", ".#OO#.", "#EOOE#", ".#OO#.", "..##.."
+
+        [Fact]
+        public void PlaceAndRotateStayOnOpenFreeCells()
+        {
+            TestData.Fresh();
+            var knife = Item("knife");
+            var knuckles = Item("knuckles");
+            // a new game auto-places the starting items on the open 4x2 block at (1,1)
+            Assert.True(knife.onGrid && knife.x == 1 && knife.y == 1 && knife.rot == 0);
+            Assert.True(knuckles.onGrid && knuckles.x == 2 && knuckles.y == 1);
+
+            Assert.False(Backpack.Place(knuckles, 4, 2, 0));      // (5,2) is not open
+            Assert.False(Backpack.Place(knuckles, 1, 2, 0));      // (1,2) holds the knife
+            Assert.Equal((2, 1, 0), (knuckles.x, knuckles.y, knuckles.rot));
+
+            Assert.True(Backpack.Place(knuckles, 4, 1, 5));       // rot 5 is one turn: upright
+            Assert.Equal(1, knuckles.rot);
+            Assert.Equal(new[] { V(4, 1), V(4, 2) }, Backpack.Occupied(knuckles));
+            Assert.True(Backpack.Place(knife, 1, 1, 1));          // turns over its own cell
+            Assert.Same(knife, Backpack.ItemAt(V(2, 1)));
+            Assert.Null(Backpack.ItemAt(V(1, 2)));
+
+            var claws = Db.Item("claws");                         // L: (0,0),(1,0),(0,1)
+            Assert.Equal(new[] { V(1, 0), V(1, 1), V(0, 0) }, Backpack.ShapeCells(claws, 1));
+            Assert.Equal(V(3, 1), Backpack.ShapeSize(Db.Item("arrow"), -1));
+        }
+
+        [Fact]
+        public void AutoPlaceAndStorageFindFreeSpots()
+        {
+            TestData.Fresh();
+            var a1 = Profile.AddItem("arrow", 1);
+            Assert.True(Backpack.TryAutoPlace(a1));               // too tall upright: lies at (2,2)
+            Assert.Equal((2, 2, 1), (a1.x, a1.y, a1.rot));
+            var a2 = Profile.AddItem("arrow", 1);
+            Assert.False(Backpack.TryAutoPlace(a2));
+            Assert.False(a2.onGrid);
+            Assert.Equal(new[] { a2 }, Backpack.StorageItems());
+
+            var s1 = Profile.AddItem("arrow", 1);
+            Backpack.ToStorage(s1, 0, 0, 0);
+            var s2 = Profile.AddItem("knife", 1);
+            Backpack.ToStorage(s2, 0, 1, 0);                      // overlaps s1
+            Assert.Empty(Backpack.EnsureStoragePositions(Backpack.StorageItems()));
+            Assert.Equal((0, 0), (s1.sx, s1.sy));                 // a valid spot is kept
+            Assert.Equal((1, 0), (a2.sx, a2.sy));                 // the rest go to the first free spots
+            Assert.Equal((2, 0), (s2.sx, s2.sy));
+            Assert.True(Backpack.StorageHasRoom(Db.Item("lance")));
+        }
+
+        [Fact]
+        public void OnlyFunctionalItemsLinkCompanionsToTouchedWeapons()
+        {
+            TestData.Fresh();
+            // 1 knife, 2 wire half off the layout, 3 wire, 4 knuckles, 5 knife off the layout, 6 superconductor
+            Profile.WithSandbox("!mage:1;knife:1@2,0,0;copper_wire:1@3,0,0;copper_wire:1@3,1,0;"
+                + "knuckles:1@0,2,0;knife:1@0,3,0;superconductor:1@1,3,0", () =>
+            {
+                var items = Profile.Data.items;
+                Assert.True(Backpack.IsFunctional(items[0]));
+                Assert.False(Backpack.IsFunctional(items[1]));
+                Assert.False(Backpack.IsFunctional(items[4]));
+                var links = Backpack.Links();
+                Assert.Equal(new[] { (3, 1), (6, 4) }, links.Select(l => (l.companion.uid, l.weapon.uid)));
+                Assert.Equal((V(3, 1), V(2, 1)), (links[0].companionCell, links[0].weaponCell));
+                var preview = Backpack.PreviewLinks(Db.Item("superconductor"), 2, 2, 0, -1);
+                Assert.Equal(new[] { 1, 4 }, preview.Select(d => d.uid));
+                return 0;
+            });
+        }
+
+        // mage at level arch; 1 knife at (2,1); 2 and 3 copper wires touching it; 4 superconductor touching it
+        static (bool[] inactive, bool aware) Shadows(int arch, int la, int lb) => Profile.WithSandbox(
+            $"!mage:{arch};knife:1@2,1,0;copper_wire:{la}@3,1,0;copper_wire:{lb}@3,2,0;superconductor:1@1,1,0", () =>
+            {
+                var links = Backpack.EffectiveLinks();
+                Assert.Equal(3, links.Count);
+                var r = new bool[3];
+                foreach (var l in links) r[l.companion.uid - 2] = Backpack.IsInactive(l, links);
+                return (r, links.Find(l => l.companion.uid == 3).aware);
+            });
+
+        [Fact]
+        public void TheWeakerTwinOnAWeaponIsShadowedUnlessAware()
+        {
+            TestData.Fresh();
+            var (inactive, aware) = Shadows(1, 1, 1);
+            Assert.Equal(new[] { false, true, false }, inactive);    // a tie shadows the higher uid
+            Assert.False(aware);
+            Assert.Equal(new[] { true, false, false }, Shadows(1, 1, 2).inactive);   // level wins
+            // at level 3 the mage's enchanted cell (4,2) makes wire 3 aware: nobody is shadowed
+            (inactive, aware) = Shadows(3, 1, 1);
+            Assert.Equal(new[] { false, false, false }, inactive);
+            Assert.True(aware);
+        }
+
+        [Fact]
+        public void MergeJoinsTwinsOfOneLevelBelowTheCap()
+        {
+            TestData.Fresh();
+            var knife = Item("knife");
+            var copy = Profile.AddItem("knife", 1);
+            Assert.False(Backpack.CanMerge(knife, knife));
+            Assert.False(Backpack.CanMerge(Item("knuckles"), knife));
+            Assert.True(Backpack.Merge(copy, knife));
+            Assert.Equal(2, knife.level);
+            Assert.Null(Profile.FindItem(copy.uid));
+            Assert.True(knife.onGrid && knife.x == 1 && knife.y == 1);
+            Assert.False(Backpack.Merge(Profile.AddItem("knife", 1), knife));   // levels differ
+            var top = Profile.AddItem("knife", 6);
+            Assert.False(Backpack.CanMerge(Profile.AddItem("knife", 6), top));  // max level
+        }
+
+        [Fact]
+        public void CellsAreBoughtNextToOpenOnesAtARisingPrice()
+        {
+            TestData.Fresh();
+            var data = Profile.Data;
+            Assert.False(Backpack.CanBuyCell(V(0, 0)));           // no open neighbour
+            Assert.False(Backpack.CanBuyCell(V(1, 1)));           // already open
+            Assert.False(Backpack.CanBuyCell(V(6, 1)));           // off the grid
+            Assert.Equal(20, Backpack.NextCellPrice());
+            data.gold = 30;
+            Assert.True(Backpack.TryBuyCell(V(0, 1)));
+            Assert.Equal((10, 1), (data.gold, data.cellsBought));
+            Assert.True(Backpack.IsOpen(V(0, 1)));
+            Assert.True(Backpack.CanBuyCell(V(0, 0)));            // now next to an open cell
+            Assert.Equal(40, Backpack.NextCellPrice());
+            Assert.False(Backpack.TryBuyCell(V(0, 0)));           // too poor
+            Assert.Equal((10, 1), (data.gold, data.cellsBought));
+            data.treeNodes.Add("archetype_cells");                // -25%
+            Assert.Equal(30, Backpack.NextCellPrice());
+        }
+
+        [Fact]
+        public void FirstFreePickSwapsTheBasicsForTheStarter()
+        {
+            TestData.Fresh();
+            var warrior = Db.Archetype("warrior");
+            var kept = Profile.AddItem("claws", 1);
+            Assert.True(Archetypes.CanPickFree(warrior));
+            Assert.True(Archetypes.Select(warrior, Db.Item("lance")));
+            Assert.Same(warrior, Archetypes.Current);
+            Assert.True(Archetypes.Owned(warrior));
+            Assert.False(Archetypes.FirstPick);
+            Assert.Equal(new[] { "lance", "claws" }, Profile.Data.items.Select(d => d.id).OrderBy(s => s != "lance"));
+            var lance = Item("lance");
+            Assert.True(lance.onGrid && lance.x == 1 && lance.y == 1);
+            Assert.False(kept.onGrid);
+            Assert.Equal(Archetypes.StartCells(warrior), Profile.Data.openCells);
+            Assert.False(Archetypes.Select(Db.Archetype("hunter")));   // not owned and no longer free
+
+            TestData.Fresh();                                     // after a run the basics stay
+            Profile.Data.runsPlayed = 1;
+            Assert.True(Archetypes.Select(Db.Archetype("hunter"), Db.Item("arrow")));
+            Assert.Equal(3, Profile.Data.items.Count(d => d.onGrid));
+            Assert.Equal((1, 1), (Item("arrow").x, Item("arrow").y));
+        }
+
+        [Fact]
+        public void ArchetypesAreBoughtWithGoldAndSouls()
+        {
+            TestData.Fresh();
+            var data = Profile.Data;
+            var mage = Db.Archetype("mage");
+            Assert.True(Archetypes.Select(Db.Archetype("warrior")));
+            data.gold = 1600;
+            data.souls = 1499;
+            Assert.False(Archetypes.TryBuy(mage));
+            data.souls = 1500;
+            Assert.True(Archetypes.TryBuy(mage));
+            Assert.Equal((100, 0), (data.gold, data.souls));
+            Assert.True(Archetypes.Owned(mage));
+            Assert.Same(Db.Archetype("warrior"), Archetypes.Current);
+            data.gold = data.souls = 5000;
+            Assert.False(Archetypes.TryBuy(mage));                // already owned
+        }
+
+        [Fact]
+        public void KillsGiveXpAndLevels()
+        {
+            TestData.Fresh();
+            Assert.Equal((0, 1, 1), Archetypes.AddKills(100));    // nobody chosen
+            Assert.Empty(Profile.Data.archetypes);
+            Assert.True(Archetypes.Select(Db.Archetype("warrior")));
+            Assert.Equal((599, 1, 1), Archetypes.AddKills(599));
+            Assert.Equal((1, 1, 2), Archetypes.AddKills(1));
+            Profile.Data.treeNodes.Add("archetype_xp");           // +25%
+            Assert.Equal((4, 2, 2), Archetypes.AddKills(3));
+            Assert.Equal(604, Archetypes.Xp(Archetypes.Current));
+            Assert.Equal(0.5f, Archetypes.LevelProgress(1300));
+            Assert.Equal(700, Archetypes.XpToNext(1300));
+            Assert.Equal((5, 0, 1f), (Archetypes.LevelOf(99999), Archetypes.XpToNext(10000), Archetypes.LevelProgress(10000)));
+            Assert.Equal(new[] { 1, 5, 50, 0 }, new[] { Db.Enemy("crawler"), Db.Enemy("brute"), Db.Enemy("boss_vulture"), null }
+                .Select(Archetypes.XpForKill));
+        }
+
+        [Fact]
+        public void TalentsNotYetDesignedCannotBeBought()
+        {
+            TestData.Fresh();
+            var warrior = Db.Archetype("warrior");
+            Archetypes.Select(warrior);
+            Profile.Data.souls = 1000;
+            var t = warrior.talents[0];
+            Assert.Equal(Loc.T("Этот талант ещё не придуман"), Archetypes.TalentBlock(warrior, t));
+            Assert.False(Archetypes.TryBuyTalent(warrior, t));
+            Assert.Equal(1000, Profile.Data.souls);
+            Assert.False(Archetypes.HasTalent(warrior, t));
+        }
+
+        [Fact]
+        public void EnchantedCellsWakeAtLevelThree()
+        {
+            TestData.Fresh();
+            Archetypes.Select(Db.Archetype("warrior"), Db.Item("lance"));
+            var lance = Item("lance");
+            Assert.True(Backpack.Place(lance, 1, 2, 0));          // over the enchanted (2,2)
+            Assert.Equal(CellEnchant.None, Archetypes.EnchantAt(V(2, 2)));
+            Assert.False(Archetypes.OnEnchant(lance, CellEnchant.Superiority));
+            Archetypes.AddKills(2000);
+            Assert.Equal(CellEnchant.Superiority, Archetypes.Enchant);
+            Assert.Equal(CellEnchant.None, Archetypes.EnchantAt(V(2, 1)));
+            Assert.True(Archetypes.OnEnchant(lance, CellEnchant.Superiority));
+            Assert.False(Archetypes.OnEnchant(lance, CellEnchant.Awareness));
+            Assert.True(Backpack.EnchantCell(lance, CellEnchant.Superiority, out var cell));
+            Assert.Equal(V(2, 2), cell);
+        }
+
+        [Fact]
+        public void SwitchingKeepsEachArchetypesCellsAndLayout()
+        {
+            TestData.Fresh();
+            var data = Profile.Data;
+            var warrior = Db.Archetype("warrior");
+            var mage = Db.Archetype("mage");
+            Archetypes.Select(warrior, Db.Item("lance"));
+            var lance = Item("lance");
+            data.gold = 20;
+            Assert.True(Backpack.TryBuyCell(V(0, 1)));
+            Assert.True(Backpack.Place(lance, 1, 2, 0));
+            data.gold = data.souls = 1500;
+            Assert.True(Archetypes.TryBuy(mage));
+
+            Assert.True(Archetypes.Select(mage));
+            Assert.False(lance.onGrid);
+            Assert.Equal((0, 8), (data.cellsBought, data.openCells.Count));
+            var knife = Profile.AddItem("knife", 1);
+            Assert.True(Backpack.Place(knife, 3, 1, 0));
+
+            Assert.True(Archetypes.Select(warrior));
+            Assert.True(lance.onGrid && lance.x == 1 && lance.y == 2);
+            Assert.False(knife.onGrid);
+            Assert.Equal((1, 9), (data.cellsBought, data.openCells.Count));
+            Assert.True(Backpack.IsOpen(V(0, 1)));
+            Assert.False(Archetypes.Select(warrior));             // already current
+
+            Assert.True(Archetypes.Select(mage));
+            Assert.True(knife.onGrid && knife.x == 3 && knife.y == 1);
+            Assert.False(lance.onGrid);
+        }
+    }
+}
