@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 namespace Teeth
@@ -6,11 +5,68 @@ namespace Teeth
     // A leaper: crouches, jumps onto a spot and hurts the hero where it lands.
     public class LeaperBehaviour : EnemyBehaviour
     {
-        public static Vector2 LandingPoint(RunController run, Vector2 target, float radius) => throw new NotImplementedException();
+        private const float WaveWidth = 0.5f;
 
+        // The landing wave: a ring spreading from the landing, hurting the hero where its front passes.
+        private class Wave : ArenaObject
+        {
+            private readonly float m_Max, m_Speed;
+            private readonly string m_Source;
+
+            public Wave(RunController run, Vector2 at, float from, float to, float speed, string source)
+            {
+                pos = at; radius = from; m_Max = to; m_Speed = speed; m_Source = source;
+                view = run.Pool.Get(Shapes.Ring, Palette.Danger, 16);
+                view.Position = at;
+                view.SetScale(from * 2f);
+            }
+
+            public override bool CanPickUp => false;
+            public override void OnTouch(RunController run) { }
+
+            public override void Tick(RunController run, float dt)
+            {
+                radius = Mathf.Min(m_Max, radius + m_Speed * dt);
+                view.SetScale(radius * 2f);
+                view.sr.color = Palette.WithAlpha(Palette.Danger, 1f - 0.7f * radius / m_Max);
+                // Hurt refuses a dashing hero, so only a dash gets through the front.
+                float d = (run.Player.pos - pos).magnitude;
+                if (Mathf.Abs(d - radius) < WaveWidth + run.Player.Radius) { run.Player.Hurt(m_Source); }
+                if (radius >= m_Max) { Despawn(run); }
+            }
+        }
+
+        // A free spot near the target, with room for the leaper inside the ring and the arena.
+        public static Vector2 LandingPoint(RunController run, Vector2 target, float radius)
+        {
+            VortexSystem v = run.Vortex;
+            Vector2 spot = target;
+            for (int i = 0; i < 8; i++)
+            {
+                spot = target + Random.insideUnitCircle * 1.5f;
+                if (!run.Arena.Blocked(spot, radius)) { break; }
+            }
+            Vector2 d = spot - v.C;
+            float r = Mathf.Max(0f, v.Radius - radius - 0.3f);
+            if (d.magnitude > r) { spot = v.C + d.normalized * r; }
+            return run.Arena.ClampInside(spot, radius);
+        }
+
+        // The landing hurts the hero within radius and sends a wave out to waveRadius (the
+        // config's when none is given) that only a dash gets through.
         public static void Land(RunController run, Enemy e, Vector2 at, float radius, float waveRadius, float waveSpeed, string source)
         {
-            throw new NotImplementedException();
+            e.pos = at;
+            run.Fx.Flash(at, radius, Palette.WithAlpha(Palette.Danger, 0.5f), 0.25f, 16);
+            run.Fx.Burst(at, Palette.Bone, 14, 6f, 0.16f, 0.5f, 16);
+            Sfx.Play("explode", 0.6f, 0.8f, 0.03f);
+            run.Shake(0.45f);
+            float reach = radius + run.Player.Radius;
+            if ((run.Player.pos - at).sqrMagnitude < reach * reach) { run.Player.Hurt(source); }
+            run.Weapons.HurtMinions(at, radius);
+
+            if (waveRadius <= 0f) { waveRadius = e.cfg.waveRadius; waveSpeed = e.cfg.waveSpeed; }
+            if (waveRadius > radius && waveSpeed > 0f) { run.AddObject(new Wave(run, at, radius, waveRadius, waveSpeed, source)); }
         }
     }
 }

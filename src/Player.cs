@@ -16,6 +16,8 @@ namespace Teeth
         public readonly int maxDashes;
         // Hero speed factor weapons set (lightness); ResetWeaponHooks takes it off.
         public float weaponSpeed = 1f;
+        // Hero speed factor from blood altar boons, for the rest of the run.
+        public float boonSpeed = 1f;
 
         private readonly RunController m_Run;
         private readonly PlayerConfig m_Cfg;
@@ -82,7 +84,8 @@ namespace Teeth
             Vector2 vel;
             if (Dashing)
             {
-                vel = m_DashDir * (m_Cfg.dashDistance / Mathf.Max(0.01f, m_Cfg.dashDuration));
+                // The last frame moves only for the time left, so the dash covers its distance.
+                vel = m_DashDir * (m_Cfg.dashDistance / Mathf.Max(0.01f, m_Cfg.dashDuration)) * Mathf.Min(1f, m_DashT / dt);
                 m_DashT -= dt;
                 if (m_DashT <= 0f) { Dashing = false; }
                 m_Run.Fx.Spawn(m_View.sr.sprite, pos, 0f, Vector2.one * ViewSize, Vector2.one * ViewSize * 0.7f,
@@ -90,12 +93,12 @@ namespace Teeth
             }
             else if (m_KnockT > 0f)
             {
-                vel = m_KnockVel;
+                vel = m_KnockVel * Mathf.Min(1f, m_KnockT / dt);
                 m_KnockT -= dt;
             }
             else
             {
-                vel = moveDir * BaseSpeed * weaponSpeed;
+                vel = moveDir * BaseSpeed * weaponSpeed * boonSpeed;
             }
 
             Vector2 before = pos;

@@ -411,6 +411,7 @@ namespace Teeth
                 case RunPhase.Closing:
                     Vortex.Tick(dt, Player.pos);
                     Fx.Tick(dt);
+                    Schedule.Tick(dt);
                     if (Vortex.CloseFinished) { EndRun(RunOutcome.RingClosed); }
                     break;
                 case RunPhase.Victory: TickVictory(dt, unscaled, kb); break;

@@ -272,5 +272,90 @@ namespace Teeth.Tests
             Assert.True(knife.onGrid && knife.x == 3 && knife.y == 1);
             Assert.False(lance.onGrid);
         }
+
+        // Builds without an archetype part use the plain 6x4 grid, all open.
+        [Fact]
+        public void AMirrorReflectsATouchingCompanionAcrossItself()
+        {
+            TestData.Fresh();
+            // 1 wire (0,0)-(1,0), 2 mirror at (2,0), 3 knife (5,0)-(5,1), 4 knife (0,1)-(0,2)
+            Profile.WithSandbox("copper_wire:2@0,0;mirror:3@2,0;knife:1@5,0;knife:1@0,1", () =>
+            {
+                var ph = Assert.Single(Backpack.Phantoms());
+                Assert.Equal((2, 1, false), (ph.mirror.uid, ph.source.uid, ph.forbidden));
+                Assert.True(ph.HasRoom);                          // two cells thick: lands at (3,0), right past the mirror
+                Assert.Equal(("copper_wire", 2, 3, 0, -12), (ph.item.id, ph.item.level, ph.item.x, ph.item.y, ph.item.uid));
+                var links = Backpack.Links();
+                Assert.Equal(new[] { (1, 4, 0), (-12, 3, 2) },
+                    links.Select(l => (l.companion.uid, l.weapon.uid, l.mirror?.uid ?? 0)));
+                Assert.Equal(0.7f, Backpack.MirrorStrength(ph.mirror));
+                return 0;
+            });
+        }
+
+        [Fact]
+        public void MirrorsSkipWeaponsForbidBridgesAndMirrorsAndShareNoCell()
+        {
+            TestData.Fresh();
+            Assert.True(Backpack.CanMirror(Db.Item("copper_wire")));
+            Assert.False(Backpack.CanMirror(Db.Item("mirror")));
+            Assert.False(Backpack.CanMirror(Db.Item("brackets")));
+            Assert.False(Backpack.CanMirror(Db.Item("knife")));
+            // 1 superconductor, 2 mirror, (2,0) free, 3 mirror, 4 superconductor on row 0;
+            // 5 brackets under mirror 2, 6 knife under mirror 3
+            Profile.WithSandbox("superconductor:1@0,0;mirror:1@1,0;mirror:1@3,0;superconductor:1@4,0;"
+                + "brackets:1@1,1;knife:1@3,1", () =>
+            {
+                var phantoms = Backpack.Phantoms();
+                // both superconductors reflect onto (2,0): the first pair wins it
+                Assert.Equal(new[] { (2, 1, false, true), (2, 5, true, false), (3, 4, false, false) },
+                    phantoms.Select(p => (p.mirror.uid, p.source.uid, p.forbidden, p.HasRoom)));
+                Assert.Equal((2, 0), (phantoms[0].item.x, phantoms[0].item.y));
+                return 0;
+            });
+        }
+
+        static string Effect(string build) => Profile.WithSandbox(build, () =>
+        {
+            var links = Backpack.EffectiveLinks();
+            return string.Join(" ", links.Select(l => $"{l.companion.uid}>{l.weapon.uid}"
+                + (l.via != null ? "~" + l.via.uid : "") + (Backpack.IsInactive(l, links) ? "*" : "")));
+        });
+
+        [Fact]
+        public void BracketsJoiningTwoWeaponsShareTheirCompanions()
+        {
+            TestData.Fresh();
+            // 1 knife (0,0), 2 brackets (1,0)-(2,0), 3 knife (3,0); 4 wire (1,1)-(2,1) touching both knives;
+            // 5 superconductor at (4,1) touching knife 3 only
+            const string build = "knife:1@0,0;brackets:1@1,0;knife:1@3,0;copper_wire:1@1,1;superconductor:1@4,1";
+            Profile.WithSandbox(build, () =>
+            {
+                var direct = Backpack.Links();
+                var g = Assert.Single(Backpack.BracketGroups(direct));
+                Assert.Equal(2, g.acting.uid);
+                Assert.Equal(new[] { 1, 3 }, g.links.Select(l => l.weapon.uid));
+                var b = Assert.Single(Backpack.BridgedLinks(direct));   // the wire has both already
+                Assert.Equal((5, 1, 2), (b.companion.uid, b.weapon.uid, b.via.uid));
+                Assert.Equal((V(4, 1), V(0, 0)), (b.companionCell, b.weaponCell));
+                return 0;
+            });
+            Assert.Equal("2>1 2>3 4>1 4>3 5>3 5>1~2", Effect(build));   // all take effect
+            // with one weapon the brackets do nothing
+            Assert.Equal("2>1* 3>1", Effect("knife:1@0,0;brackets:1@1,0;superconductor:1@0,2"));
+            Assert.Empty(Profile.WithSandbox("knife:1@0,0;brackets:1@1,0", () => Backpack.BracketGroups(Backpack.Links())));
+        }
+
+        [Fact]
+        public void BridgedAndMirroredTwinsGiveWayToDirectOnes()
+        {
+            TestData.Fresh();
+            // knives 1 and 3 bridged by 2; wire 4 touches knife 1, wire 5 knife 3
+            const string bridged = "knife:1@0,0;brackets:1@1,0;knife:1@3,0;copper_wire:{0}@0,2;copper_wire:{1}@4,1";
+            Assert.Equal("2>1 2>3 4>1 5>3 5>1~2* 4>3~2*", Effect(string.Format(bridged, 1, 1)));
+            Assert.Equal("2>1 2>3 4>1* 5>3 5>1~2 4>3~2*", Effect(string.Format(bridged, 1, 2)));   // level first
+            // wire 1 reflected by mirror 2 onto knife 3, which wire 4 touches directly
+            Assert.Equal("4>3 -12>3*", Effect("copper_wire:1@0,0;mirror:1@2,0;knife:1@3,1;copper_wire:1@4,1"));
+        }
     }
 }
