@@ -21,7 +21,7 @@ namespace Teeth
     /// <summary>Таблица лидеров: победы в бездне и бесконечные пути.</summary>
     public static class EndlessBoard
     {
-        public const int MaxEntries = 50;
+        private const int MaxEntries = 50;
 
         [Serializable]
         private class Board

@@ -33,7 +33,7 @@ namespace Teeth
         {
             weapons.Clear();
             rageTime = lightnessTime = 0f;
-            WeaponInstance.RageHaste = 1f;
+            WeaponInstance.RageHaste = WeaponInstance.ZoneHaste = PixieZone.Damage = 1f;
             var links = Backpack.EffectiveLinks();
             var items = Profile.Data.items.FindAll(d => d.Config != null && d.Config.kind == ItemKind.Weapon
                 && Backpack.IsFunctional(d) && Registry<WeaponBehaviour>.Get(d.Config.behaviour) != null);

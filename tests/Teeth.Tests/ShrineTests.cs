@@ -327,10 +327,11 @@ namespace Teeth.Tests
             ((IDebugHost)run).SkipTo(run.Spawner.BossTime);
             s.Step();
             Assert.True(run.BossPhase);
+            string boss = run.Boss.cfg.Name;
             run.Enemies.Kill(run.Boss, new DamageInfo { amount = 1f, source = -1, from = run.Boss.pos });
             s.Step();
             Assert.Equal((1, false), (run.EndlessStage, run.BossPhase));
-            Assert.Contains(Hud(s), t => t.EndsWith("Алтари снова жаждут крови"));
+            Assert.Contains(Loc.F("{0} повержен. Дальше будет сильнее. Алтари снова жаждут крови", boss), Hud(s));
 
             int need = Mathf.RoundToInt(run.Endless.AltarKills(1));
             Assert.True(need > BloodAltarObject.KillsToFill);
