@@ -102,8 +102,8 @@ namespace Teeth.Host
         /// <summary>Taps a key: down for one frame.</summary>
         public void Tap(Key key)
         {
-            Keyboard.current.Press(key);
-            Keyboard.current.Release(key);
+            Press(key);
+            Release(key);
             Step();
         }
 
@@ -114,10 +114,10 @@ namespace Teeth.Host
             foreach (string entry in script.Split(new[] { ' ', ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 string[] p = entry.Split(':');
-                string name = p[1];
-                int mode = name[0] == '+' ? 1 : name[0] == '-' ? -1 : 0;
+                string name = p.Length == 2 ? p[1] : "";
+                int mode = name.StartsWith("+") ? 1 : name.StartsWith("-") ? -1 : 0;
                 if (mode != 0) { name = name.Substring(1); }
-                if (p.Length != 2 || !Enum.TryParse(name, true, out Key key))
+                if (name.Length == 0 || !Enum.TryParse(name, true, out Key key))
                     throw new ArgumentException("Bad script entry: " + entry);
                 list.Add((float.Parse(p[0], CultureInfo.InvariantCulture), key, mode));
             }

@@ -46,8 +46,7 @@ namespace Teeth
             {
                 Vector2 p = at + Geo.Dir(90f + i * 120f) * distance;
                 run.Arena.Resolve(ref p, radius);
-                if (!v.Inside(p, radius)) { p = v.C + (p - v.C).normalized * Mathf.Max(0f, v.Radius - radius); }
-                places[i] = p;
+                places[i] = v.PullInside(p, radius);
             }
             return places;
         }

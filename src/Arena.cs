@@ -59,12 +59,15 @@ namespace Teeth
         }
 
         // Keeps p at least margin inside the walls; a negative margin lets it out that far.
-        public Vector2 ClampInside(Vector2 p, float margin)
+        public Vector2 ClampInside(Vector2 p, float margin) => ClampInside(bounds, p, margin);
+
+        // The margin is at most half the rect, so a narrow rect still holds p at its middle.
+        public static Vector2 ClampInside(Rect rect, Vector2 p, float margin)
         {
-            float mx = Mathf.Min(margin, bounds.width * 0.5f);
-            float my = Mathf.Min(margin, bounds.height * 0.5f);
-            return new Vector2(Mathf.Clamp(p.x, bounds.xMin + mx, bounds.xMax - mx),
-                Mathf.Clamp(p.y, bounds.yMin + my, bounds.yMax - my));
+            float mx = Mathf.Min(margin, rect.width * 0.5f);
+            float my = Mathf.Min(margin, rect.height * 0.5f);
+            return new Vector2(Mathf.Clamp(p.x, rect.xMin + mx, rect.xMax - mx),
+                Mathf.Clamp(p.y, rect.yMin + my, rect.yMax - my));
         }
 
         // Pushes a circle out of the obstacles it overlaps, then back inside the walls.

@@ -51,10 +51,7 @@ namespace Teeth
                 EnemyConfig cfg = pool[Random.Range(0, pool.Length)];
                 if (cfg == null) { continue; }
                 Vector2 at = e.pos + Geo.Dir(start + 360f * i / count) * radius;
-                Vector2 d = at - run.Vortex.C;
-                float r = Mathf.Max(0f, run.Vortex.Radius - cfg.radius - 0.3f);
-                if (d.magnitude > r) { at = run.Vortex.C + d.normalized * r; }
-                at = run.Arena.ClampInside(at, cfg.radius);
+                at = run.Arena.ClampInside(run.Vortex.PullInside(at, cfg.radius + 0.3f), cfg.radius);
                 run.Fx.TelegraphCircle(at, cfg.radius * 1.5f, e.cfg.summonTelegraph);
                 run.Schedule.After(e.cfg.summonTelegraph, () =>
                 {
@@ -70,10 +67,7 @@ namespace Teeth
         // Holds the boss margin inside the ring's edge.
         protected static void KeepInsideRing(RunController run, Enemy e, float margin)
         {
-            VortexSystem v = run.Vortex;
-            Vector2 d = e.pos - v.C;
-            float r = Mathf.Max(0f, v.Radius - e.radius - margin);
-            if (d.magnitude > r) { e.pos = v.C + d.normalized * r; }
+            e.pos = run.Vortex.PullInside(e.pos, e.radius + margin);
         }
     }
 }

@@ -36,7 +36,7 @@ namespace Teeth
             m_Speed = HudView.Button(m_Panel, "debug-speed", "", NextSpeed);
             HudView.Button(m_Panel, "debug-reset", Loc.T("Сбросить профиль"), () => { Profile.ResetAll(); m_Host.ProfileChanged(); });
             HudView.Button(m_Panel, "debug-reveal", Loc.T("Открыть всё в кодексе"), () => { Profile.DiscoverAll(); m_Host.ProfileChanged(); });
-            HudView.Button(m_Panel, "debug-cells", Loc.T("Открыть все клетки"), OpenAllCells);
+            HudView.Button(m_Panel, "debug-cells", Loc.T("Открыть все клетки"), () => { Backpack.OpenAll(); m_Host.ProfileChanged(); });
             if (run != null)
             {
                 HudView.Button(m_Panel, "debug-weapons", Loc.T("Пересобрать оружие"), run.DebugRebuildWeapons);
@@ -82,21 +82,6 @@ namespace Teeth
         private void ShowSpeed()
         {
             m_Speed.text = Loc.F("Скорость времени: ×{0}", DebugFlags.TimeScale);
-        }
-
-        // Opens every cell the current archetype's grid has.
-        private void OpenAllCells()
-        {
-            for (int y = 0; y < Backpack.Height; y++)
-            {
-                for (int x = 0; x < Backpack.Width; x++)
-                {
-                    int cell = y * Backpack.Width + x;
-                    if (Backpack.Exists(new Vector2Int(x, y)) && !Profile.Data.openCells.Contains(cell)) { Profile.Data.openCells.Add(cell); }
-                }
-            }
-            Profile.Save();
-            m_Host.ProfileChanged();
         }
     }
 

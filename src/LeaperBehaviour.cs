@@ -39,17 +39,13 @@ namespace Teeth
         // A free spot near the target, with room for the leaper inside the ring and the arena.
         public static Vector2 LandingPoint(RunController run, Vector2 target, float radius)
         {
-            VortexSystem v = run.Vortex;
             Vector2 spot = target;
             for (int i = 0; i < 8; i++)
             {
                 spot = target + Random.insideUnitCircle * 1.5f;
                 if (!run.Arena.Blocked(spot, radius)) { break; }
             }
-            Vector2 d = spot - v.C;
-            float r = Mathf.Max(0f, v.Radius - radius - 0.3f);
-            if (d.magnitude > r) { spot = v.C + d.normalized * r; }
-            return run.Arena.ClampInside(spot, radius);
+            return run.Arena.ClampInside(run.Vortex.PullInside(spot, radius + 0.3f), radius);
         }
 
         // The landing hurts the hero within radius and sends a wave out to waveRadius (the

@@ -5,11 +5,11 @@ using Random = UnityEngine.Random;
 namespace Teeth
 {
     // Souls and coins flying from where they were earned to the hero, credited as they arrive.
+    // Lying bits (LootDrops) wait on the ground until the hero comes near, then fly the same way.
     public class RewardFx
     {
         private const float Spread = 0.35f;
-        private const float FlySpeed = 6f;
-        private const float FlyAcceleration = 30f;
+        private const float Settle = 0.3f;
         private const float Reach = 0.3f;
 
         private class Bit
@@ -20,19 +20,33 @@ namespace Teeth
             public Vector2 pos;
             public Vector2 vel;
             public float t;
+            // When the bit starts homing on its clock t; infinite while it lies on the ground.
             public float delay;
+
+            public bool Lying => float.IsPositiveInfinity(delay);
         }
 
         private readonly RunController m_Run;
+        private readonly float m_FlySpeed;
+        private readonly float m_FlyAcceleration;
         private readonly List<Bit> m_Bits = new List<Bit>();
 
-        public RewardFx(RunController run)
+        public RewardFx(RunController run) : this(run, 6f, 30f) { }
+
+        protected RewardFx(RunController run, float flySpeed, float flyAcceleration)
         {
             m_Run = run;
+            m_FlySpeed = flySpeed;
+            m_FlyAcceleration = flyAcceleration;
+        }
+
+        public void Emit(Vector2 at, Currency currency, int amount, int maxParticles, bool big)
+        {
+            Add(at, currency, amount, maxParticles, big ? 7f : 4f, big ? 0.32f : 0.22f, Layer.FxHighlight, false);
         }
 
         // The amount is shared out over at most maxParticles bits, so every unit is credited.
-        public void Emit(Vector2 at, Currency currency, int amount, int maxParticles, bool big)
+        protected void Add(Vector2 at, Currency currency, int amount, int maxParticles, float burst, float scale, int order, bool lying)
         {
             if (amount <= 0) { return; }
             int count = Mathf.Clamp(maxParticles, 1, amount);
@@ -45,20 +59,22 @@ namespace Teeth
                     currency = currency,
                     value = amount / count + (i < amount % count ? 1 : 0),
                     pos = at,
-                    vel = Random.insideUnitCircle * (big ? 7f : 4f),
-                    delay = Spread * Random.Range(0.6f, 1f),
-                    view = m_Run.Pool.Get(sprite, color, Layer.FxHighlight)
+                    vel = Random.insideUnitCircle * burst,
+                    delay = lying ? float.PositiveInfinity : Spread * Random.Range(0.6f, 1f),
+                    view = m_Run.Pool.Get(sprite, color, order)
                 };
-                bit.view.SetScale(big ? 0.32f : 0.22f);
+                bit.view.SetScale(scale);
                 bit.view.Position = at;
                 m_Bits.Add(bit);
             }
         }
 
-        // A bit bursts out, then homes on the hero ever faster.
+        // A bit bursts out, then homes on the hero ever faster; a lying bit lifts once it has
+        // settled and the hero is within pickup reach.
         public void Tick(float dt)
         {
             Vector2 hero = m_Run.Player.pos;
+            float reach = m_Run.Db.player.pickupRadius;
             for (int i = m_Bits.Count - 1; i >= 0; i--)
             {
                 Bit bit = m_Bits[i];
@@ -67,11 +83,12 @@ namespace Teeth
                 {
                     bit.pos += bit.vel * dt;
                     bit.vel *= Mathf.Exp(-6f * dt);
+                    if (bit.Lying && bit.t >= Settle && (bit.pos - hero).sqrMagnitude <= reach * reach) { Lift(bit); }
                 }
                 else
                 {
                     Vector2 to = hero - bit.pos;
-                    float step = (FlySpeed + (bit.t - bit.delay) * FlyAcceleration) * dt;
+                    float step = (m_FlySpeed + (bit.t - bit.delay) * m_FlyAcceleration) * dt;
                     if (to.magnitude <= step + Reach)
                     {
                         Credit(bit);
@@ -84,10 +101,34 @@ namespace Teeth
             }
         }
 
-        public void Flush()
+        // Everything on the ground flies to the hero (after a boss falls).
+        public void CollectAll()
         {
-            foreach (Bit bit in m_Bits) { Credit(bit); }
+            foreach (Bit bit in m_Bits)
+            {
+                if (bit.Lying) { Lift(bit); }
+            }
+        }
+
+        public void Flush() => Finish(true);
+
+        // At the run's end what is already flying is credited; what still lies on the ground is
+        // credited only after a victory and is lost otherwise.
+        public void Finish(bool won)
+        {
+            foreach (Bit bit in m_Bits)
+            {
+                if (won || !bit.Lying) { Credit(bit); }
+                else { m_Run.Pool.Release(bit.view); }
+            }
             m_Bits.Clear();
+        }
+
+        // The flight starts now: from here t counts the flight time.
+        private static void Lift(Bit bit)
+        {
+            bit.t = 0f;
+            bit.delay = 0f;
         }
 
         private void Credit(Bit bit)

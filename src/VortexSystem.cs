@@ -21,8 +21,9 @@ namespace Teeth
         public bool Expanding { get; private set; }
         public bool Shifting { get; private set; }
         public bool CloseFinished { get; private set; }
-        // Where the frozen boss ring stands: the centre moved so the ring fits in the arena.
-        public Vector2 BossCenter => Fit(C, Mathf.Max(Radius, Config.bossMinRadius));
+        // Where the frozen boss ring stands: the centre moved so the ring fits in the arena (where
+        // the arena is wide enough).
+        public Vector2 BossCenter => Arena.ClampInside(m_Bounds, C, Mathf.Max(Radius, Config.bossMinRadius));
 
         private readonly Rect m_Bounds;
         private bool m_Frozen;
@@ -87,7 +88,7 @@ namespace Teeth
                 Vector2 target = playerPos + m_WanderOffset;
                 // The centre chases its target in proportion to the gap, never faster than the cap.
                 Vector2 step = Vector2.ClampMagnitude((target - C) * Config.centerFollowGain, Config.centerMaxSpeed);
-                C = Fit(C + step * dt, 0f);
+                C = Arena.ClampInside(m_Bounds, C + step * dt, 0f);
             }
             Shifting = dt > 0f && (C - before).magnitude > 0.1f * dt;
             // The drawn ring catches up with the real one in about pushSettleTime.
@@ -120,6 +121,14 @@ namespace Teeth
         {
             float r = Radius - margin;
             return r >= 0f && (p - C).sqrMagnitude <= r * r;
+        }
+
+        // p, pulled toward the centre until it lies at least margin inside the ring.
+        public Vector2 PullInside(Vector2 p, float margin)
+        {
+            Vector2 d = p - C;
+            float r = Mathf.Max(0f, Radius - margin);
+            return d.magnitude > r ? C + d.normalized * r : p;
         }
 
         public void Pin(Vector2 center, float radius)
@@ -162,15 +171,6 @@ namespace Teeth
         }
 
         private bool Live => !m_Frozen && !m_Pinned && !m_Closing;
-
-        // Keeps a centre inside the arena, inset by the ring radius where the arena is wide enough.
-        private Vector2 Fit(Vector2 c, float inset)
-        {
-            float ix = Mathf.Min(inset, m_Bounds.width * 0.5f);
-            float iy = Mathf.Min(inset, m_Bounds.height * 0.5f);
-            return new Vector2(Mathf.Clamp(c.x, m_Bounds.xMin + ix, m_Bounds.xMax - ix),
-                Mathf.Clamp(c.y, m_Bounds.yMin + iy, m_Bounds.yMax - iy));
-        }
     }
 
     // A sector of the ring whose teeth bite inward (the jaw boss's maw attack).

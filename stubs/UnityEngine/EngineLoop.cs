@@ -8,12 +8,10 @@ namespace UnityEngine
     public static class Time
     {
         private static double s_Time;
-        private static double s_UnscaledTime;
 
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get { return (float)s_Time; } }
-        public static float unscaledTime { get { return (float)s_UnscaledTime; } }
         public static float timeScale { get; set; } = 1f;
 
         internal static void Advance(float unscaledDt)
@@ -21,13 +19,12 @@ namespace UnityEngine
             unscaledDeltaTime = unscaledDt;
             deltaTime = unscaledDt * timeScale;
             s_Time += deltaTime;
-            s_UnscaledTime += unscaledDt;
         }
 
         internal static void Reset()
         {
             deltaTime = unscaledDeltaTime = 0f;
-            s_Time = s_UnscaledTime = 0d;
+            s_Time = 0d;
             timeScale = 1f;
         }
     }

@@ -166,7 +166,6 @@ namespace UnityEngine.UIElements
         public PickingMode pickingMode { get; set; }
         public IStyle style => m_Style;
         public VisualElement parent { get; private set; }
-        public int childCount => m_Children.Count;
         public Action<MeshGenerationContext> generateVisualContent { get; set; }
         /// Stand-in: set by Focus, cleared by Blur.
         public bool IsFocused { get; private set; }
@@ -198,7 +197,6 @@ namespace UnityEngine.UIElements
             if (!m_Classes.Contains(className)) m_Classes.Add(className);
         }
 
-        public void RemoveFromClassList(string className) => m_Classes.Remove(className);
         public bool ClassListContains(string className) => m_Classes.Contains(className);
         public void Focus() => IsFocused = true;
         public void Blur() => IsFocused = false;
