@@ -24,9 +24,7 @@ namespace Teeth.Tests
             d.vows.AddRange(vows);
             setup?.Invoke(d);
             UnityEngine.Random.InitState(seed);
-            var s = new Session();
-            s.Step();
-            return s;
+            return TestData.Run();
         }
 
         public static Enemy ToBoss(Session s)

@@ -17,8 +17,7 @@ namespace Teeth.Tests
             Profile.Data.controlsTaught = true;
             Profile.RemoveItem(Profile.Data.items.Find(d => d.id == "knuckles"));
             Random.InitState(7);
-            var s = new Session();
-            s.Step();
+            Session s = TestData.Run();
             knife = s.Run.Weapons.weapons.Count > 0 ? s.Run.Weapons.weapons[0] : null;
             if (knife != null) knife.timer = 1e6f;
             return s;

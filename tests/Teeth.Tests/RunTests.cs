@@ -19,9 +19,7 @@ namespace Teeth.Tests
             Profile.Data.controlsTaught = true;
             foreach (ItemData item in Profile.Data.items) item.onGrid = false;
             Random.InitState(7);
-            var s = new Session();
-            s.Step();
-            return s;
+            return TestData.Run();
         }
 
         static List<string> Texts(UIDocument doc) => Session.VisibleTexts(doc.rootVisualElement);

@@ -19,9 +19,7 @@ namespace Teeth.Tests
             Profile.Data.shrineTaught = taught;
             if (!weapons) { foreach (ItemData item in Profile.Data.items) item.onGrid = false; }
             Random.InitState(11);
-            var s = new Session();
-            s.Step();
-            return s;
+            return TestData.Run();
         }
 
         static List<string> Hud(Session s) => Session.VisibleTexts(s.Hud.rootVisualElement);
@@ -310,8 +308,7 @@ namespace Teeth.Tests
             Profile.Data.controlsTaught = Profile.Data.shrineTaught = true;
             foreach (ItemData item in Profile.Data.items) item.onGrid = false;
             Random.InitState(11);
-            var s = new Session();
-            s.Step();
+            Session s = TestData.Run();
             RunController run = s.Run;
             Assert.NotNull(run.Endless);
             Player hero = run.Player;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Teeth.Host;
 
 namespace Teeth.Tests
 {
@@ -14,6 +15,22 @@ namespace Teeth.Tests
             Profile.EndSandbox();
             Profile.OpenSlot(1);
             return dir;
+        }
+
+        /// <summary>A run past its first frame (Start) on a bare arena: RunController seeds the layout
+        /// of obstacles and remains from the clock, so a test could not foresee it.</summary>
+        public static Session Run()
+        {
+            ArenaConfig arena = GameDatabase.I.arena;
+            (int obstacles, int remains) = (arena.obstacles, arena.remains);
+            arena.obstacles = arena.remains = 0;
+            try
+            {
+                var s = new Session();
+                s.Step();
+                return s;
+            }
+            finally { (arena.obstacles, arena.remains) = (obstacles, remains); }
         }
     }
 }

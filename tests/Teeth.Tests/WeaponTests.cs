@@ -30,8 +30,7 @@ namespace Teeth.Tests
         // The hero can take any number of blows, so a run lasts as long as a test needs.
         static Session Start()
         {
-            var s = new Session();
-            s.Step();
+            Session s = TestData.Run();
             s.Run.Player.hearts = 99;
             return s;
         }
