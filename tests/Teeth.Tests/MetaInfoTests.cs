@@ -126,8 +126,6 @@ namespace Teeth.Tests
                 Assert.Equal("Gold: 5", Loc.F("Золото: {0}", 5));
                 Assert.Equal("Строки нет в таблице", Loc.T("Строки нет в таблице"));
 
-                Loc.SetLanguage("es");   // the table has no Spanish cells
-                Assert.Equal("Нож", Loc.T("Нож"));
                 Loc.SetLanguage("xx");
                 Assert.True(Loc.IsRussian);
             }
@@ -136,6 +134,23 @@ namespace Teeth.Tests
                 Loc.Changed -= count;
                 Loc.SetLanguage("ru");
             }
+        }
+
+        [Fact]
+        public void EveryLanguageTranslatesNamesAndTheCodex()
+        {
+            TestData.Fresh();
+            ItemConfig knife = Db.Item("knife");
+            string title = CodexMechanics.Sections[0].entries[0].title;
+            try
+            {
+                foreach (var (id, name, codex) in new[] { ("es", "Cuchillo", "Anillo de dientes"), ("de", "Messer", "Zahnring"), ("zh", "飞刀", "齿环") })
+                {
+                    Loc.SetLanguage(id);
+                    Assert.Equal((name, codex), (knife.Name, Loc.T(title)));
+                }
+            }
+            finally { Loc.SetLanguage("ru"); }
         }
 
         [Fact]
@@ -160,7 +175,7 @@ namespace Teeth.Tests
 
                 Loc.SetLanguage("es");
                 Loc.Apply(root);
-                Assert.Equal(("Нож", "Кастет", "Нож", "Стрелы"), (label.text, button.text, button.tooltip, box.tooltip));
+                Assert.Equal(("Cuchillo", "Puño americano", "Cuchillo", "Flechas"), (label.text, button.text, button.tooltip, box.tooltip));
 
                 Loc.SetLanguage("en");
                 Loc.Apply(root);
