@@ -26,7 +26,8 @@ namespace Teeth.Host
         /// <summary>When the script's last entry falls due; 0 without a script.</summary>
         public float ScriptEnd => m_Script.Count > 0 ? m_Script[m_Script.Count - 1].at : 0f;
 
-        private readonly List<(float at, Key key, int mode)> m_Script = new List<(float, Key, int)>();
+        private readonly List<(float at, Key key, int mode, string click)> m_Script = new List<(float, Key, int, string)>();
+        private readonly List<Key> m_Tapped = new List<Key>();
         private int m_NextKey;
 
         public Session(string script = null)
@@ -65,14 +66,23 @@ namespace Teeth.Host
             target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
         }
 
-        /// <summary>One frame: the script's keys due by now, then the player loop.</summary>
+        /// <summary>One frame: the taps of the last frame let go, the script's keys and clicks due by now,
+        /// then the player loop.</summary>
         public void Step()
         {
+            foreach (Key key in m_Tapped) Release(key);
+            m_Tapped.Clear();
             for (; m_NextKey < m_Script.Count && m_Script[m_NextKey].at <= Clock + 1e-4f; m_NextKey++)
             {
-                var (_, key, mode) = m_Script[m_NextKey];
-                if (mode >= 0) Keyboard.current.Press(key);
-                if (mode <= 0) Keyboard.current.Release(key);
+                var (_, key, mode, click) = m_Script[m_NextKey];
+                if (click != null)
+                {
+                    if (!Click(click)) Console.WriteLine("[{0,4:0.0}s] click: no visible button \"{1}\"", Clock, click);
+                    continue;
+                }
+                if (mode >= 0) Press(key);
+                if (mode < 0) Release(key);
+                if (mode == 0) m_Tapped.Add(key);
             }
             string next = EngineLoop.Step(Frame);
             Clock += Frame;
@@ -99,27 +109,45 @@ namespace Teeth.Host
         public void Press(Key key) { Keyboard.current.Press(key); }
         public void Release(Key key) { Keyboard.current.Release(key); }
 
-        /// <summary>Taps a key: down for one frame.</summary>
+        /// <summary>Taps a key: down for one frame, up from the next.</summary>
         public void Tap(Key key)
         {
             Press(key);
-            Release(key);
             Step();
+            Release(key);
         }
 
-        /// <summary>"TIME:KEY" taps, "TIME:+KEY" holds, "TIME:-KEY" lets go; entries apart by spaces or commas.</summary>
-        public static List<(float at, Key key, int mode)> ParseScript(string script)
+        /// <summary>Clicks the first shown button of the HUD, results or debug document whose text is the
+        /// given one, as a mouse click would; false when none is shown.</summary>
+        public bool Click(string text)
         {
-            var list = new List<(float, Key, int)>();
+            foreach (UIDocument doc in new[] { Hud, Results, Debug })
+            {
+                foreach (VisualElement e in Shown(doc.rootVisualElement))
+                {
+                    if (e is Button b && b.text != null && b.text.Trim() == text) { b.SimulateClick(); return true; }
+                }
+            }
+            return false;
+        }
+
+        /// <summary>"TIME:KEY" taps, "TIME:+KEY" holds, "TIME:-KEY" lets go, "TIME:click:TEXT" clicks a button
+        /// (spaces in TEXT as _); entries apart by spaces or commas.</summary>
+        public static List<(float at, Key key, int mode, string click)> ParseScript(string script)
+        {
+            var list = new List<(float, Key, int, string)>();
             foreach (string entry in script.Split(new[] { ' ', ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
             {
-                string[] p = entry.Split(':');
+                string[] p = entry.Split(':', 3);
                 string name = p.Length == 2 ? p[1] : "";
                 int mode = name.StartsWith("+") ? 1 : name.StartsWith("-") ? -1 : 0;
                 if (mode != 0) { name = name.Substring(1); }
-                if (name.Length == 0 || !Enum.TryParse(name, true, out Key key))
+                Key key = Key.None;
+                bool click = p.Length == 3 && p[1] == "click" && p[2].Length > 0;
+                if (!float.TryParse(p[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float at)
+                    || !click && (name.Length == 0 || !Enum.TryParse(name, true, out key)))
                     throw new ArgumentException("Bad script entry: " + entry);
-                list.Add((float.Parse(p[0], CultureInfo.InvariantCulture), key, mode));
+                list.Add((at, key, mode, click ? p[2].Replace('_', ' ') : null));
             }
             list.Sort((a, b) => a.Item1.CompareTo(b.Item1));
             return list;
@@ -129,15 +157,22 @@ namespace Teeth.Host
         public static List<string> VisibleTexts(VisualElement root)
         {
             var texts = new List<string>();
-            Collect(root, texts);
+            foreach (VisualElement e in Shown(root))
+            {
+                if (e is TextElement t && !string.IsNullOrWhiteSpace(t.text)) texts.Add(t.text.Trim());
+            }
             return texts;
         }
 
-        private static void Collect(VisualElement e, List<string> texts)
+        // The element and its descendants, in tree order, but none under a hidden or transparent one.
+        private static IEnumerable<VisualElement> Shown(VisualElement e)
         {
-            if (e.style.display.value == DisplayStyle.None || e.style.opacity.value <= 0f) return;
-            if (e is TextElement t && !string.IsNullOrWhiteSpace(t.text)) texts.Add(t.text.Trim());
-            foreach (VisualElement c in e.Children()) Collect(c, texts);
+            if (e.style.display.value == DisplayStyle.None || e.style.opacity.value <= 0f) yield break;
+            yield return e;
+            foreach (VisualElement c in e.Children())
+            {
+                foreach (VisualElement d in Shown(c)) yield return d;
+            }
         }
     }
 }

@@ -13,13 +13,13 @@ namespace Teeth.Tests
     // weapon fights (weapons are another issue's) and a run goes only as the test steers it.
     public class RunTests
     {
-        static Session Begin(bool fresh = true)
+        static Session Begin(bool fresh = true, string script = null)
         {
             if (fresh) TestData.Fresh();
             Profile.Data.controlsTaught = true;
             foreach (ItemData item in Profile.Data.items) item.onGrid = false;
             Random.InitState(7);
-            return TestData.Run();
+            return TestData.Run(script);
         }
 
         static List<string> Texts(UIDocument doc) => Session.VisibleTexts(doc.rootVisualElement);
@@ -205,6 +205,43 @@ namespace Teeth.Tests
             s.Step();
             Assert.True(s.InHub);
             Assert.Equal(1, Profile.Data.runsPlayed); // only the abandoned run ended
+        }
+
+        [Fact]
+        public void TheKeyScriptReadsTapsHoldsAndClicksAndRefusesABadEntry()
+        {
+            Assert.Equal(new[] { (0.5f, Key.D, 1, (string)null), (1f, Key.None, 0, "Give up"), (1.5f, Key.Space, 0, null), (2f, Key.D, -1, null) },
+                Session.ParseScript("2:-d 0.5:+D,1:click:Give_up 1.5:space"));
+            Assert.Throws<System.ArgumentException>(() => Session.ParseScript("1:Foo"));
+            Assert.Throws<System.ArgumentException>(() => Session.ParseScript("x:W"));
+        }
+
+        [Fact]
+        public void ATapOfWMovesTheHeroForOneFrame()
+        {
+            Session s = Begin(script: "0.1:W");
+            Vector2 start = s.Run.Player.pos;
+            s.Play(0.1f);
+            Assert.True(Keyboard.current.wKey.isPressed);
+            s.Step();
+            Assert.False(Keyboard.current.wKey.isPressed);
+            Vector2 moved = s.Run.Player.pos;
+            Assert.True(moved.y > start.y);
+            s.Tap(Key.S);
+            Assert.True(s.Run.Player.pos.y < moved.y);
+            s.Step();
+            Assert.False(Keyboard.current.sKey.isPressed);
+        }
+
+        [Fact]
+        public void AClickOnTheScriptGivesUpFromThePausePanel()
+        {
+            Session s = Begin(script: "0.2:Escape 0.5:click:No_such_button 0.6:click:" + Loc.T("Сдаться").Replace(' ', '_'));
+            s.Play(0.5f);
+            Assert.True(s.Run.Paused);
+            s.Play(0.2f);
+            Assert.Equal(RunPhase.Results, s.Run.Phase);
+            Assert.Contains(Loc.T("Забег брошен"), Texts(s.Results));
         }
 
         [Fact]

@@ -19,14 +19,14 @@ namespace Teeth.Tests
 
         /// <summary>A run past its first frame (Start) on a bare arena: RunController seeds the layout
         /// of obstacles and remains from the clock, so a test could not foresee it.</summary>
-        public static Session Run()
+        public static Session Run(string script = null)
         {
             ArenaConfig arena = GameDatabase.I.arena;
             (int obstacles, int remains) = (arena.obstacles, arena.remains);
             arena.obstacles = arena.remains = 0;
             try
             {
-                var s = new Session();
+                var s = new Session(script);
                 s.Step();
                 return s;
             }
