@@ -22,6 +22,9 @@ namespace Teeth
         ShopReroll,
         FreeRerolls,
         ShopLock,
+        DashCooldown,
+        DashDistance,
+        PickupRadius,
     }
 
     [Serializable]

@@ -157,6 +157,9 @@ namespace Teeth
             AddAltar("haggle", AltarEffect.ShopReroll, 1f, "free_rerolls");   // «Торг»
             AddAltar("free_rerolls", AltarEffect.FreeRerolls, 1f);
             AddAltar("pledge", AltarEffect.ShopLock, 1f);                     // «Зарок»
+            AddAltar("light_feet", AltarEffect.DashCooldown, 0.25f, "dash");   // «Лёгкие ноги»
+            AddAltar("long_dash", AltarEffect.DashDistance, 1f, "dash");       // «Долгий рывок»
+            AddAltar("magnet", AltarEffect.PickupRadius, 1f, "greed");         // «Притяжение»
 
             // ---- Achievements: one per AchievementType; killCount is the goal of every type ----
             AchievementConfig AddAchievement(string id, string name, AchievementType type, int goal, int souls = 0, int gold = 0, int greatSouls = 0,

@@ -58,8 +58,8 @@ namespace Teeth
             m_Invulnerable -= dt;
             if (dashes < maxDashes)
             {
-                // One charge comes back per cooldown; the vows stretch or shorten it.
-                float cooldown = m_Cfg.dashCooldown * m_Run.Vows.DashCooldown;
+                // One charge comes back per cooldown; the vows stretch or shorten it, the altar shortens it.
+                float cooldown = m_Cfg.dashCooldown * m_Run.Vows.DashCooldown * (1f - Profile.AltarSum(AltarEffect.DashCooldown));
                 m_Recharge += dt;
                 if (m_Recharge >= cooldown)
                 {
@@ -85,7 +85,8 @@ namespace Teeth
             if (Dashing)
             {
                 // The last frame moves only for the time left, so the dash covers its distance.
-                vel = m_DashDir * (m_Cfg.dashDistance / Mathf.Max(0.01f, m_Cfg.dashDuration)) * Mathf.Min(1f, m_DashT / dt);
+                float distance = m_Cfg.dashDistance + Profile.AltarSum(AltarEffect.DashDistance);
+                vel = m_DashDir * (distance / Mathf.Max(0.01f, m_Cfg.dashDuration)) * Mathf.Min(1f, m_DashT / dt);
                 m_DashT -= dt;
                 if (m_DashT <= 0f) { Dashing = false; }
                 m_Run.Fx.Spawn(m_View.sr.sprite, pos, 0f, Vector2.one * ViewSize, Vector2.one * ViewSize * 0.7f,

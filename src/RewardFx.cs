@@ -74,7 +74,7 @@ namespace Teeth
         public void Tick(float dt)
         {
             Vector2 hero = m_Run.Player.pos;
-            float reach = m_Run.Db.player.pickupRadius;
+            float reach = m_Run.Db.player.pickupRadius + Profile.AltarSum(AltarEffect.PickupRadius);
             for (int i = m_Bits.Count - 1; i >= 0; i--)
             {
                 Bit bit = m_Bits[i];

@@ -62,7 +62,9 @@ namespace Teeth
                     behaviour = Registry<WeaponBehaviour>.Get(d.Config.behaviour),
                     hasMinions = Backpack.HasMinions(d, links),
                     // The altar's attack speed quickens weapon attacks, not minions (as ItemStats.Cooldown).
-                    cooldownMultiplier = d.Config.summonsMinions ? 1f : Profile.AttackSpeedMultiplier
+                    cooldownMultiplier = d.Config.summonsMinions ? 1f : Profile.AttackSpeedMultiplier,
+                    doubleAttack = Archetypes.OnEnchant(d, CellEnchant.Superiority),
+                    resonanceCell = Archetypes.OnEnchant(d, CellEnchant.Resonance)
                 };
                 Power(d.Config, d.level);
                 foreach (BackpackLink l in links)
@@ -117,6 +119,24 @@ namespace Teeth
         public void RaiseAttack(WeaponInstance w, AttackInfo atk)
         {
             foreach (CompanionLink link in w.companions) { link.effect.OnAttack(m_Run, w, atk, link); }
+            // A forced attack sets off nothing more, so resonance never runs round without end.
+            if (w.resonancePending) { return; }
+            if (w.doubleAttack) { Force(w); }
+            if (!w.resonanceCell) { return; }
+            // Resonance sets off the weapon on the next enchanted cell round the circle.
+            for (int i = 1; i < weapons.Count; i++)
+            {
+                WeaponInstance next = weapons[(w.index + i) % weapons.Count];
+                if (next.resonanceCell) { Force(next); return; }
+            }
+        }
+
+        private void Force(WeaponInstance w)
+        {
+            if (w.burned) { return; }
+            w.resonancePending = true;
+            w.behaviour.AttackNow(m_Run, w);
+            w.resonancePending = false;
         }
 
         public void Hit(WeaponInstance w, Enemy e, AttackInfo atk, Vector2 from, float falloff)
