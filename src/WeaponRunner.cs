@@ -23,6 +23,7 @@ namespace Teeth
         public float LightningPower { get; private set; }
 
         private readonly RunController m_Run;
+        private bool m_Forcing;                          // a forced attack is under way: it sets off no other
 
         public WeaponRunner(RunController run)
         {
@@ -120,7 +121,7 @@ namespace Teeth
         {
             foreach (CompanionLink link in w.companions) { link.effect.OnAttack(m_Run, w, atk, link); }
             // A forced attack sets off nothing more, so resonance never runs round without end.
-            if (w.resonancePending) { return; }
+            if (m_Forcing) { return; }
             if (w.doubleAttack) { Force(w); }
             if (!w.resonanceCell) { return; }
             // Resonance sets off the weapon on the next enchanted cell round the circle.
@@ -134,9 +135,9 @@ namespace Teeth
         private void Force(WeaponInstance w)
         {
             if (w.burned) { return; }
-            w.resonancePending = true;
+            m_Forcing = true;
             w.behaviour.AttackNow(m_Run, w);
-            w.resonancePending = false;
+            m_Forcing = false;
         }
 
         public void Hit(WeaponInstance w, Enemy e, AttackInfo atk, Vector2 from, float falloff)
