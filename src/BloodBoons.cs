@@ -66,7 +66,7 @@ namespace Teeth
             }
             else
             {
-                List<WeaponInstance> pool = m_Run.Weapons.weapons.FindAll(w => w.Config != null && !w.Config.noLevels);
+                List<WeaponInstance> pool = m_Run.Weapons.weapons.FindAll(w => w.Config != null && !w.Config.noLevels && w.level < m_Run.Db.backpack.maxLevel);
                 if (pool.Count > 0)
                 {
                     WeaponInstance weapon = pool[Random.Range(0, pool.Count)];

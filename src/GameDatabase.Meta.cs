@@ -96,7 +96,7 @@ namespace Teeth
             // Wandering maw: the ring's centre drifts at this speed, units per second.
             AddChallenge("wandering_maw", "Блуждающая пасть", ChallengeRule.WanderingMaw, 2, "static", 1.5f);
 
-            // ---- Tree of the maw: one node per TreeEffect, costs in great souls ----
+            // ---- Tree of the maw: one node per TreeEffect a run computes (no archetype power: no passives), costs in great souls ----
             TreeNodeConfig AddNode(string id, string name, string desc, TreeEffect effect, float value, TreeBranch branch,
                 int column, int row, int cost, TreeNodeConfig requires)
             {
@@ -127,12 +127,10 @@ namespace Teeth
                 TreeBranch.Arrangement, 0, 2, 14, spit);
             var xp = AddNode("archetype_xp", "Опыт архетипа", "Архетип получает на 25% больше опыта.", TreeEffect.ArchetypeXp, 0.25f,
                 TreeBranch.Archetypes, 0, 0, 5, profit);
-            var cells = AddNode("archetype_cells", "Дешёвые клетки", "Клетки рюкзака на 25% дешевле.",
+            AddNode("archetype_cells", "Дешёвые клетки", "Клетки рюкзака на 25% дешевле.",
                 TreeEffect.ArchetypeCellDiscount, 0.25f, TreeBranch.Archetypes, 0, 1, 8, xp);
-            AddNode("archetype_power", "Сила архетипа", "Умения архетипа на 20% сильнее.", TreeEffect.ArchetypePower, 0.2f,
-                TreeBranch.Archetypes, 0, 2, 12, cells);
 
-            // ---- Altar of souls: one node per AltarEffect around a root without effect ----
+            // ---- Altar of souls: one node per AltarEffect around a root without effect (no artifact cooldown: no item has one) ----
             altar = CreateInstance<AltarConfig>();
             altar.rootId = "heart";
             altar.baseCost = 30;
@@ -142,9 +140,8 @@ namespace Teeth
 
             AddAltar("heart", AltarEffect.WeaponDamage, 0f, "might", "vigor", "hourglass", "greed");
             AddAltar("might", AltarEffect.WeaponDamage, 0.1f, "elements", "haste");
-            AddAltar("elements", AltarEffect.ElementDamage, 0.15f, "artifacts");
+            AddAltar("elements", AltarEffect.ElementDamage, 0.15f);
             AddAltar("haste", AltarEffect.AttackSpeed, 0.08f);
-            AddAltar("artifacts", AltarEffect.ArtifactCooldown, 0.1f);
             AddAltar("vigor", AltarEffect.MaxHearts, 1f, "dash");
             AddAltar("dash", AltarEffect.DashCharges, 1f);
             AddAltar("hourglass", AltarEffect.StartTime, 3f, "reaper", "trickle");

@@ -21,6 +21,8 @@ namespace Teeth
         private readonly Label m_Time, m_Hearts, m_Dashes, m_Souls, m_Gold, m_Chests, m_Boss, m_Banner, m_Phrase;
         private readonly VisualElement m_Flash, m_Toasts, m_Keys, m_KeysBar, m_Pause, m_Settings;
         private readonly List<Label> m_ToastLabels = new List<Label>();
+        private readonly List<Label> m_Hints = new List<Label>();
+        private readonly VisualElement m_HintLayer;
         private readonly List<float> m_ToastAges = new List<float>();
         private int m_MaxHearts;
         private float m_SoulBump, m_GoldBump, m_Hurt, m_BannerT, m_PhraseT;
@@ -38,6 +40,7 @@ namespace Teeth
             m_Run = run;
             m_Hud = Fill(root, "hud");
             Numbers = new DamageNumbers(Fill(m_Hud, "numbers"), run);
+            m_HintLayer = Fill(m_Hud, "sphere-hints");
             m_Flash = Fill(m_Hud, "hurt-flash");
             m_Flash.style.backgroundColor = Palette.WithAlpha(Palette.Danger, 0.35f);
             m_Flash.style.opacity = 0f;
@@ -154,6 +157,29 @@ namespace Teeth
             m_ToastLabels[i].RemoveFromHierarchy();
             m_ToastLabels.RemoveAt(i);
             m_ToastAges.RemoveAt(i);
+        }
+
+        // The shrine spheres' hints, each placed at its sphere in the world; null hides them.
+        public void ShowHints(IEnumerable<(Vector2 at, string text)> hints)
+        {
+            int n = 0;
+            foreach ((Vector2 at, string text) in hints ?? new (Vector2, string)[0])
+            {
+                if (n == m_Hints.Count) { m_Hints.Add(Text(m_HintLayer, "sphere-hint", 16f)); }
+                m_Hints[n].text = text;
+                Place(m_Hints[n++], at, m_Run.Camera);
+            }
+            for (int i = 0; i < m_Hints.Count; i++) { Show(m_Hints[i], i < n); }
+        }
+
+        // A label over a point of the world, as the camera sees it.
+        private static void Place(Label label, Vector2 at, Camera camera)
+        {
+            label.style.position = Position.Absolute;
+            if (camera == null) { return; }
+            Vector3 view = camera.WorldToViewportPoint(at);
+            label.style.left = Length.Percent(view.x * 100f);
+            label.style.top = Length.Percent((1f - view.y) * 100f);
         }
 
         public void Bump(Currency currency)
@@ -383,7 +409,6 @@ namespace Teeth
                 Label label = Text(m_Layer, "damage", crit ? 26f : burn ? 14f : 18f);
                 label.text = (amount >= 1f ? Mathf.RoundToInt(amount).ToString() : amount.ToString("0.#")) + (crit ? "!" : "");
                 label.style.color = crit ? Palette.PaleGold : burn ? Palette.Burn : Color.white;
-                label.style.position = Position.Absolute;
                 Number n = new Number { label = label, at = at, rise = size };
                 m_Live.Add(n);
                 Place(n, m_Run.Camera);
@@ -404,10 +429,7 @@ namespace Teeth
             {
                 float t = n.age / Life;
                 n.label.style.opacity = Mathf.Clamp01((1f - t) * 3f);
-                if (camera == null) { return; }
-                Vector3 view = camera.WorldToViewportPoint(n.at + Vector2.up * (n.rise * t));
-                n.label.style.left = Length.Percent(view.x * 100f);
-                n.label.style.top = Length.Percent((1f - view.y) * 100f);
+                HudView.Place(n.label, n.at + Vector2.up * (n.rise * t), camera);
             }
 
             private void Drop(int i)

@@ -111,7 +111,8 @@ namespace Teeth
             bool pierce = p.pierce || p.atk.piercing;
             foreach (Enemy e in new List<Enemy>(m_Run.Enemies.Query(p.pos, p.radius)))
             {
-                if (!e.alive || !p.hit.Add(e)) continue;
+                // Enemies in the dark behind the ring are out of reach: the shot passes over them.
+                if (!e.alive || !m_Run.Enemies.Visible(e) || !p.hit.Add(e)) continue;
                 Vector2 from = p.pos - p.dir;
                 if (p.fixedDamage > 0f) m_Run.Weapons.SecondaryHit(p.w, e, p.atk, p.fixedDamage, from);
                 else m_Run.Weapons.Hit(p.w, e, p.atk, from, 1f);

@@ -12,7 +12,7 @@ namespace Teeth
         private readonly RunController m_Run;
         private readonly VisualElement m_Screen, m_Weapons, m_Achievements;
         private readonly Label m_Outcome, m_Phrase, m_Abandoned, m_Time, m_Souls, m_Gold, m_GreatSouls, m_Kills, m_KillList,
-            m_Chests, m_Overflow, m_Archetype, m_Challenge, m_Endless, m_Record;
+            m_Chests, m_Overflow, m_Archetype, m_Challenge, m_Endless, m_Record, m_Score, m_Entry, m_Vows, m_OathCap, m_EndlessOpened, m_Tip;
         private float m_Age;
 
         public ResultsView(VisualElement root, RunController run)
@@ -27,6 +27,7 @@ namespace Teeth
             m_Phrase.style.color = Palette.Bone;
             m_Abandoned = HudView.Text(m_Screen, "abandoned", 18f);
             m_Time = HudView.Text(m_Screen, "time", 22f);
+            m_Score = HudView.Text(m_Screen, "score", 22f);
             m_Souls = HudView.Text(m_Screen, "souls", 22f);
             m_Souls.style.color = Palette.Soul;
             m_Gold = HudView.Text(m_Screen, "gold", 22f);
@@ -44,6 +45,12 @@ namespace Teeth
             m_Endless = HudView.Text(m_Screen, "endless", 22f);
             m_Record = HudView.Text(m_Screen, "endless-record", 22f);
             m_Record.style.color = Palette.PaleGold;
+            m_Entry = HudView.Text(m_Screen, "board-entry", 20f);
+            m_Vows = HudView.Text(m_Screen, "vows-opened", 22f);
+            m_OathCap = HudView.Text(m_Screen, "oath-cap", 22f);
+            m_EndlessOpened = HudView.Text(m_Screen, "endless-opened", 22f);
+            m_Tip = HudView.Text(m_Screen, "return-tip", 18f);
+            m_Tip.style.color = Palette.Bone;
             VisualElement keys = HudView.Box(m_Screen, "keys", true);
             HudView.Button(keys, "restart", Loc.T("R — заново"), m_Run.Restart);
             HudView.Button(keys, "hub", Loc.T("Esc — в хаб"), m_Run.ToHub);
@@ -64,6 +71,7 @@ namespace Teeth
             Set(m_Phrase, Loc.T(result.phrase));
             Set(m_Abandoned, result.abandoned ? Loc.T("Сдавшийся уносит половину душ и золота, а предметы из сундуков теряет") : null);
             Set(m_Time, Loc.F("Время: {0}", HudView.Clock(result.runTime)));
+            Set(m_Score, Loc.F("Счёт: {0}", result.score));
             Set(m_Souls, Loc.F("Души: {0}", loot.souls));
             Set(m_Gold, Loc.F("Золото: {0}", loot.gold));
             Set(m_GreatSouls, loot.greatSouls > 0 ? Loc.F("Великие души: {0}", loot.greatSouls) : null);
@@ -128,6 +136,11 @@ namespace Teeth
             Set(m_Challenge, challenge);
             Set(m_Endless, result.endless ? Loc.F("Бесконечный путь: боссов {0} за {1}", result.endlessBosses, HudView.Clock(result.endlessSeconds)) : null);
             Set(m_Record, result.endless && result.endlessRecord ? Loc.T("Новый рекорд!") : null);
+            Set(m_Entry, result.entry != null ? Loc.F("В таблице лидеров: {0} очков, клятв {1}", result.entry.score, result.entry.oaths) : null);
+            Set(m_Vows, result.firstVictory ? Loc.T("У Врат открылись обеты") : null);
+            Set(m_OathCap, result.newOathCap >= 0 ? Loc.F("Новый предел клятв: {0}", result.newOathCap) : null);
+            Set(m_EndlessOpened, result.endlessOpened ? Loc.T("Открыт бесконечный путь") : null);
+            Set(m_Tip, result.returnTip ? Loc.T("Вернись в хаб: там души и золото делают героя сильнее") : null);
 
             m_Age = 0f;
             Tick(0f);

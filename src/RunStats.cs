@@ -13,7 +13,13 @@ namespace Teeth
         {
             get
             {
-                foreach (WeaponStat stat in bySource.Values) { yield return stat; }
+                // A weapon shows the level it has at the end, after any raise during the run.
+                foreach (KeyValuePair<int, WeaponStat> pair in bySource)
+                {
+                    WeaponInstance w = Instance(pair.Key);
+                    if (w != null) { pair.Value.level = w.level; }
+                    yield return pair.Value;
+                }
                 foreach (WeaponStat stat in m_Artifacts.Values) { yield return stat; }
             }
         }
@@ -62,11 +68,16 @@ namespace Teeth
             if (source < 0) { return null; }
             WeaponStat stat;
             if (bySource.TryGetValue(source, out stat)) { return stat; }
-            WeaponInstance w = RunController.I?.Weapons?.weapons.Find(x => x.index == source);
+            WeaponInstance w = Instance(source);
             if (w == null || w.Config == null) { return null; }
             stat = new WeaponStat { id = w.Config.id, name = w.Name ?? w.Config.Name, level = w.level };
             bySource[source] = stat;
             return stat;
+        }
+
+        private static WeaponInstance Instance(int source)
+        {
+            return RunController.I?.Weapons?.weapons.Find(x => x.index == source);
         }
 
         private WeaponStat Artifact(ItemConfig item)

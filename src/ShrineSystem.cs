@@ -29,6 +29,8 @@ namespace Teeth
             if (m_Choice != null)
             {
                 if (m_Choice.Tick(dt, unscaledDt)) { EndChoice(); }
+                // While the spheres stand, the HUD shows each one's hint beside it.
+                else if (m_Choice is SphereChoice spheres) { m_Run.Hud.ShowHints(spheres.Hints()); }
                 return;
             }
             // A new shrine takes the place of the last one, captured or not.
@@ -121,6 +123,7 @@ namespace Teeth
             IShrineChoice choice = m_Choice;
             m_Choice = null;
             choice?.End();
+            m_Run.Hud.ShowHints(null);
         }
 
         private void RemoveShrine()

@@ -17,7 +17,8 @@ namespace Teeth
 
         // No item in the data raises minion health for every weapon.
         public static int MinionBonusHealth;
-        // Element power: the levels of the built weapons and linked companions of that element.
+        // Element power: the levels of the built weapons and linked companions of that element on the grid
+        // (a mirror's phantom is not worn).
         public float BurnPerStack { get; private set; }
         public float PoisonPerStack { get; private set; }
         public float LightningPower { get; private set; }
@@ -80,7 +81,7 @@ namespace Teeth
                     });
                     w.neighborUids.Add(l.companion.uid);
                     if (l.companion.Config.costsHeart) { hearts.Add(l.companion.uid); }
-                    if (counted.Add(l.companion.uid)) { Power(l.companion.Config, l.companion.level); }
+                    if (l.mirror == null && counted.Add(l.companion.uid)) { Power(l.companion.Config, l.companion.level); }
                 }
                 weapons.Add(w);
             }

@@ -209,20 +209,6 @@ namespace Teeth.Tests
         }
 
         [Fact]
-        public void TalentsNotYetDesignedCannotBeBought()
-        {
-            TestData.Fresh();
-            var warrior = Db.Archetype("warrior");
-            Archetypes.Select(warrior);
-            Profile.Data.souls = 1000;
-            var t = warrior.talents[0];
-            Assert.Equal(Loc.T("Этот талант ещё не придуман"), Archetypes.TalentBlock(warrior, t));
-            Assert.False(Archetypes.TryBuyTalent(warrior, t));
-            Assert.Equal(1000, Profile.Data.souls);
-            Assert.False(Archetypes.HasTalent(warrior, t));
-        }
-
-        [Fact]
         public void EnchantedCellsWakeAtLevelThree()
         {
             TestData.Fresh();

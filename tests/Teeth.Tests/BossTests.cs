@@ -84,6 +84,9 @@ namespace Teeth.Tests
             Runs.Until(s, () => run.Phase == RunPhase.Results, 8f);
             Assert.Equal(kills + 1, run.Stats.All.Sum(w => w.kills));
             Assert.Contains(Loc.T("Босс повержен"), Runs.Texts(s.Results));
+            // The first victory opens the vows and lifts the archetype's oath cap.
+            Assert.Contains(Loc.T("У Врат открылись обеты"), Runs.Texts(s.Results));
+            Assert.Contains(Loc.F("Новый предел клятв: {0}", Profile.OathCap(Archetypes.Current)), Runs.Texts(s.Results));
             Assert.Equal(RunOutcome.BossKilled, RunHistory.Records[0].Outcome);
         }
 
@@ -119,34 +122,6 @@ namespace Teeth.Tests
                 }
             }
             Assert.Equal(3, seen);
-        }
-
-        // The jaw's spit fan hits a still hero; dashing through it as it comes, the hero is untouched.
-        [Fact]
-        public void TeethFanHurtsTheStillHeroAndMissesTheOneWhoDashes()
-        {
-            foreach (bool dodge in new[] { false, true })
-            {
-                Session s = Runs.Start(1, null, Runs.TenOaths);
-                Enemy boss = Runs.ToBoss(s);
-                Assert.Equal("boss_teeth", boss.cfg.id);
-                RunController run = s.Run;
-                Runs.Until(s, () => run.Projectiles.EnemyCount > 0, 3f);
-                Assert.Equal(boss.cfg.projectileCount, run.Projectiles.EnemyCount);
-                Vector2 to = boss.pos - run.Player.pos;
-                float speed = boss.cfg.projectileSpeed * run.Vows.ProjectileSpeed;
-                // The front is a unit and a half off when the dash starts toward the jaw.
-                float fired = run.RunTime;
-                Runs.Until(s, () => to.magnitude - speed * (run.RunTime - fired) < 1.5f, 2f);
-                if (dodge)
-                {
-                    Runs.Walk(s, to.normalized);
-                    s.Tap(Key.Space);
-                    Runs.Walk(s, Vector2.zero);
-                }
-                s.Play(0.8f);
-                Assert.Equal(dodge ? 2 : 1, run.Player.hearts);
-            }
         }
 
         [Fact]

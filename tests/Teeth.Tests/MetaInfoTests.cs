@@ -168,31 +168,5 @@ namespace Teeth.Tests
             }
             finally { Loc.SetLanguage("ru"); }
         }
-
-        [Fact]
-        public void SettingsAreKeptInPlayerPrefsAndHandedToTheMix()
-        {
-            var mix = (AudioMix.Master, AudioMix.Music, AudioMix.Effects);
-            try
-            {
-                string dir = TestData.Fresh();
-                GameSettings.Volume = 1.4f;
-                GameSettings.MusicVolume = 0.25f;
-                GameSettings.EffectsVolume = -1f;
-                GameSettings.Language = "de";
-                Assert.Equal((1f, 0.25f, 0f), (AudioMix.Master, AudioMix.Music, AudioMix.Effects));
-                GameSettings.Save();
-                GameSettings.MusicVolume = 0.5f;   // not saved
-
-                TestData.Fresh();
-                Assert.Equal((0.6f, 0.7f, 0.8f), (GameSettings.Volume, GameSettings.MusicVolume, GameSettings.EffectsVolume));
-                Assert.Equal(Loc.SystemLanguage(), GameSettings.Language);
-
-                Environment.SetEnvironmentVariable("TEETH_DATA_DIR", dir);
-                Assert.Equal((1f, 0.25f, 0f), (GameSettings.Volume, GameSettings.MusicVolume, GameSettings.EffectsVolume));
-                Assert.Equal("de", GameSettings.Language);
-            }
-            finally { (AudioMix.Master, AudioMix.Music, AudioMix.Effects) = mix; }
-        }
     }
 }

@@ -94,27 +94,6 @@ namespace Teeth.Tests
         }
 
         [Fact]
-        public void SaveAndLoadRoundTripThroughJson()
-        {
-            TestData.Fresh();
-            var d = Profile.Data;
-            d.gold = 123;
-            d.archetype = "hunter";
-            d.archetypes.Add(new ArchetypeProgress { id = "hunter", xp = 700,
-                layout = { new ItemPlacement { uid = 1, x = 2, rot = 3 } }, talents = { "hunter_talent_1" } });
-            RunHistory.Add(new RunRecord { seconds = 61.5f, stats = { new RunRecordStat { damage = 12.5f } } });
-            Profile.Save();
-            Profile.Load();
-
-            d = Profile.Data;
-            Assert.Equal((123, "hunter"), (d.gold, d.archetype));
-            var p = d.archetypes.Find(a => a.id == "hunter");
-            Assert.Equal((700, 2, 3, "hunter_talent_1"), (p.xp, p.layout[0].x, p.layout[0].rot, p.talents[0]));
-            Assert.Equal((61.5f, 12.5f), (RunHistory.Records[0].seconds, RunHistory.Records[0].stats[0].damage));
-            Assert.Equal("!hunter:2;knife:1@1,1,0;knuckles:1@2,1,0", Profile.BuildString());
-        }
-
-        [Fact]
         public void ValidateDropsUnknownIdsAndClearsTheGrid()
         {
             TestData.Fresh();

@@ -149,14 +149,14 @@ namespace Teeth.Tests
             Assert.Equal(1000, Data.souls);
             Assert.True(Profile.TryBuyAltarNode(a.Node("might")));       // 30
             Assert.True(Profile.TryBuyAltarNode(a.Node("elements")));    // 50
-            // artifacts lists no links; the link is on elements' side
-            Assert.True(Profile.AltarReachable(a.Node("artifacts")));
+            // haste lists no links; the link is on might's side
+            Assert.True(Profile.AltarReachable(a.Node("haste")));
             Assert.True(Profile.TryBuyAltarNode(a.Node("vigor")));       // 70
             Assert.Equal(1000 - 30 - 50 - 70, Data.souls);
             Assert.Equal(90, Profile.AltarNextCost);
 
             Data.souls = 89;
-            Assert.False(Profile.TryBuyAltarNode(a.Node("artifacts")));
+            Assert.False(Profile.TryBuyAltarNode(a.Node("haste")));
             Assert.Equal(1.1f, Profile.WeaponDamageMultiplier, 4);   // the root adds nothing
             Assert.Equal(1, Profile.AltarCount(AltarEffect.MaxHearts));
             Assert.Equal(Db.player.hearts + 1, Profile.StartHearts());

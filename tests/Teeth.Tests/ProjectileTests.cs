@@ -55,8 +55,20 @@ namespace Teeth.Tests
             Assert.Equal(3f, Lost(a), 3);                         // each enemy in the line once, the fixed amount
             Assert.Equal(3f, Lost(b), 3);
             Assert.Equal(0f, Lost(far));                          // past the range
-            Assert.True(Lost(first) > 0f);
+            Assert.Equal(knife.Damage, Lost(first), 3);          // a plain hit, the knife's level damage
             Assert.Equal(0f, Lost(behind));                       // a plain shot stops at the first
+        }
+
+        [Fact]
+        public void HeroShotPassesOverAnEnemyOutsideTheRing()
+        {
+            var s = Start(out var knife);
+            VortexSystem v = s.Run.Vortex;
+            Enemy dark = Foe(s, v.C + Right * (v.Radius + 1f) - s.Run.Player.pos);
+            Assert.False(s.Run.Enemies.Visible(dark));
+            Throw(s, knife, Right, v.Radius + 3f);
+            s.Play(1f);
+            Assert.Equal(0f, Lost(dark));
         }
 
         [Fact]

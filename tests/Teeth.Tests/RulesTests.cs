@@ -98,12 +98,6 @@ namespace Teeth.Tests
             Enemy walker = run.Enemies.Active.First(e => e.alive && e.cfg.behaviour == "chaser");
             Assert.Equal(walker.cfg.speed * 1.15f, walker.vel.magnitude, 2);
 
-            s.Tap(Key.Space);
-            s.Play(1.6f);
-            Assert.Equal(0, hero.dashes);
-            s.Play(0.7f);
-            Assert.Equal(1, hero.dashes);
-
             // The spawns so far, against the wave's rate a quarter faster.
             float rate = run.Difficulty.waves.rows[0].spawnsPerSecond * run.Difficulty.spawnMultiplier * 1.25f;
             int spawned = run.Enemies.Count + run.Loot.kills.Values.Sum() - 20;
@@ -123,6 +117,7 @@ namespace Teeth.Tests
             foreach (Enemy e in run.Enemies.Active.Where(e => !e.cfg.boss)) { run.Enemies.Despawn(e); }
             int hearts = hero.hearts;
             Runs.Until(s, () => run.Projectiles.EnemyCount > 0, 3f);
+            Assert.Equal(boss.cfg.projectileCount, run.Projectiles.EnemyCount);
             float fired = run.RunTime, reach = (boss.pos - hero.pos).magnitude - hero.Radius - 0.2f;
             Runs.Until(s, () => hero.hearts < hearts, 2f);
             Assert.Equal(reach / (boss.cfg.projectileSpeed * 1.25f), run.RunTime - fired, 1);

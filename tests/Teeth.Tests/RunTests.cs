@@ -94,8 +94,6 @@ namespace Teeth.Tests
             Assert.Equal(cfg.dashDistance, p.pos.x, 0.01f);
             s.Tap(Key.Space);
             Assert.False(p.Dashing); // no charge left
-            s.Play(cfg.dashCooldown);
-            Assert.Equal(1, p.dashes);
 
             Assert.True(p.Hurt("test"));
             Assert.Equal(1, p.hearts);

@@ -82,9 +82,13 @@ namespace Teeth.Tests
             Vector2 inward = (run.Vortex.C - places[(int)reward]).normalized;
             Enemy target = run.Enemies.Spawn(run.Db.Enemy("crawler"), places[(int)reward] + inward * 2f, 100f);
             float hp = target.hp, time = run.Vortex.T;
+            string hint = Loc.T("Даёт возможность пожить подольше");
+            s.Step();
+            Assert.Contains(hint, Hud(s));                      // each sphere's hint stands while the choice lasts
             run.Player.pos = places[(int)reward];
             s.Step();
             Assert.Equal(1, run.Loot.shrineBonuses);
+            Assert.DoesNotContain(hint, Hud(s));
             switch (reward)
             {
                 case ShrineReward.Damage: Assert.Equal(cfg.damageBonus, run.Weapons.shrineDamage); break;
@@ -227,10 +231,12 @@ namespace Teeth.Tests
         [InlineData(0)]
         [InlineData(1)]
         [InlineData(2)]
-        public void TwelveKillsFillTheAltarAndItsSphereGivesItsBoon(int boon)
+        [InlineData(2, 6)]
+        public void TwelveKillsFillTheAltarAndItsSphereGivesItsBoon(int boon, int level = 1)
         {
             Session s = Begin(weapons: boon == 2);
             RunController run = s.Run;
+            foreach (WeaponInstance w in run.Weapons.weapons) { w.level = level; }   // at VI none can be raised
             Player hero = run.Player;
             Vector2 start = hero.pos;
             BloodAltarObject altar = Altar(run, start + new Vector2(3f, 0f));
@@ -248,7 +254,7 @@ namespace Teeth.Tests
             Assert.Contains(Loc.T("Алтарь насытился кровью: коснись одной из трёх сфер"), Hud(s));
             Assert.Equal(hearts + (boon == 0 ? 1 : 0), hero.hearts);
             Assert.Equal(boon == 1 ? 1f + BloodBoons.SpeedBonus : 1f, hero.boonSpeed, 4);
-            Assert.Equal(levels + (boon == 2 ? 1 : 0), run.Weapons.weapons.Sum(w => w.level));
+            Assert.Equal(levels + (boon == 2 && level < run.Db.backpack.maxLevel ? 1 : 0), run.Weapons.weapons.Sum(w => w.level));
             if (boon == 2) { Assert.NotEmpty(run.Weapons.weapons); }
             if (boon == 1)
             {

@@ -59,15 +59,16 @@ namespace Teeth.Tests
 
         static float Lost(Enemy e) => e.maxHp - e.hp;
 
+        // Hits in the first second, each at the weapon's level damage; the standing lance thrusts at half.
         [Theory]
-        [InlineData("knife")]
-        [InlineData("arrow")]
-        [InlineData("knuckles")]
-        [InlineData("claws")]
-        [InlineData("scythe")]
-        [InlineData("spin_knife")]
-        [InlineData("lance")]
-        public void EachWeaponHurtsEnemiesAndIsCredited(string id)
+        [InlineData("knife", 2f)]
+        [InlineData("arrow", 1f)]
+        [InlineData("knuckles", 3f)]
+        [InlineData("claws", 6f)]
+        [InlineData("scythe", 8f)]
+        [InlineData("spin_knife", 2f)]
+        [InlineData("lance", CavalryLanceWeapon.StandFactor)]
+        public void EachWeaponHurtsEnemiesAndIsCredited(string id, float hits)
         {
             Session s = With(id);
             List<Enemy> foes = Ring(s, 1.2f);
@@ -75,7 +76,8 @@ namespace Teeth.Tests
             float dealt = foes.Sum(Lost);
             WeaponStat stat = s.Run.Stats.bySource[0];
             Assert.Equal(id, stat.id);
-            Assert.True(dealt > 0f && stat.damage >= dealt - 0.01f);
+            Assert.Equal(hits * s.Run.Weapons.weapons[0].Damage, dealt, 3);
+            Assert.Equal(dealt, stat.damage, 3);
         }
 
         [Fact]
@@ -98,9 +100,13 @@ namespace Teeth.Tests
         public void StaticPulseHitsSlowsAndCharges()
         {
             Session s = With("static");
+            s.Run.Vortex.Freeze();                                  // the ring, and so the flat bonus, holds
             List<Enemy> foes = Ring(s, 1.2f);
             s.Play(0.5f);
-            Assert.All(foes, e => Assert.True(Lost(e) > 0f && e.slowTime > 0f && e.chargeStacks > 0));
+            WeaponInstance w = s.Run.Weapons.weapons[0];
+            // Each enemy the wave has caught weakens the next hit by 15%, to 5%: 1 + 0.85 + ... + 0.1 + 0.05.
+            Assert.Equal((w.Damage + w.behaviour.FlatDamageBonus(s.Run, w)) * 3.9f, foes.Sum(Lost), 3);
+            Assert.All(foes, e => Assert.True(e.slowTime > 0f && e.chargeStacks > 0));
         }
 
         [Fact]
@@ -229,6 +235,7 @@ namespace Teeth.Tests
             CompanionLink ghost = W(c).companions.Single();
             Assert.True(ghost.uid < 0 && ghost.efficiency == 0.5f);
             Assert.Equal(0.015f, W(c).superconductPerFrost, 4);
+            Assert.Equal(2f + 1f, s.Run.Weapons.LightningPower);    // the wire II and the superconductor, not its phantom
         }
 
         [Fact]
