@@ -96,7 +96,7 @@ namespace Teeth
             // Wandering maw: the ring's centre drifts at this speed, units per second.
             AddChallenge("wandering_maw", "Блуждающая пасть", ChallengeRule.WanderingMaw, 2, "static", 1.5f);
 
-            // ---- Tree of the maw: one node per TreeEffect a run computes (no archetype power: no passives), costs in great souls ----
+            // ---- Tree of the maw: one node per TreeEffect but archetype power (no passives), costs in great souls ----
             TreeNodeConfig AddNode(string id, string name, string desc, TreeEffect effect, float value, TreeBranch branch,
                 int column, int row, int cost, TreeNodeConfig requires)
             {
@@ -130,7 +130,7 @@ namespace Teeth
             AddNode("archetype_cells", "Дешёвые клетки", "Клетки рюкзака на 25% дешевле.",
                 TreeEffect.ArchetypeCellDiscount, 0.25f, TreeBranch.Archetypes, 0, 1, 8, xp);
 
-            // ---- Altar of souls: one node per AltarEffect around a root without effect (no artifact cooldown: no item has one) ----
+            // ---- Altar of souls: one node per AltarEffect but artifact cooldown (no item has one), around a root without effect ----
             altar = CreateInstance<AltarConfig>();
             altar.rootId = "heart";
             altar.baseCost = 30;

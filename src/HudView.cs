@@ -21,9 +21,9 @@ namespace Teeth
         private readonly Label m_Time, m_Hearts, m_Dashes, m_Souls, m_Gold, m_Chests, m_Boss, m_Banner, m_Phrase;
         private readonly VisualElement m_Flash, m_Toasts, m_Keys, m_KeysBar, m_Pause, m_Settings;
         private readonly List<Label> m_ToastLabels = new List<Label>();
+        private readonly List<float> m_ToastAges = new List<float>();
         private readonly List<Label> m_Hints = new List<Label>();
         private readonly VisualElement m_HintLayer;
-        private readonly List<float> m_ToastAges = new List<float>();
         private int m_MaxHearts;
         private float m_SoulBump, m_GoldBump, m_Hurt, m_BannerT, m_PhraseT;
         private string m_BossName;

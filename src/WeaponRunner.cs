@@ -17,8 +17,7 @@ namespace Teeth
 
         // No item in the data raises minion health for every weapon.
         public static int MinionBonusHealth;
-        // Element power: the levels of the built weapons and linked companions of that element on the grid
-        // (a mirror's phantom is not worn).
+        // Element power: the levels of the built weapons and linked companions of that element on the grid (no phantoms).
         public float BurnPerStack { get; private set; }
         public float PoisonPerStack { get; private set; }
         public float LightningPower { get; private set; }
