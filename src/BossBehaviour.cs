@@ -19,7 +19,7 @@ namespace Teeth
         }
 
         // count shots spread evenly over spreadDegrees around dir.
-        protected static void Fan(RunController run, Vector2 at, Vector2 dir, int count, float spreadDegrees, float speed)
+        public static void Fan(RunController run, Vector2 at, Vector2 dir, int count, float spreadDegrees, float speed)
         {
             float step = count > 1 ? spreadDegrees / (count - 1) : 0f;
             float first = Geo.Angle(dir) - step * (count - 1) * 0.5f;

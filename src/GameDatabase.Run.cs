@@ -112,14 +112,15 @@ namespace Teeth
             EnemyConfig Foe(string id, string name, string desc, float hp, float speed, float radius, EnemyShape shape, int color)
             {
                 var e = CreateInstance<EnemyConfig>();
-                e.id = id; e.displayName = name; e.description = desc;
+                e.id = e.behaviour = id; e.displayName = name; e.description = desc;
                 e.hp = hp; e.speed = speed; e.radius = radius; e.shape = shape; e.color = Palette.Hex(color);
                 enemies.Add(e);
                 return e;
             }
 
             var crawler = Foe("crawler", "Ползун", "Ползёт к герою и ранит касанием.", 8f, 2.4f, 0.35f, EnemyShape.Circle, 0x8C6F9E);
-            var flyer = Foe("flyer", "Летун", "Быстрый, летит волной и не замечает луж.", 6f, 3.2f, 0.3f, EnemyShape.Triangle, 0x6FA3C7);
+            crawler.behaviour = "chaser";
+            var flyer = Foe("flyer", "Летун", "Быстрый, летит к герою волной, над препятствиями.", 6f, 3.2f, 0.3f, EnemyShape.Triangle, 0x6FA3C7);
             flyer.flying = true;
             var spitter = Foe("spitter", "Плевун", "Держится поодаль и плюётся в героя.", 10f, 2f, 0.38f, EnemyShape.Diamond, 0x9BC45A);
             spitter.attackInterval = 2.4f; spitter.projectileSpeed = 6f; spitter.preferredDistance = 5f; spitter.attackRange = 7f;
@@ -135,26 +136,37 @@ namespace Teeth
             splitter.splitInto = crawler; splitter.splitCount = 2;
             var exploder = Foe("exploder", "Взрывун", "Подбегает к герою и взрывается, раня и соседних врагов.", 8f, 3f, 0.35f, EnemyShape.Circle, 0xE08A2E);
             exploder.explodeRadius = 1.6f; exploder.explodeDelay = 0.6f; exploder.explodeEnemyDamage = 15f; exploder.maxAlive = 8;
+            var flasker = Foe("flasker", "Склянщик", "Держится поодаль и бросает колбу туда, где стоит герой; колба оставляет лужу.",
+                12f, 2f, 0.4f, EnemyShape.Diamond, 0x5FAF8A);
+            flasker.attackInterval = 3f; flasker.preferredDistance = 6f; flasker.attackRange = 8f;
+            var bannerman = Foe("bannerman", "Знаменосец", "Держится позади; враги под его знаменем бегут быстрее.",
+                18f, 2.2f, 0.42f, EnemyShape.Square, 0xC9A227);
+            bannerman.preferredDistance = 6f; bannerman.auraRadius = 3f;
+            var worshipper = Foe("worshipper", "Богомолец", "Молится у храма, и пока он молится, храм не захватить. Без храма идёт к герою.",
+                14f, 2.2f, 0.38f, EnemyShape.Circle, 0xB7A8D9);
+            var leaper = Foe("leaper", "Прыгун", "Приседает и прыгает туда, где стоит герой: приземление ранит, а от его волны спасает только рывок.",
+                14f, 2.4f, 0.4f, EnemyShape.Triangle, 0x9E6B4A);
+            leaper.attackInterval = 3.5f; leaper.telegraph = 0.5f; leaper.waveRadius = 3.5f; leaper.waveSpeed = 7f;
 
             var chestRunner = Foe("chest_runner", "Сундук на ножках", "Убегает от героя. Догони и убей его, и он уронит сундук.",
                 40f, 3.4f, 0.45f, EnemyShape.Square, 0xC9A15A);
-            chestRunner.behaviour = "chest_runner"; chestRunner.souls = 2; chestRunner.gold = 3; chestRunner.maxAlive = 1;
+            chestRunner.souls = 2; chestRunner.gold = 3; chestRunner.maxAlive = 1;
             chestRunner.fleeTime = 14f; chestRunner.chestDropRadius = 4f;
             var pixie = Foe("pixie", "Живчик", "Удирает от героя. Если его убить, на его месте останется круг силы для оружия.",
                 15f, 3.6f, 0.3f, EnemyShape.Diamond, 0x9CF0D8);
-            pixie.behaviour = "pixie"; pixie.maxAlive = 1; pixie.fleeTime = 14f;
+            pixie.maxAlive = 1; pixie.fleeTime = 14f;
             pixie.auraRadius = 1.8f; pixie.buffZoneTime = 6f; pixie.buffZoneDamage = 0.3f; pixie.buffZoneHaste = 0.1f;
 
             var vulture = Foe("boss_vulture", "Стервятник", "Кружит у края бездны, проносится над героем, роняя зубы, и пикирует сверху.",
                 2500f, 4f, 0.9f, EnemyShape.Triangle, 0x7A5C48);
-            vulture.behaviour = "boss_vulture"; vulture.boss = true; vulture.flying = true;
+            vulture.boss = true; vulture.flying = true;
             vulture.souls = 40; vulture.gold = 0; vulture.timeReward = 0f;
             vulture.attackInterval = 3f; vulture.ramTelegraph = 0.8f; vulture.ramSpeed = 14f;
             vulture.leapTime = 0.9f; vulture.leapRadius = 1.4f; vulture.projectileCount = 10; vulture.projectileSpeed = 5.5f;
             vulture.summonInterval = 8f; vulture.summonCount = 3; vulture.summonPool = new[] { flyer, crawler };
             var teeth = Foe("boss_teeth", "Пасть", "Сама Пасть: сидит в кольце зубов напротив героя, кусает его кусками кольца, плюётся и бросает колбы.",
                 3000f, 5f, 1.2f, EnemyShape.Circle, 0xE6DCC3);
-            teeth.behaviour = "boss_teeth"; teeth.boss = true;
+            teeth.boss = true;
             teeth.souls = 60; teeth.gold = 0; teeth.timeReward = 0f;
             teeth.attackInterval = 2.2f; teeth.projectileCount = 5; teeth.projectileSpeed = 6f;
             teeth.sectorInterval = 4f; teeth.summonInterval = 8f; teeth.summonCount = 4;
@@ -175,13 +187,15 @@ namespace Teeth
                 w.bossTime = 60f;
                 w.maxEnemies = 150;
                 w.rows.Add(Row(0f, 1.2f + 0.3f * t, 1f, (crawler, 3f), (flyer, t)));
-                w.rows.Add(Row(10f, 1.7f + 0.3f * t, 1.15f, (crawler, 3f), (flyer, 2f), (spitter, 1f), (exploder, t)));
+                w.rows.Add(Row(10f, 1.7f + 0.3f * t, 1.15f, (crawler, 3f), (flyer, 2f), (spitter, 1f), (exploder, t), (flasker, 0.5f * t)));
                 w.rows.Add(Row(22f, 2.3f + 0.3f * t, 1.3f, (crawler, 2f), (flyer, 2f), (spitter, 1f), (exploder, 1f),
-                    (shieldbearer, 1f), (splitter, t)));
+                    (shieldbearer, 1f), (splitter, t), (flasker, 0.5f * t), (bannerman, 0.5f * t), (worshipper, 0.5f * t), (leaper, 0.5f * t)));
                 w.rows.Add(Row(36f, 2.9f + 0.3f * t, 1.5f, (crawler, 2f), (flyer, 2f), (spitter, 1f), (exploder, 1f),
-                    (shieldbearer, 1f), (splitter, 1f), (shadow, 1f), (brute, 0.1f * t)));
+                    (shieldbearer, 1f), (splitter, 1f), (shadow, 1f), (brute, 0.1f * t), (flasker, 0.5f * t), (bannerman, 0.5f * t),
+                    (worshipper, 0.5f * t), (leaper, 0.5f * t)));
                 w.rows.Add(Row(48f, 3.5f + 0.3f * t, 1.7f, (crawler, 2f), (flyer, 2f), (spitter, 1.5f), (exploder, 1f),
-                    (shieldbearer, 1.5f), (splitter, 1f), (shadow, 2f), (brute, 0.2f + 0.1f * t)));
+                    (shieldbearer, 1.5f), (splitter, 1f), (shadow, 2f), (brute, 0.2f + 0.1f * t), (flasker, 0.5f * t), (bannerman, 0.5f * t),
+                    (worshipper, 0.5f * t), (leaper, 0.5f * t)));
                 // The chest runner and the pixie come only once their offering gift is open.
                 w.scheduled.Add(new ScheduledSpawn { time = 20f, enemy = chestRunner });
                 w.scheduled.Add(new ScheduledSpawn { time = 30f, enemy = brute, count = 1 + t / 2 });

@@ -3,9 +3,43 @@ using UnityEngine;
 namespace Teeth
 {
     // A leaper: crouches, jumps onto a spot and hurts the hero where it lands.
-    public class LeaperBehaviour : EnemyBehaviour
+    [Id("leaper")]
+    public class LeaperBehaviour : ChaserBehaviour
     {
         private const float WaveWidth = 0.5f;
+
+        // Chases; every attackInterval it crouches for telegraph, then leaps for leapTime onto the hero's spot.
+        public override void Tick(RunController run, Enemy e, float dt)
+        {
+            EnemyConfig cfg = e.cfg;
+            e.t0 += dt;
+            switch (e.state)
+            {
+                case 0:
+                    base.Tick(run, e, dt);
+                    if (e.t0 >= cfg.attackInterval) { e.state = 1; e.t0 = 0f; }
+                    break;
+                case 1:
+                    e.vel = Vector2.zero;
+                    e.tint = Mathf.Clamp01(e.t0 / cfg.telegraph) * 0.8f;
+                    if (e.t0 < cfg.telegraph) { break; }
+                    e.state = 2; e.t0 = 0f; e.v0 = e.pos;
+                    e.v1 = LandingPoint(run, run.Player.pos, e.radius);
+                    run.Fx.TelegraphCircle(e.v1, cfg.leapRadius, cfg.leapTime);
+                    Sfx.Play("dash", 0.5f, 0.7f, 0.02f);
+                    break;
+                default:
+                    e.vel = Vector2.zero;
+                    e.pos = Vector2.Lerp(e.v0, e.v1, e.t0 / Mathf.Max(0.01f, cfg.leapTime));
+                    if (e.t0 < cfg.leapTime) { break; }
+                    Land(run, e, e.v1, cfg.leapRadius, 0f, 0f, cfg.id);
+                    e.state = 0; e.t0 = 0f; e.tint = 0f;
+                    break;
+            }
+        }
+
+        // In the air it passes over the hero.
+        public override bool ContactDamage(Enemy e) => e.state != 2;
 
         // The landing wave: a ring spreading from the landing, hurting the hero where its front passes.
         private class Wave : ArenaObject

@@ -11,7 +11,7 @@ namespace Teeth
     [Id("boss_teeth")]
     public class TeethBossBehaviour : BossBehaviour
     {
-        class SectorAttack
+        internal class SectorAttack
         {
             public ToothSector sector;
             public float time;
@@ -19,7 +19,7 @@ namespace Teeth
 
         // A lobbed flask: launched from the boss, it arcs into the field and
         // shatters where it lands - blast area that hurts you, and spawns a puddle.
-        class Flask : EnemyShot
+        internal class Flask : EnemyShot
         {
             public Vector2 from, to;
             public float time;
@@ -27,14 +27,14 @@ namespace Teeth
         }
 
         // The spit puddle left behind - hurts while it fades, then burns out.
-        class Puddle
+        internal class Puddle
         {
             public Vector2 pos;
             public float life;
             public SpriteObj view;
         }
 
-        class State
+        internal class State
         {
             public readonly List<SectorAttack> sectors = new List<SectorAttack>();
             public readonly List<Flask> flasks = new List<Flask>();
@@ -140,7 +140,7 @@ namespace Teeth
 
         // Spit flask: launched from the boss toward the player's CURRENT position
         // (clamped inside the field), telegraphed on the ground, and lobbed as an arc.
-        void ThrowFlask(RunController run, Enemy e)
+        internal static void ThrowFlask(RunController run, Enemy e)
         {
             var vortex = run.Vortex;
             Vector2 at = run.Player.pos;
@@ -168,7 +168,7 @@ namespace Teeth
             Sfx.Play("shoot", 0.6f, 0.5f, 0.02f);
         }
 
-        void UpdateFlasks(RunController run, Enemy e, float dt)
+        internal static void UpdateFlasks(RunController run, Enemy e, float dt)
         {
             var list = ((State)e.data).flasks;
             // The 0.05 floor keeps the division below finite if flaskFlightTime is zero or
@@ -205,7 +205,7 @@ namespace Teeth
             }
         }
 
-        void UpdatePuddles(RunController run, Enemy e, float dt)
+        internal static void UpdatePuddles(RunController run, Enemy e, float dt)
         {
             var list = ((State)e.data).puddles;
             float radius = e.cfg.flaskPuddleRadius;

@@ -95,7 +95,8 @@ namespace Teeth.Tests
             s.Play(0.2f);
             Assert.True(hero.hearts < 99);
 
-            Enemy walker = run.Enemies.Active.First(e => e.alive && e.cfg.behaviour == "chaser");
+            Enemy walker = run.Enemies.Spawn(crawler, hero.pos + new Vector2(3f, 0f), 1f);
+            s.Step();
             Assert.Equal(walker.cfg.speed * 1.15f, walker.vel.magnitude, 2);
 
             s.Tap(Key.Space);
@@ -106,7 +107,7 @@ namespace Teeth.Tests
 
             // The spawns so far, against the wave's rate a quarter faster.
             float rate = run.Difficulty.waves.rows[0].spawnsPerSecond * run.Difficulty.spawnMultiplier * 1.25f;
-            int spawned = run.Enemies.Count + run.Loot.kills.Values.Sum() - 20;
+            int spawned = run.Enemies.Count + run.Loot.kills.Values.Sum() - 21;
             Assert.InRange(spawned, Mathf.FloorToInt(rate * run.RunTime) - 1, Mathf.FloorToInt(rate * run.RunTime));
 
             // Two more elites come spread before the boss, the first at a third of the way.
@@ -125,7 +126,7 @@ namespace Teeth.Tests
             Runs.Until(s, () => run.Projectiles.EnemyCount > 0, 3f);
             float fired = run.RunTime, reach = (boss.pos - hero.pos).magnitude - hero.Radius - 0.2f;
             Runs.Until(s, () => hero.hearts < hearts, 2f);
-            Assert.Equal(reach / (boss.cfg.projectileSpeed * 1.25f), run.RunTime - fired, 1);
+            Assert.Equal(reach / (boss.cfg.projectileSpeed * 1.25f), run.RunTime - fired, 0.05f);
         }
 
         [Fact]
