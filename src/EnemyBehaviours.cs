@@ -16,11 +16,11 @@ namespace Teeth
             float d = to.magnitude;
             if (d > 0.0001f) { e.facing = to / d; }
             float gap = d - e.cfg.preferredDistance;
-            // It backs off only while inside the ring, where its shots can fly.
-            bool still = Mathf.Abs(gap) < Slack || (gap < 0f && !run.Vortex.Inside(e.pos, e.radius));
-            e.vel = still ? Vector2.zero : e.facing * (gap > 0f ? e.cfg.speed : -e.cfg.speed);
+            // Outside the ring, where its shots can't fly, it comes in.
+            bool inside = run.Vortex.Inside(e.pos, e.radius);
+            e.vel = gap > Slack || !inside ? e.facing * e.cfg.speed : gap < -Slack ? -e.facing * e.cfg.speed : Vector2.zero;
             e.t0 += dt;
-            if (d <= e.cfg.attackRange && e.t0 >= e.cfg.attackInterval)
+            if (inside && d <= e.cfg.attackRange && e.t0 >= e.cfg.attackInterval)
             {
                 e.t0 = 0f;
                 Attack(run, e);

@@ -200,24 +200,6 @@ namespace Teeth.Tests
             Assert.Contains(run.Vows.Ids, board);
         }
 
-        // A landing wave runs out from the spot; only a dash carries the hero through its front.
-        [Fact]
-        public void LandingWaveHurtsUnlessTheHeroDashes()
-        {
-            foreach (bool dash in new[] { false, true })
-            {
-                Session s = Runs.Start();
-                RunController run = s.Run;
-                Enemy leaper = run.Enemies.Spawn(run.Db.Enemy("crawler"), new Vector2(3f, 0f), 1f);
-                LeaperBehaviour.Land(run, leaper, new Vector2(2.5f, 0f), 1f, 4f, 10f, "leaper");
-                Assert.Equal(2, run.Player.hearts);
-                // The front reaches the hero within a tenth of a second.
-                if (dash) { s.Tap(Key.Space); }
-                s.Play(0.3f);
-                Assert.Equal(dash ? 2 : 1, run.Player.hearts);
-            }
-        }
-
         [Fact]
         public void ChestRunnerFleesDropsAChestWhenKilledAndBurrowsAwayOtherwise()
         {

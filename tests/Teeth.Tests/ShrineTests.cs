@@ -199,27 +199,37 @@ namespace Teeth.Tests
             Assert.False(s.Run.Hud.ShrineHint.Open);
         }
 
-        [Fact]
-        public void CaptureNeedsTheHeroInsideAndNoBlockAndGoesFasterWhenHelped()
+        // The capture rate of one frame, in shrines per capture time.
+        static float Rate(Session s, ShrineObject shrine)
         {
-            Session s = Begin();
+            float p = shrine.progress;
+            s.Step();
+            return (shrine.progress - p) * s.Run.Shrines.Config.captureTime / Session.Frame;
+        }
+
+        // A worshipper praying at the shrine blocks the capture; charmed, it helps, and the capture goes twice as fast.
+        [Fact]
+        public void CaptureNeedsTheHeroInsideAndNoWorshipperPrayingAndGoesFasterWhenOneHelps()
+        {
+            Session s = Begin(weapons: true);                  // a weapon to own the charm
             RunController run = s.Run;
+            foreach (WeaponInstance w in run.Weapons.weapons) w.timer = 99f;
             ShrineConfig cfg = run.Shrines.Config;
             ShrineObject shrine = Raise(s, cfg.firstSpawnTime);
+            run.Player.hearts = 50;
             run.Player.pos = shrine.pos + (run.Vortex.C - shrine.pos).normalized * (cfg.captureRadius + 0.3f);
-            s.Play(0.5f);
-            Assert.Equal(0f, shrine.progress);
+            Enemy monk = run.Enemies.Spawn(run.Db.Enemy("worshipper"), shrine.pos + (shrine.pos - run.Player.pos).normalized * 2.5f, 1f);
+            s.Play(1.2f);
+            Assert.Equal((1, 0f), (monk.state, shrine.progress));
             run.Player.pos = shrine.pos;
-            shrine.blockedUntil = run.Enemies.Now + 100f;
             s.Play(0.5f);
             Assert.Equal(0f, shrine.progress);
-            shrine.blockedUntil = 0f;
-            shrine.helpedUntil = run.Enemies.Now + 100f;
-            s.Play(cfg.captureTime * 0.25f);
-            Assert.InRange(shrine.progress, 0.45f, 0.55f);
-            shrine.helpedUntil = 0f;
-            s.Play(cfg.captureTime * 0.25f);
-            Assert.InRange(shrine.progress, 0.7f, 0.8f);
+            Assert.True(monk.Charm(99f, 0));
+            s.Play(0.3f);
+            Assert.Equal(2f, Rate(s, shrine), 2);
+            run.Enemies.Damage(monk, new DamageInfo { amount = 1e6f, source = -1, from = monk.pos });
+            s.Play(0.3f);
+            Assert.Equal(1f, Rate(s, shrine), 2);
             Assert.False(shrine.captured);
         }
 
