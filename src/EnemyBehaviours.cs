@@ -100,7 +100,7 @@ namespace Teeth
             {
                 if (other != e) { run.Enemies.Damage(other, new DamageInfo { amount = e.cfg.explodeEnemyDamage, source = -1, from = e.pos }); }
             }
-            run.Enemies.Despawn(e);
+            run.Enemies.Kill(e, new DamageInfo { source = -1, from = e.pos });
         }
     }
 
