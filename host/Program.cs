@@ -7,7 +7,8 @@ namespace Teeth.Host
     public static class Program
     {
         private const string Usage = "usage: Teeth.Host [--keys SCRIPT] [--time SECONDS (default 300)] [--data DIR] [--from-hub] [--showcase BUILD]\n"
-            + "  SCRIPT: entries TIME:KEY (tap), TIME:+KEY (hold), TIME:-KEY (let go), TIME:click:TEXT (a shown button, _ for spaces),\n"
+            + "  SCRIPT: entries TIME:KEY (tap), TIME:+KEY (hold), TIME:-KEY (let go), TIME:click:TEXT (a shown button by text or name),\n"
+            + "  TIME:type:TEXT (into the shown text field); _ for spaces in TEXT,\n"
             + "  e.g. \"0.5:+d 3:-d 3.2:space 4:escape 5:click:Settings\"";
 
         public static int Main(string[] args)

@@ -26,7 +26,7 @@ namespace Teeth.Host
         /// <summary>When the script's last entry falls due; 0 without a script.</summary>
         public float ScriptEnd => m_Script.Count > 0 ? m_Script[m_Script.Count - 1].at : 0f;
 
-        private readonly List<(float at, Key key, int mode, string click)> m_Script = new List<(float, Key, int, string)>();
+        private readonly List<(float at, Key key, int mode, string verb, string text)> m_Script = new List<(float, Key, int, string, string)>();
         private readonly List<Key> m_Tapped = new List<Key>();
         private int m_NextKey;
 
@@ -66,7 +66,7 @@ namespace Teeth.Host
             target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
         }
 
-        /// <summary>One frame: the taps of the last frame let go, the script's keys and clicks due by now,
+        /// <summary>One frame: the taps of the last frame let go, the script's keys, clicks and typing due by now,
         /// then the player loop.</summary>
         public void Step()
         {
@@ -74,10 +74,11 @@ namespace Teeth.Host
             m_Tapped.Clear();
             for (; m_NextKey < m_Script.Count && m_Script[m_NextKey].at <= Clock + 1e-4f; m_NextKey++)
             {
-                var (_, key, mode, click) = m_Script[m_NextKey];
-                if (click != null)
+                var (_, key, mode, verb, text) = m_Script[m_NextKey];
+                if (verb != null)
                 {
-                    if (!Click(click)) Console.WriteLine("[{0,4:0.0}s] click: no visible button \"{1}\"", Clock, click);
+                    if (!(verb == "click" ? Click(text) : Type(text)))
+                        Console.WriteLine("[{0,4:0.0}s] {1}: no visible {2} \"{3}\"", Clock, verb, verb == "click" ? "button" : "text field for", text);
                     continue;
                 }
                 if (mode >= 0) Press(key);
@@ -118,24 +119,44 @@ namespace Teeth.Host
         }
 
         /// <summary>Clicks the first shown button of the HUD, results or debug document whose text is the
-        /// given one, as a mouse click would; false when none is shown.</summary>
+        /// given one, else whose name is, as a mouse click would; false when none is shown.</summary>
         public bool Click(string text)
         {
-            foreach (UIDocument doc in new[] { Hud, Results, Debug })
+            foreach (bool byName in new[] { false, true })
             {
-                foreach (VisualElement e in Shown(doc.rootVisualElement))
+                foreach (VisualElement e in ShownElements())
                 {
-                    if (e is Button b && b.text != null && b.text.Trim() == text) { b.SimulateClick(); return true; }
+                    if (e is Button b && (byName ? b.name : b.text?.Trim()) == text) { b.SimulateClick(); return true; }
                 }
             }
             return false;
         }
 
-        /// <summary>"TIME:KEY" taps, "TIME:+KEY" holds, "TIME:-KEY" lets go, "TIME:click:TEXT" clicks a button
-        /// (spaces in TEXT as _); entries apart by spaces or commas.</summary>
-        public static List<(float at, Key key, int mode, string click)> ParseScript(string script)
+        /// <summary>Puts the text into the first shown text field and focuses it, as clicking into it and
+        /// typing would; false when none is shown.</summary>
+        public bool Type(string text)
         {
-            var list = new List<(float, Key, int, string)>();
+            foreach (VisualElement e in ShownElements())
+            {
+                if (e is TextField field) { field.value = text; field.Focus(); return true; }
+            }
+            return false;
+        }
+
+        private IEnumerable<VisualElement> ShownElements()
+        {
+            foreach (UIDocument doc in new[] { Hud, Results, Debug })
+            {
+                foreach (VisualElement e in Shown(doc.rootVisualElement)) yield return e;
+            }
+        }
+
+        /// <summary>"TIME:KEY" taps, "TIME:+KEY" holds, "TIME:-KEY" lets go, "TIME:click:TEXT" clicks a button
+        /// by its text or name, "TIME:type:TEXT" fills the text field (spaces in TEXT as _); entries apart by
+        /// spaces or commas.</summary>
+        public static List<(float at, Key key, int mode, string verb, string text)> ParseScript(string script)
+        {
+            var list = new List<(float, Key, int, string, string)>();
             foreach (string entry in script.Split(new[] { ' ', ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 string[] p = entry.Split(':', 3);
@@ -143,11 +164,11 @@ namespace Teeth.Host
                 int mode = name.StartsWith("+") ? 1 : name.StartsWith("-") ? -1 : 0;
                 if (mode != 0) { name = name.Substring(1); }
                 Key key = Key.None;
-                bool click = p.Length == 3 && p[1] == "click" && p[2].Length > 0;
+                bool ui = p.Length == 3 && (p[1] == "click" || p[1] == "type") && p[2].Length > 0;
                 if (!float.TryParse(p[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float at)
-                    || !click && (name.Length == 0 || !Enum.TryParse(name, true, out key)))
+                    || !ui && !Enum.TryParse(Array.Find(Enum.GetNames(typeof(Key)), n => n.Equals(name, StringComparison.OrdinalIgnoreCase)) ?? "", out key))
                     throw new ArgumentException("Bad script entry: " + entry);
-                list.Add((at, key, mode, click ? p[2].Replace('_', ' ') : null));
+                list.Add((at, key, mode, ui ? p[1] : null, ui ? p[2].Replace('_', ' ') : null));
             }
             list.Sort((a, b) => a.Item1.CompareTo(b.Item1));
             return list;

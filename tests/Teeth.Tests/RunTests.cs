@@ -208,9 +208,11 @@ namespace Teeth.Tests
         [Fact]
         public void TheKeyScriptReadsTapsHoldsAndClicksAndRefusesABadEntry()
         {
-            Assert.Equal(new[] { (0.5f, Key.D, 1, (string)null), (1f, Key.None, 0, "Give up"), (1.5f, Key.Space, 0, null), (2f, Key.D, -1, null) },
-                Session.ParseScript("2:-d 0.5:+D,1:click:Give_up 1.5:space"));
+            Assert.Equal(new[] { (0.5f, Key.D, 1, (string)null, (string)null), (1f, Key.None, 0, "click", "Give up"), (1.5f, Key.Space, 0, null, null),
+                    (2f, Key.D, -1, null, null), (3f, Key.None, 0, "type", "35") },
+                Session.ParseScript("2:-d 0.5:+D,1:click:Give_up 1.5:space 3:type:35"));
             Assert.Throws<System.ArgumentException>(() => Session.ParseScript("1:Foo"));
+            Assert.Throws<System.ArgumentException>(() => Session.ParseScript("1:999"));
             Assert.Throws<System.ArgumentException>(() => Session.ParseScript("x:W"));
         }
 
@@ -240,6 +242,23 @@ namespace Teeth.Tests
             s.Play(0.2f);
             Assert.Equal(RunPhase.Results, s.Run.Phase);
             Assert.Contains(Loc.T("Забег брошен"), Texts(s.Results));
+        }
+
+        [Fact]
+        public void TheScriptTypesASecondIntoTheDebugPanelAndGoSkipsThere()
+        {
+            Session s = Begin(script: "0.2:F1 0.3:type:30 0.4:click:" + Loc.T("Перейти"));
+            s.Play(0.5f);
+            Assert.True(s.Run.RunTime >= 30f && s.Run.RunTime < 30.2f);
+        }
+
+        [Fact]
+        public void AClickOnAStepperByItsNameRaisesTheMusic()
+        {
+            Session s = Begin(script: "0.2:Escape 0.3:click:" + Loc.T("Настройки") + " 0.4:click:music-up");
+            float music = GameSettings.MusicVolume;
+            s.Play(0.5f);
+            Assert.Equal(music + 0.1f, GameSettings.MusicVolume, 3);
         }
 
         [Fact]
