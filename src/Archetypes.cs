@@ -236,7 +236,7 @@ namespace Teeth
         public static List<int> StartCells(ArchetypeConfig a)
         {
             var cells = new List<int>();
-            for (int y = 0; y < a.layout.Length; y++)
+            for (int y = 0; y < (a.layout?.Length ?? 0); y++)
                 for (int x = 0; x < Backpack.Width; x++)
                     if (a.StartsOpen(x, y))
                         cells.Add(y * Backpack.Width + x);

@@ -237,11 +237,12 @@ namespace Teeth
             var links = new List<BackpackLink>();
             foreach (var comp in Data.items)
             {
+                if (!IsFunctional(comp)) continue;
                 // Companions link unless they are mirrors; other kinds link only when flagged
                 // linksWeapons. Mirrors act through Phantoms instead.
                 bool comboItem = comp.Config.kind == ItemKind.Companion
                     ? !comp.Config.mirrorsArtifacts : comp.Config.linksWeapons;
-                if (!comboItem || !IsFunctional(comp)) continue;
+                if (!comboItem) continue;
                 AddWeaponLinks(links, comp, null);
             }
             // Phantoms: a mirror reflects its target's links onto the strip right
@@ -269,8 +270,8 @@ namespace Teeth
             {
                 // Weapon-linking items are excluded as targets so two of them never link to each
                 // other, and an item never links to itself.
-                if (w.Config.kind != ItemKind.Weapon || w.Config.linksWeapons || w.uid == comp.uid
-                    || !IsFunctional(w)) continue;
+                if (!IsFunctional(w) || w.Config.kind != ItemKind.Weapon || w.Config.linksWeapons
+                    || w.uid == comp.uid) continue;
                 if (FindContact(ca, Occupied(w), out var cc, out var cw))
                     links.Add(new BackpackLink
                     {
@@ -295,13 +296,13 @@ namespace Teeth
             var used = new HashSet<Vector2Int>();
             foreach (var mirror in Data.items)
             {
-                if (!mirror.Config.mirrorsArtifacts || !IsFunctional(mirror)) continue;
+                if (!IsFunctional(mirror) || !mirror.Config.mirrorsArtifacts) continue;
                 var mc = Occupied(mirror);
                 foreach (var src in Data.items)
                 {
                     var cfg = src.Config;
-                    if (src == mirror || cfg.kind != ItemKind.Companion
-                        || !IsFunctional(src)) continue;
+                    if (src == mirror || !IsFunctional(src)
+                        || cfg.kind != ItemKind.Companion) continue;
                     var sc = Occupied(src);
                     if (!FindContact(sc, mc, out var srcCell, out var mirrorCell)) continue;
                     if (!CanMirror(cfg)) { list.Add(new BackpackPhantom
@@ -341,7 +342,7 @@ namespace Teeth
                         foreach (var cell in sc) used.Add(cell + off);
                         ph.item = new ItemData
                         {
-                            uid = PhantomUid(mirror, dir),
+                            uid = PhantomUid(mirrorCell, dir),
                             id = src.id,
                             level = src.level,
                             onGrid = true,
@@ -360,12 +361,13 @@ namespace Teeth
         public static bool CanMirror(ItemConfig c) => c.kind == ItemKind.Companion
             && !c.mirrorsArtifacts && !c.bridgesWeapons && !c.costsHeart && !c.noMirror;
 
-        private static int PhantomUid(ItemData mirror, Vector2Int dir)
+        // A mirror cell and the side it is touched from hold one reflection.
+        private static int PhantomUid(Vector2Int mirrorCell, Vector2Int dir)
         {
             int d = dir == Vector2Int.up ? 0 : dir == Vector2Int.down ? 1 :
                     dir == Vector2Int.left ? 2 : 3;
-            // The +1 keeps the result below zero even for mirror uid 0 facing up.
-            return -(mirror.uid * 4 + d + 1);
+            // The +1 keeps the result below zero even for cell 0 facing up.
+            return -((mirrorCell.y * Width + mirrorCell.x) * 4 + d + 1);
         }
 
         /// <summary>A mirror's strength at its level, clamped to 0..1.</summary>
@@ -477,7 +479,7 @@ namespace Teeth
             int free = Profile.StartHearts() - 1;
             foreach (var c in Data.items)
             {
-                if (!c.Config.costsHeart || !IsFunctional(c)) continue;
+                if (!IsFunctional(c) || !c.Config.costsHeart) continue;
                 bool eligible = links.Exists(l => l.companion.uid == c.uid && !IsShadowed(l, links));
                 if (!eligible) continue;
                 // Items are counted in Data.items order, so earlier items claim the free hearts
@@ -570,7 +572,7 @@ namespace Teeth
             var right = cells[cells.Count - 1];
             foreach (var c in Data.items)
             {
-                if (c.Config.kind != ItemKind.Companion || !IsFunctional(c)) continue;
+                if (!IsFunctional(c) || c.Config.kind != ItemKind.Companion) continue;
                 var oc = Occupied(c);
                 if (Touches(oc, left)) first++;
                 if (Touches(oc, right)) second++;

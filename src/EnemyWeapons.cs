@@ -385,10 +385,10 @@ namespace Teeth {
             // Three parallel marks: c = -1, 0 and 1 are offset across the curve, and the middle
             // one is drawn thicker.
             for (int c = -1; c <= 1; c++) {
-                Vector2 prev = Bezier(from, to, bend, 0f);
+                Vector2 prev = Bezier(from, bend, to, 0f);
                 for (int k = 1; k <= 9; k++) {
                     float u = k / 9f;
-                    Vector2 cur = Bezier(from, to, bend, u);
+                    Vector2 cur = Bezier(from, bend, to, u);
                     Vector2 off = (cur - prev).normalized;
                     // The spread grows toward the tip, from 0.06 at the start to 0.16 at the end.
                     Vector2 shift = new Vector2(-off.y, off.x) * c * (0.06f + SecondDelay * u);

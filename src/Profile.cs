@@ -178,6 +178,7 @@ namespace Teeth
             for (int c = 0; c < cfg.width * Archetypes.MaxRows; c++)
                 s.openCells.Add(c);
             s.items.AddRange(ParseBuild(build));
+            s.nextUid = s.items.Count + 1;
             var (arch, lvl) = ParseArchetype(build);
             if (Db.Archetype(arch) != null)
             {
@@ -285,7 +286,7 @@ namespace Teeth
             for (int y = start.yMin; y < start.yMax; y++)
                 for (int x = start.xMin; x < start.xMax; x++)
                     s.openCells.Add(y * Db.backpack.width + x);
-            // AddItem and Backpack work on s_Data, so the new profile must be in place before the
+            // AddItem and Backpack work on Data, so the new profile must be in place before the
             // starting items are added.
             s_Data = s;
             foreach (var it in Db.backpack.startingItems)
@@ -599,9 +600,8 @@ namespace Teeth
         static void RemapCells(List<int> cells, int oldWidth)
         {
             for (int i = 0; i < cells.Count; i++)
-                cells[i] = cells[i] / oldWidth * Backpack.Width + cells[i] % oldWidth;
-            // A column wider than the new width spills into the next row here. Only indices
-            // outside the whole grid are dropped.
+                cells[i] = cells[i] % oldWidth >= Backpack.Width ? -1
+                    : cells[i] / oldWidth * Backpack.Width + cells[i] % oldWidth;
             cells.RemoveAll(c => c < 0
                 || c >= Backpack.Width * Archetypes.MaxRows);
         }
@@ -612,13 +612,13 @@ namespace Teeth
         {
             var cfg = Db.Item(id);
             var d = new ItemData {
-                uid = s_Data.nextUid++,
+                uid = Data.nextUid++,
                 id = id,
                 level = cfg != null && cfg.noLevels ? 1
                     : Mathf.Clamp(level, 1, Db.backpack.maxLevel),
             };
-            s_Data.items.Add(d);
-            s_Data.itemsGained++;
+            Data.items.Add(d);
+            Data.itemsGained++;
             Discover(id);
             return d;
         }
@@ -626,8 +626,8 @@ namespace Teeth
         /// <summary>Items the player has held (codex)</summary>
         static void Discover(string itemId)
         {
-            if (!s_Data.discoveredItems.Contains(itemId))
-                s_Data.discoveredItems.Add(itemId);
+            if (!Data.discoveredItems.Contains(itemId))
+                Data.discoveredItems.Add(itemId);
         }
 
         /// <summary>The item has been discovered; null is not</summary>

@@ -105,7 +105,7 @@ namespace Teeth
                         var at = e.v1 + e.v0 * st.nextDrop;
                         // n alternates parity with each drop, so outside rage teeth zigzag left
                         // and right of the line.
-                        int n = Mathf.RoundToInt(st.nextDrop / DropEvery);
+                        int n = Mathf.FloorToInt(st.nextDrop / DropEvery);
                         if (rage)
                         {
                             run.Hazards.DropTooth(at + perp * 0.9f, ToothDelay, ToothRadius);

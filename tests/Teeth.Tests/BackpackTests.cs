@@ -73,6 +73,7 @@ namespace Teeth.Tests
                 Assert.True(Backpack.IsFunctional(items[0]));
                 Assert.False(Backpack.IsFunctional(items[1]));
                 Assert.False(Backpack.IsFunctional(items[4]));
+                items.Add(new ItemData { uid = 7, id = "gone" });   // in storage, its config missing
                 var links = Backpack.Links();
                 Assert.Equal(new[] { (3, 1), (6, 4) }, links.Select(l => (l.companion.uid, l.weapon.uid)));
                 Assert.Equal((V(3, 1), V(2, 1)), (links[0].companionCell, links[0].weaponCell));
@@ -257,6 +258,16 @@ namespace Teeth.Tests
             Assert.True(Archetypes.Select(mage));
             Assert.True(knife.onGrid && knife.x == 3 && knife.y == 1);
             Assert.False(lance.onGrid);
+
+            var hunter = Db.Archetype("hunter");                  // a first switch to one without a layout: no cells
+            Archetypes.Progress(hunter, true).owned = true;
+            var layout = hunter.layout;
+            hunter.layout = null;
+            try { Assert.True(Archetypes.Select(hunter)); }
+            finally { hunter.layout = layout; }
+            Assert.Equal("hunter", data.archetype);
+            Assert.Empty(data.openCells);
+            Assert.False(knife.onGrid);
         }
 
         // Builds without an archetype part use the plain 6x4 grid, all open.

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Teeth.Host;
@@ -115,14 +116,23 @@ namespace Teeth.Tests
                         s.Play(0.3f);
                         Runs.Walk(s, Vector2.zero);
                     }
+                    var sides = new HashSet<int>();
                     if (attack == 4) { Runs.Until(s, () => boss.state == 5, 2f); }
-                    else { Runs.Until(s, () => boss.state == 0, 3f); s.Play(1f); }
+                    else { Runs.Until(s, () => { sides.UnionWith(ToothSides(boss)); return boss.state == 0; }, 3f); s.Play(1f); }
                     Assert.True(dodge ? hero.hearts == 2 : hero.hearts < 2);
+                    if (attack == 1) { Assert.Equal(new[] { -1, 1 }, sides.OrderBy(x => x)); }   // the swoop's teeth zigzag
                     if (dodge) { seen |= attack == 1 ? 1 : 2; }
                 }
             }
             Assert.Equal(3, seen);
         }
+
+        // The sides of the swoop's line on which its teeth are telegraphed, 0.6 off it.
+        static IEnumerable<int> ToothSides(Enemy boss) =>
+            UnityEngine.Object.FindObjectsByType<SpriteRenderer>(FindObjectsSortMode.None)
+                .Where(r => r.sprite == Shapes.RingThin && r.gameObject.activeSelf)
+                .Select(r => Vector2.Dot((Vector2)r.transform.position - boss.v1, new Vector2(-boss.v0.y, boss.v0.x)))
+                .Where(d => Mathf.Abs(Mathf.Abs(d) - 0.6f) < 0.01f).Select(d => Math.Sign(d));
 
         [Fact]
         public void FinalVictoryShowsTheFinalPhraseAndOpensTheWall()

@@ -89,6 +89,16 @@ namespace Teeth.Tests
             Assert.Equal(28, Data.gold);
             Assert.False(Profile.TryBuyOffer(shelves[3]));        // 54 > 28
             Assert.Equal((28, false), (Data.gold, shelves[3].sold));
+
+            int held = Data.items.Count;                          // bought in a sandbox: the item stays there
+            var sandbox = Profile.WithSandbox("knife:1@0,0", () =>
+            {
+                Data.gold = 100;
+                Assert.True(Profile.TryBuyOffer(new ShopOffer { itemId = "lance", level = 1 }));
+                return Data.items.ConvertAll(d => (d.uid, d.id));
+            });
+            Assert.Equal(new[] { (1, "knife"), (2, "lance") }, sandbox);
+            Assert.Equal(held, Data.items.Count);
         }
 
         [Fact]
