@@ -241,7 +241,7 @@ namespace Teeth
         /// Apply poison stacks under the given cap (default 10); anything above the cap
         /// stacks nowhere. Returns the stacks landed.
         /// </summary>
-        public int Poison(int stacks, int source, ItemConfig artifact = null, int cap = 10)
+        public int Poison(int stacks, int source, ItemConfig artifact = null, int cap = MaxPoisonStacks)
         {
             if (stacks <= 0 || EffectsSealed) return 0;
             // Scaling is applied before the cap, so the scale cannot push past it.
@@ -302,7 +302,7 @@ namespace Teeth
         }
 
         // ---- Burning / charge ------------------------------------------------
-        public int burnCap = 10;
+        public int burnCap = MaxBurnStacks;
         public float burnTickAt = float.NegativeInfinity;
         public const int MaxChargeStacks = 10;
 
@@ -331,7 +331,7 @@ namespace Teeth
         /// stacks that overflow the cap are handed to the weapons as overflow fire. Returns
         /// the stacks landed.
         /// </summary>
-        public int Ignite(int stacks, int source, ItemConfig artifact = null, int cap = 10, bool spread = false)
+        public int Ignite(int stacks, int source, ItemConfig artifact = null, int cap = MaxBurnStacks, bool spread = false)
         {
             if (stacks <= 0 || EffectsSealed) return 0;
             stacks *= HeroElementScale;

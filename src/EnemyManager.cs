@@ -72,14 +72,14 @@ namespace Teeth
             e.burnStacks = 0; e.burnTick = 0f;
             // Negative infinity means "no burn tick yet", so any check of the time since the last
             // tick reads as long ago.
-            e.burnCap = 10; e.burnTickAt = float.NegativeInfinity;
+            e.burnCap = Enemy.MaxBurnStacks; e.burnTickAt = float.NegativeInfinity;
             e.burnFresh = false; e.fuseReadyAt = 0f;
             e.chargeStacks = 0; e.lightningReadyAt = 0f;
             e.frostStacks = 0; e.frostIdle = 0f;
             e.frostSource = null; e.frostFreezeSeconds = 1f; e.thawKeep = 0;
             e.evilEye = null; e.frostSpread = false; e.freeze = 0f;
             e.poisonStacks = 0; e.poisonTick = 0f;
-            e.poisonCap = 10; e.poisonSource = -1; e.poisonArtifact = null;
+            e.poisonCap = Enemy.MaxPoisonStacks; e.poisonSource = -1; e.poisonArtifact = null;
             e.armorHitsTaken = 0; e.armorBroken = false;
             e.shield = e.shieldMax = 0f; e.stun = 0f; e.root = 0f; e.fear = 0f; e.drunk = e.drunkTurn = 0f; e.charm = e.charmTimer = 0f;
             e.charmSource = -1; e.vulnerable = e.vulnerableBonus = 0f; e.shock = e.shockBonus = 0f;
@@ -187,14 +187,13 @@ namespace Teeth
                 if (e.poisonStacks > 0)
                 {
                     e.poisonTick += dt;
-                    const float period = 0.5f;
-                    if (e.poisonTick >= period)
+                    if (e.poisonTick >= Enemy.PoisonTickInterval)
                     {
                         // The leftover time is kept, so poison ticks every 0.5 s regardless of
                         // frame length. Each tick deals half of the per-second rate for the
                         // current stacks.
-                        e.poisonTick -= period;
-                        float bite = e.poisonStacks * m_Run.Weapons.PoisonPerStack * period;
+                        e.poisonTick -= Enemy.PoisonTickInterval;
+                        float bite = e.poisonStacks * m_Run.Weapons.PoisonPerStack * Enemy.PoisonTickInterval;
                         float poisonDamage = m_Run.Weapons.ElementCrit(e.pos,
                             bite * m_Run.ElementDamageMultiplier, 1f);
                         Damage(e, new DamageInfo
@@ -302,7 +301,7 @@ namespace Teeth
                     {
                         e.rally -= dt;
                         // A rally multiplies velocity by 1.5 for as long as it lasts.
-                        e.vel *= BurstRadius;
+                        e.vel *= 1f + Enemy.RallySpeedBonus;
                     }
 
                     // Frost dragging on the movement, whatever the behaviour decided.
@@ -310,17 +309,17 @@ namespace Teeth
                     {
                         // Each frost stack takes 5% off speed. At 20 stacks or more the enemy
                         // stops, and the floor at 0 keeps velocity from reversing.
-                        e.vel *= Mathf.Max(0f, 1f - 0.05f * e.frostStacks);
+                        e.vel *= Mathf.Max(0f, 1f - Enemy.SlowPerFrost * e.frostStacks);
                         // Left alone, the frost stacks wear off one by one.
                         e.frostIdle += dt;
                         // After 2.5 s without new frost one stack drops. The timer is then reset
                         // to 2.0 s, so later stacks drop every 0.5 s.
-                        if (e.frostIdle > HeavyMinKnock)
+                        if (e.frostIdle > 2.5f)
                         {
                             e.frostStacks--;
                             // Applying frost resets frostIdle, so the 2.5 s wait only starts again
                             // after a new application.
-                            e.frostIdle = HeavyMinKnock-0.5f;
+                            e.frostIdle = 2f;
                         }
                     }
                     if (e.slowTime > 0f)
@@ -355,7 +354,7 @@ namespace Teeth
                     e.knock *= Mathf.Exp(-7f * dt);
 
                     // A heavy run ends in an impact when it meets a body or the arena pushes back.
-                    bool heavyRun = e.heavyUntil > m_Time && e.knock.sqrMagnitude > 2.5f * 2.5f;
+                    bool heavyRun = e.heavyUntil > m_Time && e.knock.sqrMagnitude > HeavyMinKnock * HeavyMinKnock;
                     // The overlap is checked before separation pushes the bodies apart. Checked
                     // afterwards, the impact body would no longer touch.
                     Enemy impactBody = heavyRun ? Overlapping(e) : null;
@@ -718,7 +717,7 @@ namespace Teeth
             m_Query.Clear();
             // The search box is widened by 1.5 u so that an enemy whose centre sits just past the
             // radius, but whose body reaches into it, still has its cell scanned.
-            float reach = radius + BurstRadius;
+            float reach = radius + 1.5f;
             // Cell clamps into the grid, so queries near or past the arena edge scan the border
             // cells instead of indexing outside the array.
             int cx0 = Cell(p.x - reach), cx1 = Cell(p.x + reach);
@@ -789,10 +788,10 @@ namespace Teeth
 
         public bool AnyWithin(Vector2 p, float range)
         {
-            foreach (Enemy _ in Query(p, range))
+            foreach (Enemy e in Query(p, range))
             {
                 // Only enemies the player can see count.
-                if (Visible(_))
+                if (Visible(e))
                 {
                     return true;
                 }
@@ -816,7 +815,7 @@ namespace Teeth
             }
 
             float bite = m_Run.Weapons.ElementCrit(e.pos,
-                e.poisonStacks * m_Run.Weapons.PoisonPerStack * 0.5f
+                e.poisonStacks * m_Run.Weapons.PoisonPerStack * Enemy.PoisonTickInterval
                 * m_Run.ElementDamageMultiplier, 1f) * scale;
             Damage(e, new DamageInfo
             {
@@ -872,7 +871,7 @@ namespace Teeth
             if (e.cfg.boss && e.frostStacks > 0)
             {
                 // Example: 4 stacks add 12%, and 15 stacks are capped at 30%.
-                float bonus = 0.03f * Mathf.Min(e.frostStacks, 10);
+                float bonus = Enemy.BossFrostBonusPerStack * Mathf.Min(e.frostStacks, Enemy.MaxFrostStacks);
                 if (e.frostSource != null)
                 {
                     (info.bonuses ??= new()).Add((e.frostSource, info.amount * bonus));
@@ -1001,7 +1000,7 @@ namespace Teeth
             {
                 DeathBurst(dead, at,
                     m_Run.Weapons.ElementCrit(at, poison
-                        * m_Run.Weapons.PoisonPerStack * 3f * f, 1f),
+                        * m_Run.Weapons.PoisonPerStack * PoisonBurstSeconds * f, 1f),
                     poisonSource, poisonArtifact, Palette.Toxic);
             }
         }
@@ -1085,7 +1084,7 @@ namespace Teeth
             {
                 int old = to.chargeStacks;
                 // Charge is capped at 10, and loot counts only the stacks actually added.
-                to.chargeStacks = Mathf.Min(10,
+                to.chargeStacks = Mathf.Min(Enemy.MaxChargeStacks,
                     to.chargeStacks + charge);
                 loot.elementStacks += to.chargeStacks - old;
                 loot.Add("charges", to.chargeStacks - old);

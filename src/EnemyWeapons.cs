@@ -48,7 +48,7 @@ namespace Teeth {
 
         public override float FlatDamageBonus(RunController run, WeaponInstance w) {
             // Flat damage moves from the first to the second config value as the vortex grows.
-            return Mathf.Lerp((float)w.Config.ValueAtLevel(w.level), (float)w.Config.Value2AtLevel(w.level), RingPower(run));
+            return Mathf.Lerp(w.Config.ValueAtLevel(w.level), w.Config.Value2AtLevel(w.level), RingPower(run));
         }
 
         public override void Init(RunController run, WeaponInstance w) {
@@ -99,7 +99,7 @@ namespace Teeth {
             Wave wave = new Wave();
             wave.atk = atk;
             // The ring starts at the same small radius it shrinks back to.
-            wave.prevR = SlowMinL1;
+            wave.prevR = 0.1f;
 
             // A thin ring of current over a soft glow disc.
             wave.glow = run.Pool.Get(Shapes.Ring, Palette.WithAlpha(Palette.Soul, 0f), Layer.Ground);
@@ -114,7 +114,7 @@ namespace Teeth {
             Vector2 c = run.Vortex.C;
             // The ring stops a little inside the vortex edge but never reaches less than this
             // floor, even when the vortex is tiny.
-            float rMax = Mathf.Max(SlowMinL6, run.Vortex.Radius - SlowMinL1);
+            float rMax = Mathf.Max(0.2f, run.Vortex.Radius - 0.1f);
             float phase = wave.age / ExpandTime;
             // Age 0 to ExpandTime is the way out and ExpandTime to twice that is the way back.
             // With 0.7 the ring turns at 0.7 s and the wave ends at 1.4 s.
@@ -122,19 +122,19 @@ namespace Teeth {
 
             wave.back = phase > 1f;
             float r = wave.back
-                ? Mathf.Lerp(rMax, SlowMinL1, Mathf.SmoothStep(0f, 1f, phase - 1f))
-                : Mathf.Lerp(SlowMinL1, rMax, Mathf.SmoothStep(0f, 1f, phase));
+                ? Mathf.Lerp(rMax, 0.1f, Mathf.SmoothStep(0f, 1f, phase - 1f))
+                : Mathf.Lerp(0.1f, rMax, Mathf.SmoothStep(0f, 1f, phase));
             float mirrorK = wave.atk.mirror ? 0.55f : 1f;
             // Stays full on the way out and only fades over the last third of the way back: phase
             // 1.8 gives 0.6 and phase 2 gives 0.
             float fade = wave.back ? Mathf.Clamp01((2f - phase) * 3f) : 1f;
-            float tremble = 0.8f + SlowMinL6 * Mathf.Sin(wave.age * 60f);
+            float tremble = 0.8f + 0.2f * Mathf.Sin(wave.age * 60f);
 
             wave.ring.Position = c;
             wave.ring.SetScale(r * 2f);
             wave.ring.sr.color = Palette.WithAlpha(Palette.Soul, 0.85f * mirrorK * fade * tremble);
             wave.glow.Position = c;
-            wave.glow.SetScale(r * 2f + SlowMinL6);
+            wave.glow.SetScale(r * 2f + 0.2f);
             wave.glow.sr.color = Palette.WithAlpha(Palette.Soul, 0.18f * mirrorK * fade);
 
             // The hit band covers everything the ring swept since last frame plus Band on each
@@ -186,7 +186,7 @@ namespace Teeth {
                     Vector2 tan = new Vector2(-ang.y, ang.x) * (Random.value < 0.5f ? -1f : 1f);
                     particles.Emit(RunParticles.Kind.Spark, Layer.FxHighlight, c + ang * r,
                         tan * Random.Range(2f, 4.5f) + ang * Random.Range(-0.5f, 1f),
-                        Palette.WithAlpha(Color.Lerp(Palette.Soul, Color.white, SlowMaxL6), 0.9f * mirrorK * fade),
+                        Palette.WithAlpha(Color.Lerp(Palette.Soul, Color.white, 0.4f), 0.9f * mirrorK * fade),
                         Random.Range(0.04f, 0.07f), Random.Range(0.1f, 0.2f), 0f);
                 }
             }
@@ -251,8 +251,8 @@ namespace Teeth {
             float angle = Geo.Angle(atk.dir);
             float half = w.Config.arcDegrees * 0.5f;
             // Two crescents, pushed apart when the arc is wider than 120°.
-            float sin = Mathf.Max(0f, half - 60f);
-            foreach (float off in new[] { angle - sin, angle + sin }) {
+            float spread = Mathf.Max(0f, half - 60f);
+            foreach (float off in new[] { angle - spread, angle + spread }) {
                 run.Fx.Spawn(Shapes.Arc, atk.origin, off,
                     Vector2.one * diameter * 0.85f, Vector2.one * diameter,
                     Palette.WithAlpha(Blood, mirrorK), Palette.WithAlpha(Blood, 0f),
@@ -389,9 +389,9 @@ namespace Teeth {
                 for (int k = 1; k <= 9; k++) {
                     float u = k / 9f;
                     Vector2 cur = Bezier(from, bend, to, u);
-                    Vector2 off = (cur - prev).normalized;
+                    Vector2 along = (cur - prev).normalized;
                     // The spread grows toward the tip, from 0.06 at the start to 0.16 at the end.
-                    Vector2 shift = new Vector2(-off.y, off.x) * c * (0.06f + SecondDelay * u);
+                    Vector2 shift = new Vector2(-along.y, along.x) * c * (0.06f + 0.1f * u);
                     float width = Mathf.Lerp(0.09f, 0.03f, u) * (c == 0 ? 1.2f : 0.9f);
                     run.Fx.Line(prev + shift, cur + shift, width, col, 0.14f + 0.06f * u, Layer.Fx, true);
                     prev = cur;
@@ -493,7 +493,7 @@ namespace Teeth {
         public override void OnHit(RunController run, WeaponInstance w, Enemy e, AttackInfo atk) {
             if (!e.alive || atk.noElements) return;
             // Stacks per hit come from the level value, rounded, at least one.
-            int stacks = Mathf.Max(1, Mathf.RoundToInt((float)w.Config.ValueAtLevel(w.level)));
+            int stacks = Mathf.Max(1, Mathf.RoundToInt(w.Config.ValueAtLevel(w.level)));
             run.Loot.elementStacks += e.Poison(stacks, w.index, null, w.PoisonCap);
         }
         public override void Mirror(RunController run, WeaponInstance w, AttackInfo atk, CompanionLink link) {
@@ -542,7 +542,7 @@ namespace Teeth {
         }
 
         private static void Throw(RunController run, WeaponInstance w, AttackInfo atk, bool gold) {
-            int count = Mathf.Max(1, Mathf.RoundToInt((float)w.Config.ValueAtLevel(w.level)));
+            int count = Mathf.Max(1, Mathf.RoundToInt(w.Config.ValueAtLevel(w.level)));
             // Centres the spread on the aim. With 3 shots the headings are -9°, 0° and 9°; with 1
             // shot it is straight.
             float first = -Spacing * (count - 1) * 0.5f;
@@ -596,7 +596,7 @@ namespace Teeth {
             Throw(run, w, atk);
             // Level value rounded, never fewer than one knife. Each knife gets its own random
             // heading.
-            int pips = Mathf.Max(1, Mathf.RoundToInt((float)w.Config.ValueAtLevel(w.level)));
+            int pips = Mathf.Max(1, Mathf.RoundToInt(w.Config.ValueAtLevel(w.level)));
             for (int i = 1; i < pips; i++) {
                 AttackInfo more = new AttackInfo();
                 more.origin = hero;
@@ -613,7 +613,7 @@ namespace Teeth {
                 w.Config.projectileSpeed, w.Range, null, Props.Weapon("knife", Shapes.Diamond),
                 new Vector2(0.5f, 0.16f), false);
             // Spins either way at the same speed, picked at random per knife.
-            p.spin = Random.value < 0.5f ? SpinDegreesPerSecond : -900f;
+            p.spin = Random.value < 0.5f ? SpinDegreesPerSecond : -SpinDegreesPerSecond;
             Sfx.Play("swing", 0.2f, 1.8f, 0.02f);
         }
 

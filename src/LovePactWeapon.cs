@@ -316,12 +316,12 @@ namespace Teeth
         /// <summary>Walks at `to` until within `stop`, easing its heading over.</summary>
         static void MoveTo(RunController run, Enemy e, Vector2 to, float stop, float dt)
         {
-            var to2 = to - e.pos;
-            var dist = to2.magnitude;
+            var offset = to - e.pos;
+            var dist = offset.magnitude;
             // The near-zero check also keeps the division below away from a zero length.
             if (dist <= stop || dist < 0.001f) { e.vel = Vector2.zero; return; }
 
-            var want = to2 / dist;
+            var want = offset / dist;
             e.vel = want * Speed(run, e);
             // The heading turns smoothly, independent of frame rate, while the velocity snaps
             // straight away.
@@ -354,7 +354,7 @@ namespace Teeth
 
             e.charmTimer = BiteInterval;
             run.Fx.Line(e.pos, target.pos, 0.07f,
-                Palette.WithAlpha(Enemy.CharmColor, BiteInterval), 0.12f, 16, true);
+                Palette.WithAlpha(Enemy.CharmColor, 0.8f), 0.12f, 16, true);
             run.Weapons.SecondaryHit(w, target, Attack(e, target), Damage(w, e), e.pos);
         }
 
@@ -428,8 +428,8 @@ namespace Teeth
             if ((target.pos - e.pos).magnitude > e.radius + target.radius + 0.4f) return true;
 
             var origin = e.pos;
-            // The blast radius is never below FollowDistance.
-            var range = Mathf.Max(FollowDistance, e.cfg.explodeRadius);
+            // The blast radius is never below 1.8.
+            var range = Mathf.Max(1.8f, e.cfg.explodeRadius);
             run.Fx.Bloom(origin, range, Palette.WithAlpha(Enemy.CharmColor, 0.6f), 0.3f, 16);
 
             var atk = new AttackInfo { origin = origin, area = true, piercing = true, minion = true };
@@ -450,11 +450,11 @@ namespace Teeth
             {
                 if (other == e || !other.alive || !other.Charmed) continue;
                 if ((other.pos - e.pos).sqrMagnitude < RallyRange * RallyRange)
-                    other.rally = Mathf.Max(other.rally, FollowHero_Rally);
+                    other.rally = Mathf.Max(other.rally, RallyTime);
             }
         }
 
-        const float FollowHero_Rally = 0.3f;
+        const float RallyTime = 0.3f;
 
         /// <summary>Runs to the hero and is spent once it reaches her.</summary>
         static void BringChest(RunController run, WeaponInstance w, Enemy e)

@@ -114,7 +114,7 @@ namespace Teeth
             public float radius;
         }
 
-        public static RunController.ShowcaseRequest PendingShowcase;
+        public static ShowcaseRequest PendingShowcase;
         private const int ShowcaseCrowd = 5;
         private const float ShowcaseHp = 5f;
         private static readonly string[] k_ShowcaseEnemies =
@@ -374,7 +374,7 @@ namespace Teeth
             {
                 Time.timeScale = 1f;
                 // Practice runs at time scale 1, so this caps the step at a plain 0.05 s.
-                float t = Mathf.Min(Time.deltaTime, DarknessLight);
+                float t = Mathf.Min(Time.deltaTime, 0.05f);
                 Player.Tick(t, MoveInput(kb), kb != null && kb.spaceKey.wasPressedThisFrame);
                 Fx.Tick(t);
                 DrawWorld(0f);
@@ -400,7 +400,7 @@ namespace Teeth
             // Caps the step at 0.05 times the time scale, with the scale itself floored at 0.05.
             // At scale 1 the step is at most 0.05 s, and at scale 0.2 it is at most 0.01 s, so a
             // slow-motion shrine choice cannot take one large step after a hitch.
-            float dt = Mathf.Min(Time.deltaTime, DarknessLight * Mathf.Max(DarknessLight, Time.timeScale));
+            float dt = Mathf.Min(Time.deltaTime, 0.05f * Mathf.Max(0.05f, Time.timeScale));
             m_RingTime += dt;
 
             switch (Phase)
@@ -524,7 +524,7 @@ namespace Teeth
         /// </summary>
         private void TickShowcase()
         {
-            float dt = Mathf.Min(Time.deltaTime, DarknessLight);
+            float dt = Mathf.Min(Time.deltaTime, 0.05f);
             m_RingTime += dt;
             Sfx.Muted = true;
             try
@@ -616,7 +616,7 @@ namespace Teeth
                 if (m_IntroT < IntroTime)
                 {
                     // Uses unscaled time, so the intro still finishes while the game is paused.
-                    m_IntroT += Mathf.Min(Time.unscaledDeltaTime, DarknessLight);
+                    m_IntroT += Mathf.Min(Time.unscaledDeltaTime, 0.05f);
                     float t = Mathf.Clamp01(m_IntroT / IntroTime);
                     // Ease-out cubic: at t = 0.5 the zoom is 87.5% done. The half height goes from
                     // 30% to full, and the tilt goes from 8° to 0.
@@ -686,10 +686,10 @@ namespace Teeth
                 OnBossMinionKilled();
             }
 
-            bool importantKill = cfg.elite || cfg.boss;
+            bool important = cfg.elite || cfg.boss;
             // The difficulty's kill multiplier scales only common enemies; elites and bosses
             // always give their full reward.
-            float diffMult = importantKill ? 1f : Difficulty.killRewardMultiplier;
+            float diffMult = important ? 1f : Difficulty.killRewardMultiplier;
 
             // Time is only gained outside boss fights, because the vortex is frozen then.
             if (rewarding && !BossPhase && Phase == RunPhase.Playing)
@@ -722,7 +722,6 @@ namespace Teeth
             }
             if (cfg.boss && e == Boss && info.minion) { Loot.Add("boss_by_minion", 1); }
 
-            bool important = cfg.elite || cfg.boss;
             Fx.Burst(e.pos, cfg.color, important ? 18 : 5, important ? 7f : 4f, important ? 0.3f : 0.16f, important ? 0.7f : 0.4f, 10);
             Fx.Flash(e.pos, e.radius * (important ? 2.5f : 1.4f), Palette.WithAlpha(Color.white, 0.7f), 0.15f, 11);
 
@@ -1040,10 +1039,10 @@ namespace Teeth
             // The lowest difficulty has no earlier tier to take a second boss from.
             if (index < 1) { return null; }
             DifficultyConfig earlier = Db.difficulties[index - 1];
-            EnemyConfig second2 = earlier.PickBoss(main);
-            if (second2 == null || second2 == main) { return null; }
-            hpMultiplier = earlier.BossHpMultiplier(second2) * Vows.SecondBoss * Vows.BossHp;
-            return second2;
+            EnemyConfig earlierBoss = earlier.PickBoss(main);
+            if (earlierBoss == null || earlierBoss == main) { return null; }
+            hpMultiplier = earlier.BossHpMultiplier(earlierBoss) * Vows.SecondBoss * Vows.BossHp;
+            return earlierBoss;
         }
 
         private EnemyConfig EndlessBoss(int stage)
@@ -1277,9 +1276,9 @@ namespace Teeth
             save.minionKills += Loot.minionKills;
             if (outcome == RunOutcome.HeartsLost) { Loot.Add("deaths", 1); }
             Loot.Add("distance", Mathf.FloorToInt(Loot.distance));
-            int kills2 = 0;
-            foreach (KeyValuePair<string, int> pair in Loot.kills) { kills2 += pair.Value; }
-            Loot.Best("kills", kills2);
+            int totalKills = 0;
+            foreach (KeyValuePair<string, int> pair in Loot.kills) { totalKills += pair.Value; }
+            Loot.Best("kills", totalKills);
             Loot.Best("gold", Loot.gold);
             foreach (KeyValuePair<string, int> stat in Loot.stats)
             {
@@ -1332,7 +1331,7 @@ namespace Teeth
             }
 
             int bossesBeaten = Endless != null ? EndlessStage : (outcome == RunOutcome.BossKilled ? 1 : 0);
-            result.score = Vows.Score(kills2, Loot.Get("elite_kills"), bossesBeaten, RunTime);
+            result.score = Vows.Score(totalKills, Loot.Get("elite_kills"), bossesBeaten, RunTime);
             if (Endless != null)
             {
                 result.entry = EndlessBoard.Record(result.score, Vows.Oaths, Vows.Ids, bossesBeaten, seconds, Endless != null, Profile.BuildString());
@@ -1340,7 +1339,7 @@ namespace Teeth
 
             if (Showcase == null)
             {
-                RunHistory.Add(Record(outcome, result, kills2, bossesBeaten));
+                RunHistory.Add(Record(outcome, result, totalKills, bossesBeaten));
             }
             Profile.RestockShop();
             Profile.Save();

@@ -54,7 +54,7 @@ namespace Teeth
         {
             var st = (State)e.data;
             var cfg = e.cfg;
-            Vector2 pp = run.Player.pos;
+            Vector2 playerPos = run.Player.pos;
             bool rage = InSummonPhase(e);
 
             switch (e.state)
@@ -65,12 +65,12 @@ namespace Teeth
                     e.phase += st.orbitSign * cfg.speed / Orbit * Mathf.Rad2Deg * dt;
                     // About a 15% chance per second to reverse direction.
                     if (Random.value < dt * 0.15f) st.orbitSign = -st.orbitSign;
-                    var want = pp + Geo.Dir(e.phase) * Orbit;
+                    var want = playerPos + Geo.Dir(e.phase) * Orbit;
                     { var v = run.Vortex; var d = want - v.C; float r = Mathf.Max(0.5f, v.Radius - e.radius - 0.3f); if (d.magnitude > r) want = v.C + d.normalized * r; }
                     // A proportional pull toward the orbit point, capped at 1.4 × speed, so a far
                     // boss catches up without snapping.
                     e.vel = Vector2.ClampMagnitude((want - e.pos) * 3f, cfg.speed * 1.4f);
-                    Face(e, e.vel.sqrMagnitude > 0.1f ? e.vel.normalized : (pp - e.pos).normalized, dt, 8f);
+                    Face(e, e.vel.sqrMagnitude > 0.1f ? e.vel.normalized : (playerPos - e.pos).normalized, dt, 8f);
                     e.tint = 0f;
                     e.t0 += dt;
                     // In the summon phase the attack interval shrinks to 70%.
@@ -111,7 +111,7 @@ namespace Teeth
                             run.Hazards.DropTooth(at + perp * 0.9f, ToothDelay, ToothRadius);
                             run.Hazards.DropTooth(at - perp * 0.9f, ToothDelay, ToothRadius);
                         }
-                        else run.Hazards.DropTooth(at + perp * (n % 2 == 0 ? ToothDelay : -ToothDelay), ToothDelay, ToothRadius);
+                        else run.Hazards.DropTooth(at + perp * (n % 2 == 0 ? 0.6f : -0.6f), ToothDelay, ToothRadius);
                         st.nextDrop += DropEvery;
                     }
                     // The 2.5 second cap ends a swoop that never covers its length, for example
@@ -122,7 +122,7 @@ namespace Teeth
 
                 case 3:                                      // hovering above, raining teeth on the player
                 {
-                    Vector2 wantR = pp + Geo.Dir(e.phase) * 2.5f;
+                    Vector2 wantR = playerPos + Geo.Dir(e.phase) * 2.5f;
                     e.vel = Vector2.ClampMagnitude((wantR - e.pos) * 2f, cfg.speed);
                     e.t1 += dt;
                     int count = rage ? 18 : 12;
@@ -132,7 +132,7 @@ namespace Teeth
                     {
                         // Every third tooth lands right on the player, and the rest scatter within
                         // 3.5 units.
-                        Vector2 at = st.dropped % 3 == 0 ? pp : pp + Random.insideUnitCircle * 3.5f;
+                        Vector2 at = st.dropped % 3 == 0 ? playerPos : playerPos + Random.insideUnitCircle * 3.5f;
                         run.Hazards.DropTooth(at, RainDelay, RainRadius);
                         st.dropped++;
                     }
@@ -180,18 +180,18 @@ namespace Teeth
             do pick = (Attack)Random.Range(0, 3);
             while (pick == st.last);
             st.attack = pick; st.last = pick;
-            var pp = run.Player.pos;
+            var playerPos = run.Player.pos;
             switch (pick)
             {
                 case Attack.Swoop:
                 {
-                    var dir = pp - e.pos;
+                    var dir = playerPos - e.pos;
                     // If the boss is on top of the player, it swoops along its current facing
                     // instead of normalising a near-zero vector.
                     dir = dir.sqrMagnitude > 0.01f ? dir.normalized : e.facing;
-                    float to = Geo.RayToCircle(e.pos, dir, run.Vortex.C, run.Vortex.Radius - e.radius);
+                    float toEdge = Geo.RayToCircle(e.pos, dir, run.Vortex.C, run.Vortex.Radius - e.radius);
                     // At least 3 units, even if the ring edge is closer.
-                    st.length = Mathf.Max(3f, to);
+                    st.length = Mathf.Max(3f, toEdge);
                     e.v0 = dir; e.v1 = e.pos;
                     run.Fx.TelegraphLine(e.pos, e.pos + dir * st.length, e.radius * 1.6f, cfg.ramTelegraph);
                     Sfx.Play("telegraph", 0.8f, 0.7f, 0.02f);
@@ -201,13 +201,13 @@ namespace Teeth
                 case Attack.Rain:
                     st.dropped = 0;
                     e.state = 3;
-                    Sfx.Play("telegraph", ToothDelay, 1.2f, 0.02f);
+                    Sfx.Play("telegraph", 0.6f, 1.2f, 0.02f);
                     break;
                 default:
                 {
-                    e.v1 = LeaperBehaviour.LandingPoint(run, pp, e.radius);
+                    e.v1 = LeaperBehaviour.LandingPoint(run, playerPos, e.radius);
                     run.Fx.TelegraphCircle(e.v1, cfg.leapRadius, cfg.leapTime);
-                    Sfx.Play("telegraph", 0.8f, ToothDelay, 0.02f);
+                    Sfx.Play("telegraph", 0.8f, 0.6f, 0.02f);
                     e.state = 4;
                     break;
                 }
