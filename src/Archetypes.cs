@@ -108,7 +108,7 @@ namespace Teeth
 
         /// <summary>Приписать опыт выбранному архетипу с учётом <see cref="XpMultiplier"/>.
         /// xp — сколько добавлено, from — уровень до, to — уровень после</summary>
-        public static (int xp, int from, int to) AddKills(int rawXp)
+        public static (int xp, int from, int to) AddXp(int rawXp)
         {
             // Creates the progress record for the current archetype when missing; with no
             // archetype chosen it stays null and no XP is added.

@@ -1254,7 +1254,7 @@ namespace Teeth
                 {
                     xp += Archetypes.XpForKill(Db.Enemy(kill.Key)) * kill.Value;
                 }
-                (int gained, int before, int after) = Archetypes.AddKills(xp);
+                (int gained, int before, int after) = Archetypes.AddXp(xp);
                 result.archetype = Archetypes.Current;
                 result.archetypeXp = gained;
                 result.archetypeLevelBefore = before;

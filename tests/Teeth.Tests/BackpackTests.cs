@@ -83,15 +83,15 @@ namespace Teeth.Tests
             });
         }
 
-        // mage at level arch; 1 knife at (2,1); 2 and 3 copper wires touching it; 4 superconductor touching it
-        static (bool[] inactive, bool aware) Shadows(int arch, int la, int lb) => Profile.WithSandbox(
-            $"!mage:{arch};knife:1@2,1,0;copper_wire:{la}@3,1,0;copper_wire:{lb}@3,2,0;superconductor:1@1,1,0", () =>
+        // mage at level mageLevel; 1 knife at (2,1); 2 and 3 copper wires touching it; 4 superconductor touching it
+        static (bool[] inactive, bool aware) Shadows(int mageLevel, int wire2Level, int wire3Level) => Profile.WithSandbox(
+            $"!mage:{mageLevel};knife:1@2,1,0;copper_wire:{wire2Level}@3,1,0;copper_wire:{wire3Level}@3,2,0;superconductor:1@1,1,0", () =>
             {
                 var links = Backpack.EffectiveLinks();
                 Assert.Equal(3, links.Count);
-                var r = new bool[3];
-                foreach (var l in links) r[l.companion.uid - 2] = Backpack.IsInactive(l, links);
-                return (r, links.Find(l => l.companion.uid == 3).aware);
+                var inactive = new bool[3];
+                foreach (var l in links) inactive[l.companion.uid - 2] = Backpack.IsInactive(l, links);
+                return (inactive, links.Find(l => l.companion.uid == 3).aware);
             });
 
         [Fact]
@@ -194,13 +194,13 @@ namespace Teeth.Tests
         public void KillsGiveXpAndLevels()
         {
             TestData.Fresh();
-            Assert.Equal((0, 1, 1), Archetypes.AddKills(100));    // nobody chosen
+            Assert.Equal((0, 1, 1), Archetypes.AddXp(100));    // nobody chosen
             Assert.Empty(Profile.Data.archetypes);
             Assert.True(Archetypes.Select(Db.Archetype("warrior")));
-            Assert.Equal((599, 1, 1), Archetypes.AddKills(599));
-            Assert.Equal((1, 1, 2), Archetypes.AddKills(1));
+            Assert.Equal((599, 1, 1), Archetypes.AddXp(599));
+            Assert.Equal((1, 1, 2), Archetypes.AddXp(1));
             Profile.Data.treeNodes.Add("archetype_xp");           // +25%
-            Assert.Equal((4, 2, 2), Archetypes.AddKills(3));
+            Assert.Equal((4, 2, 2), Archetypes.AddXp(3));
             Assert.Equal(604, Archetypes.Xp(Archetypes.Current));
             Assert.Equal(0.5f, Archetypes.LevelProgress(1300));
             Assert.Equal(700, Archetypes.XpToNext(1300));
@@ -218,7 +218,7 @@ namespace Teeth.Tests
             Assert.True(Backpack.Place(lance, 1, 2, 0));          // over the enchanted (2,2)
             Assert.Equal(CellEnchant.None, Archetypes.EnchantAt(V(2, 2)));
             Assert.False(Archetypes.OnEnchant(lance, CellEnchant.Superiority));
-            Archetypes.AddKills(2000);
+            Archetypes.AddXp(2000);
             Assert.Equal(CellEnchant.Superiority, Archetypes.Enchant);
             Assert.Equal(CellEnchant.None, Archetypes.EnchantAt(V(2, 1)));
             Assert.True(Archetypes.OnEnchant(lance, CellEnchant.Superiority));

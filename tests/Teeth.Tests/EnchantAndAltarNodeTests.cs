@@ -20,7 +20,7 @@ namespace Teeth.Tests
             if (archetype != null)
             {
                 Assert.True(Archetypes.Select(GameDatabase.I.Archetype(archetype)));
-                Archetypes.AddKills(2000);
+                Archetypes.AddXp(2000);
                 Backpack.OpenAll();
             }
             foreach (ItemData d in Profile.Data.items) d.onGrid = false;

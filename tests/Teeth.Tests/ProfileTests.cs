@@ -269,7 +269,7 @@ namespace Teeth.Tests
             TestData.Fresh();
             var warrior = Db.Archetype("warrior");
             Assert.True(Archetypes.Select(warrior, Db.Item("lance")));
-            Archetypes.AddKills(2000);
+            Archetypes.AddXp(2000);
             var broken = Profile.AddItem("knife", 2);
             broken.onGrid = true;   // partly on a closed cell
             broken.x = 0;
