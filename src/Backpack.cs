@@ -240,9 +240,9 @@ namespace Teeth
                 if (!IsFunctional(comp)) continue;
                 // Companions link unless they are mirrors; other kinds link only when flagged
                 // linksWeapons. Mirrors act through Phantoms instead.
-                bool comboItem = comp.Config.kind == ItemKind.Companion
+                bool linksToWeapons = comp.Config.kind == ItemKind.Companion
                     ? !comp.Config.mirrorsArtifacts : comp.Config.linksWeapons;
-                if (!comboItem) continue;
+                if (!linksToWeapons) continue;
                 AddWeaponLinks(links, comp, null);
             }
             // Phantoms: a mirror reflects its target's links onto the strip right
@@ -503,11 +503,10 @@ namespace Teeth
         public static bool IsInactive(BackpackLink l, List<BackpackLink> links)
         {
             var c = l.companion.Config;
-            // Flask-accepting companions also count flask-throwing weapons as projectile weapons.
-            bool acceptsMissiles = c.acceptsFlasks;           // some effects act on flasks too
             if (IsShadowed(l, links)) return true;
+            // Flask-accepting companions also count flask-throwing weapons as projectile weapons.
             if (c.needsProjectiles && !l.weapon.Config.firesProjectiles
-                && !(acceptsMissiles && l.weapon.Config.throwsFlasks)) return true;
+                && !(c.acceptsFlasks && l.weapon.Config.throwsFlasks)) return true;
             if (c.needsMinions && !HasMinions(l.weapon, links)) return true;
             if (c.needsExtraAttack && l.weapon.Config.noExtraAttack) return true;
             if (c.linksWeapons && l.weapon.Config.noShadow) return true;

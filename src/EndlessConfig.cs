@@ -65,6 +65,6 @@ namespace Teeth
         /// Negative stages are treated as stage 0. With growth 0.5 the threshold runs 12, 18, 24,
         /// 30… and is capped at altarKillsMax, so the cap of 50 is reached by stage 7.
         /// </summary>
-        public float AltarKills(int stage) { return Mathf.Min(altarKillsMax, 12f * (1f + altarKillsGrowth * Mathf.Max(0, stage))); }
+        public float AltarKills(int stage) { return Mathf.Min(altarKillsMax, BloodAltarObject.KillsToFill * (1f + altarKillsGrowth * Mathf.Max(0, stage))); }
     }
 }

@@ -51,16 +51,16 @@ namespace Teeth
             var hi = Color.Lerp(gold, Color.white, 0.55f);
             bool bridged = line.bridged;
             // Pull the ends in so the wire stops short of the anchor and the chevron.
-            var pts2 = Trim(pts, Dash * s, 9f * s);
+            var trimmed = Trim(pts, Dash * s, 9f * s);
 
             // gold glow → ink keyline → gold wire → pale core
-            Stroke(p, pts2, Palette.WithAlpha(gold, 0.16f), 13f * s, false, s);
-            Stroke(p, pts2, k_Ink, 7f * s, bridged, s);
-            Stroke(p, pts2, gold, 3.6f * s, bridged, s);
-            Stroke(p, pts2, Palette.WithAlpha(hi, 0.9f), 1.2f * s, bridged, s);
+            Stroke(p, trimmed, Palette.WithAlpha(gold, 0.16f), 13f * s, false, s);
+            Stroke(p, trimmed, k_Ink, 7f * s, bridged, s);
+            Stroke(p, trimmed, gold, 3.6f * s, bridged, s);
+            Stroke(p, trimmed, Palette.WithAlpha(hi, 0.9f), 1.2f * s, bridged, s);
 
             // hazard beads along the wire
-            if (!bridged) Beads(p, pts2, gold, s);
+            if (!bridged) Beads(p, trimmed, gold, s);
 
             // gold chevron arrowhead at the banner end
             var end = pts[pts.Length - 1];

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace Teeth
 {
     // Фразы смерти и финала
-    [CreateAssetMenuAttribute(menuName = "Teeth/Phrase Config")]
+    [CreateAssetMenu(menuName = "Teeth/Phrase Config")]
     public class PhraseConfig : ScriptableObject
     {
         [TextArea]

@@ -173,9 +173,8 @@ namespace Teeth
         public static void BeginSandbox(string build)
         {
             var s = new SaveData();
-            var cfg = Db.backpack;
             // The sandbox opens every cell of the tallest grid, so any build position fits.
-            for (int c = 0; c < cfg.width * Archetypes.MaxRows; c++)
+            for (int c = 0; c < Db.backpack.width * Archetypes.MaxRows; c++)
                 s.openCells.Add(c);
             s.items.AddRange(ParseBuild(build));
             s.nextUid = s.items.Count + 1;
@@ -281,7 +280,7 @@ namespace Teeth
         {
             var s = new SaveData { version = 2,
                 gridWidth = Db.backpack.width,
-                layoutVersion = 2 };
+                layoutVersion = SaveData.LayoutVersion };
             var start = Db.backpack.startOpen;
             for (int y = start.yMin; y < start.yMax; y++)
                 for (int x = start.xMin; x < start.xMax; x++)
@@ -295,9 +294,9 @@ namespace Teeth
             // A new player starts the tutorial from the beginning
             s.tutorialStage = 0;
             // Oaths exist from the start: nothing to migrate
-            s.vowsVersion = 1;
+            s.vowsVersion = VowsVersion;
             // The pit starts with the current rules: nothing to migrate
-            s.pitVersion = 2;
+            s.pitVersion = PitVersion;
             // Hub places open with the tutorial: nothing to migrate
             s.hubVersion = 1;
             return s;
@@ -407,7 +406,7 @@ namespace Teeth
                     data.hubOpened.Add(id);
             }
 
-            var placed = new System.Collections.Generic.HashSet<Vector2Int>();
+            var placed = new HashSet<Vector2Int>();
             var onGrid = data.items
                 .FindAll(d => d.onGrid && d.Config != null);
             // Grid items are checked in uid order: one that stands on a closed
@@ -443,7 +442,7 @@ namespace Teeth
         // a hunter not handled there is shifted one column right
         static void MigrateLayouts(SaveData data)
         {
-            if (data.layoutVersion >= 2) return;
+            if (data.layoutVersion >= SaveData.LayoutVersion) return;
             int width = Backpack.Width;
             // Whether the hunter was already reset in the first step
             bool hasHunter = false;
@@ -502,7 +501,7 @@ namespace Teeth
                 }
             }
             // A hunter layout not reset above is shifted one cell to the right
-            if (data.layoutVersion < 2 && !hasHunter)
+            if (data.layoutVersion < SaveData.LayoutVersion && !hasHunter)
             {
                 bool currentIsHunter = data.archetype == "hunter";
                 var stored = data.archetypes.Find(x => x.id == "hunter");
@@ -520,7 +519,7 @@ namespace Teeth
                     foreach (var pl in stored.layout) pl.x++;
                 }
             }
-            data.layoutVersion = 2;
+            data.layoutVersion = SaveData.LayoutVersion;
         }
 
         /// <summary>Row up: the top row disappears from the grid</summary>
@@ -534,7 +533,7 @@ namespace Teeth
 
         static void MigrateVows(SaveData data)
         {
-            if (data.vowsVersion >= 1) return;
+            if (data.vowsVersion >= VowsVersion) return;
             // Before oaths: great souls of each difficulty go to the profile,
             // bought seconds become feed levels, and the best defeated difficulty
             // sets the current archetype's oath record
@@ -560,7 +559,7 @@ namespace Teeth
                     p.oathRecord = Mathf.Max(p.oathRecord,
                         Db.difficulties[topWon].wrathFrom + 1);
             }
-            data.vowsVersion = 1;
+            data.vowsVersion = VowsVersion;
         }
 
         /// <summary>Pit migration: feed levels above the cap are refunded as
@@ -568,7 +567,7 @@ namespace Teeth
         /// is clamped to its maximum.</summary>
         static void MigratePit(SaveData data)
         {
-            if (data.pitVersion >= 2) return;
+            if (data.pitVersion >= PitVersion) return;
             if (data.pitVersion < 1)
             {
                 int cap = Db.vortex.maxFeedLevels;
@@ -577,11 +576,11 @@ namespace Teeth
                 if (data.feedLevels > cap)
                 {
                     // Souls instead of the levels above the cap
-                    int over = data.feedLevels;
+                    int levels = data.feedLevels;
                     // Feed levels cost 1, 2, 3…, so the souls refunded are the triangular sum up
                     // to feedLevels minus the one up to the cap. For example, 5 levels with a cap
                     // of 3 refund 15 - 6 = 9.
-                    data.greatSouls += over * (over + 1) / 2
+                    data.greatSouls += levels * (levels + 1) / 2
                                      - cap * (cap + 1) / 2;
                     data.feedLevels = cap;
                 }
@@ -592,7 +591,7 @@ namespace Teeth
             // The clamp runs for every pre-2 save, whichever branch ran above.
             data.offering = Mathf.Clamp(data.offering,
                 0, Db.vortex.offeringMax);
-            data.pitVersion = 2;
+            data.pitVersion = PitVersion;
         }
 
         // Cells keep their row and column under the new width;
@@ -662,11 +661,10 @@ namespace Teeth
 
         public static void DiscoverAll()
         {
-            var db = GameDatabase.I;
-            foreach (var it in db.items) Discover(it.id);
+            foreach (var it in Db.items) Discover(it.id);
             if (Data.revealedEnemies == null)
                 Data.revealedEnemies = new List<string>();
-            foreach (var e in db.enemies)
+            foreach (var e in Db.enemies)
                 if (!Data.revealedEnemies.Contains(e.id))
                     Data.revealedEnemies.Add(e.id);
             // The profile is saved immediately so the result survives a crash.
@@ -1053,8 +1051,7 @@ namespace Teeth
 
         public static bool OfferingUnlocked(string key)
         {
-            var cfg = Db.vortex;
-            var rewards = cfg.offeringRewards;
+            var rewards = Db.vortex.offeringRewards;
             if (rewards == null || string.IsNullOrEmpty(key)) return false;
             for (int i = 0; i < rewards.Length; i++)
                 if (rewards[i].unlock == key && OfferingRewardOpen(i))
@@ -1073,11 +1070,10 @@ namespace Teeth
         /// <summary>The offering has reached the reward at the given index</summary>
         public static bool OfferingRewardOpen(int index)
         {
-            var cfg = Db.vortex;
             // Reward i opens at (i + 1) × step points. For example, with step 25, reward 0 opens
             // at 25 and reward 2 at 75.
             return Data.offering >= (index + 1)
-                 * Mathf.Max(1, cfg.offeringStep);
+                 * Mathf.Max(1, Db.vortex.offeringStep);
         }
 
         // === Great tree ===
@@ -1198,7 +1194,7 @@ namespace Teeth
         public static int StartHearts()
         {
             // Hearts are capped at 6 whatever the config and the altar add.
-            return Mathf.Min(6, GameDatabase.I.player.hearts
+            return Mathf.Min(6, Db.player.hearts
                 + AltarCount(AltarEffect.MaxHearts));
         }
 

@@ -89,7 +89,7 @@ namespace Teeth
         }
     }
 
-    [CreateAssetMenuAttribute(menuName = "Teeth/Vortex Config")]
+    [CreateAssetMenu(menuName = "Teeth/Vortex Config")]
     public class VortexConfig : ScriptableObject
     {
         [Header("Время")]
