@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace Teeth
 {
-    /// <summary>Items.cs contains one owned item: its identity, config, grid placement,
+    /// <summary>One owned item: its identity, config, grid placement,
     /// rotation and level.</summary>
     [Serializable]
     public class ItemData

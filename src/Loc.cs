@@ -9,9 +9,9 @@ using TextElement = UnityEngine.UIElements.TextElement;
 
 namespace Teeth
 {
-    // <summary>
-    // Статическое API локализации.
-    // </summary>
+    /// <summary>
+    /// Статическое API локализации.
+    /// </summary>
     public static class Loc
     {
         // Одна таблица на всех: колонка = язык, первая колонка = ключ (ru).
@@ -30,9 +30,9 @@ namespace Teeth
             ("zh", "简体中文",   "zh-CN"),
         };
 
-        // <summary>
-        // Текущий язык; при первом обращении берётся из настроек.
-        // </summary>
+        /// <summary>
+        /// Текущий язык; при первом обращении берётся из настроек.
+        /// </summary>
         public static string Lang
         {
             get
@@ -67,10 +67,10 @@ namespace Teeth
         };
         private static readonly List<FontAsset> s_Patched = new List<FontAsset>();
 
-        // <summary>
-        // Перевод русской строки. В ru — identity (ни поиска, ни аллокации). Непереведённый ключ
-        // отдаётся по-русски.
-        // </summary>
+        /// <summary>
+        /// Перевод русской строки. В ru — identity (ни поиска, ни аллокации). Непереведённый ключ
+        /// отдаётся по-русски.
+        /// </summary>
         public static string T(string ru)
         {
             // In ru the input comes back as is, so the table is never loaded for Russian.
@@ -79,7 +79,7 @@ namespace Teeth
             return s_Map.TryGetValue(ru, out string v) && !string.IsNullOrEmpty(v) ? v : ru;
         }
 
-        // <summary>Перевод с контекстом: ключ «context|ru», иначе — как T(ru).</summary>
+        /// <summary>Перевод с контекстом: ключ «context|ru», иначе — как T(ru).</summary>
         public static string T(string ru, string context)
         {
             if (string.IsNullOrEmpty(ru) || IsRussian) return ru;
@@ -89,9 +89,9 @@ namespace Teeth
             return s_Map.TryGetValue(context + "|" + ru, out string v) && !string.IsNullOrEmpty(v) ? v : T(ru);
         }
 
-        // <summary>
-        // Перевод строки-шаблона и форматирование по текущей культуре.
-        // </summary>
+        /// <summary>
+        /// Перевод строки-шаблона и форматирование по текущей культуре.
+        /// </summary>
         public static string F(string ruFormat, params object[] args)
         {
             // If the translated template has bad placeholders, the Russian template is formatted
@@ -113,9 +113,9 @@ namespace Teeth
             Changed?.Invoke();
         }
 
-        // <summary>
-        // Код языка по системному языку ОС; неизвестный — en.
-        // </summary>
+        /// <summary>
+        /// Код языка по системному языку ОС; неизвестный — en.
+        /// </summary>
         public static string SystemLanguage()
         {
             switch (Application.systemLanguage)
@@ -147,10 +147,10 @@ namespace Teeth
             UpdateCjkFont();
         }
 
-        // <summary>
-        // Ленивая загрузка колонки текущего языка. Нет файла или колонки
-        // языка — identity (ключ = ru).
-        // </summary>
+        /// <summary>
+        /// Ленивая загрузка колонки текущего языка. Нет файла или колонки
+        /// языка — identity (ключ = ru).
+        /// </summary>
         private static void Load()
         {
             if (s_Map != null) return;
@@ -172,7 +172,7 @@ namespace Teeth
                     // position in Languages. Without a matching header cell the map stays empty
                     // and every string passes through.
                     col = Array.IndexOf(f, s_Lang);
-                    if (col < 0) return;                    // unknown язык — identity
+                    if (col < 0) return;                    // неизвестный язык — identity
                     continue;
                 }
                 if (f.Length <= col) continue;              // короткая строка — пропуск
@@ -190,10 +190,10 @@ namespace Teeth
             return s.IndexOf('\\') < 0 ? s : s.Replace("\\n", "\n").Replace("\\t", "\t");
         }
 
-        // <summary>
-        // Перевести TextElement'ы и подсказки поддерева. Исходный текст кэшируется,
-        // поэтому повторный вызов при смене языка переводит с оригинала.
-        // </summary>
+        /// <summary>
+        /// Перевести TextElement'ы и подсказки поддерева. Исходный текст кэшируется,
+        /// поэтому повторный вызов при смене языка переводит с оригинала.
+        /// </summary>
         public static void Apply(VisualElement root)
         {
             if (root == null) return;
@@ -217,10 +217,10 @@ namespace Teeth
             });
         }
 
-        // <summary>
-        // Для zh подключает системный CJK-шрифт фоллбэком ко всем FontAsset (кроме Liberation);
-        // для других языков — снимает его.
-        // </summary>
+        /// <summary>
+        /// Для zh подключает системный CJK-шрифт фоллбэком ко всем FontAsset (кроме Liberation);
+        /// для других языков — снимает его.
+        /// </summary>
         private static void UpdateCjkFont()
         {
             bool zh = s_Lang == "zh";

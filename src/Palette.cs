@@ -2,12 +2,12 @@ using UnityEngine;
 
 namespace Teeth
 {
-    // <summary>
-    // Палитра интерфейса и игровых объектов.
-    // </summary>
+    /// <summary>
+    /// Палитра интерфейса и игровых объектов.
+    /// </summary>
     public static class Palette
     {
-        // <summary>Перевод RGB-int (0xRRGGBB) → Color.</summary>
+        /// <summary>Перевод RGB-int (0xRRGGBB) → Color.</summary>
         public static Color Hex(int rgb, float a = 1f)
         {
             // Each channel is one byte of the integer. For example, 0x336699 gives r = 0x33/255 =

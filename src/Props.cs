@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace Teeth
 {
-    /// <summary>Props.cs contains art lookup for arena props and pickups, plus the
+    /// <summary>Art lookup for arena props and pickups, plus the
     /// styling helpers that tell real art apart from placeholder shapes.</summary>
     public static class Props
     {
@@ -54,11 +54,11 @@ namespace Teeth
             // Mixes the floored, scaled coordinates with two primes and wraps to 0..2; Abs keeps
             // the remainder non-negative when the sum is negative. Example: pos (1, 1) gives 7*31
             // + 3*17 = 268, and 268 % 3 = 1.
-            int prop = Mathf.Abs(Mathf.FloorToInt(pos.x * 7.13f) * 31 +
+            int variant = Mathf.Abs(Mathf.FloorToInt(pos.x * 7.13f) * 31 +
                 Mathf.FloorToInt(pos.y * 3.71f) * 17) % 3;
             // Variants are numbered from 1, so the 0..2 result is shifted up by one to pick
             // obstacle_1 to obstacle_3.
-            return Art.World("Arena/obstacle_" + (prop + 1));
+            return Art.World("Arena/obstacle_" + (variant + 1));
         }
 
         /// <summary>True when real art loaded in place of a placeholder: colors

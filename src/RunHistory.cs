@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace Teeth
 {
-    /// <summary>RunHistory.cs contains the record of finished runs: per-item stats,
+    /// <summary>The record of finished runs: per-item stats,
     /// the chest's contents, and the capped newest-first history list.</summary>
     [Serializable]
     public class RunRecordStat

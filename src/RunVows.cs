@@ -22,7 +22,7 @@ namespace Teeth
 
         public readonly List<VowConfig> vows = new List<VowConfig>();
 
-        // ---- The multipliers future systems should read.
+        // ---- The multipliers the run systems read.
         public float EnemyHp { get; } = 1f;
         public float MawSpeed { get; } = 1f;
         public float EnemySpeed { get; } = 1f;

@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace Teeth
 {
-    /// <summary>SaveData.cs contains the persisted meta-progress shape: difficulty and shop progress,
+    /// <summary>The persisted meta-progress shape: difficulty and shop progress,
     /// items, per-hero progress, presets, records, and history.</summary>
     [Serializable]
     public class DifficultyProgress
