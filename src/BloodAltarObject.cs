@@ -41,8 +41,8 @@ namespace Teeth
         public void OnKill(RunController run, Enemy e)
         {
             if (m_Spent) { return; }
-            float reach = ZoneRadius * ZoneRadius;
-            if ((e.pos - pos).sqrMagnitude > reach && (run.Player.pos - pos).sqrMagnitude > reach) { return; }
+            float reachSq = ZoneRadius * ZoneRadius;
+            if ((e.pos - pos).sqrMagnitude > reachSq && (run.Player.pos - pos).sqrMagnitude > reachSq) { return; }
             m_Kills++;
             m_Arc.Set(m_Kills / m_Need);
             run.Fx.Line(e.pos, pos, 0.06f, Palette.WithAlpha(Palette.Danger, 0.6f), 0.25f, 16, true);

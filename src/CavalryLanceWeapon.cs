@@ -76,13 +76,13 @@ namespace Teeth
             Vector2 a = atk.origin;
             Vector2 b = a + atk.dir * w.Range;
             // Mirrored thrusts are drawn at 60% opacity.
-            float mul = atk.mirror ? 0.6f : 1f;
+            float alpha = atk.mirror ? 0.6f : 1f;
             // How hard the thrust hits lights it: steel-blue when weak, gold at full
             // strength, a wider band the harder it hits.
             float t = Mathf.InverseLerp(StandFactor, MaxFactor, SpeedFactor(run.Player));
             var col = Palette.WithAlpha(
                 Color.Lerp(Palette.WithAlpha(Palette.HeroAttack, 0.55f), Palette.PaleGold,
-                    Mathf.Clamp01(t * 1.4f)), mul);
+                    Mathf.Clamp01(t * 1.4f)), alpha);
             float band = w.Config.width * Mathf.Lerp(0.8f, 1.6f, t);
             run.Fx.Line(a, b, band, col, 0.18f, 16, true);
             // The tip at the far end.

@@ -147,8 +147,9 @@ namespace Teeth
         public void Toast(string text)
         {
             if (m_ToastLabels.Count >= MaxToasts) { DropToast(0); }
-            m_ToastLabels.Add(Text(m_Toasts, "toast", 20f));
-            m_ToastLabels[m_ToastLabels.Count - 1].text = text;
+            Label label = Text(m_Toasts, "toast", 20f);
+            label.text = text;
+            m_ToastLabels.Add(label);
             m_ToastAges.Add(0f);
         }
 

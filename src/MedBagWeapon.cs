@@ -43,8 +43,7 @@ namespace Teeth
 
         public override void Init(RunController run, WeaponInstance w)
         {
-            var state = new State();
-            w.state = state;
+            w.state = new State();
             // The first flask drops after half a cooldown.
             w.timer = w.Cooldown * 0.5f;
         }
@@ -113,8 +112,7 @@ namespace Teeth
         /// <summary>`k` goes 0 (still up high) to 1 (landed under her feet).</summary>
         static void Place(RunController run, Flask f, float k)
         {
-            var p = run.Player.pos;
-            var from = p + Vector2.down * 0.2f;
+            var from = run.Player.pos + Vector2.down * 0.2f;
             // Sideways drift shrinks linearly while height falls as 1 − k², so the drop speeds up;
             // at k = 0.5 the flask is at half its drift and 75% of its height.
             var pos = from + new Vector2(f.offset.x * (1f - k), f.offset.y * (1f - k * k));
@@ -203,12 +201,12 @@ namespace Teeth
         {
             // Only the first bag in the arsenal draws the glows, so a second
             // one does not draw them again.
-            var yours = run.Weapons.weapons.Find(x => x.behaviour is MedBagWeapon && !x.burned) == w;
+            var firstBag = run.Weapons.weapons.Find(x => x.behaviour is MedBagWeapon && !x.burned) == w;
             var pulse = 0.75f + 0.25f * Mathf.Sin(Time.time * 6f);
 
             // Bags other than the first pass zero, so their glows are released.
-            Glow(run, ref s.rageGlow, yours ? run.Weapons.rageTime : 0f, RageColor, 1.5f, pulse);
-            Glow(run, ref s.lightGlow, yours ? run.Weapons.lightnessTime : 0f, LightnessColor, 1.1f, pulse);
+            Glow(run, ref s.rageGlow, firstBag ? run.Weapons.rageTime : 0f, RageColor, 1.5f, pulse);
+            Glow(run, ref s.lightGlow, firstBag ? run.Weapons.lightnessTime : 0f, LightnessColor, 1.1f, pulse);
         }
 
         static void Glow(RunController run, ref SpriteObj glow, float left, Color color, float size, float pulse)

@@ -108,7 +108,7 @@ namespace Teeth
             m_Run.Arena.Resolve(ref pos, Radius);
             // A wall stops the dash where it stands.
             if (Dashing && (pos - wanted).sqrMagnitude > 0.0001f) { Dashing = false; }
-            Teeth();
+            CheckTeeth();
 
             float moved = (pos - before).magnitude;
             CurrentSpeed = dt > 0f ? moved / dt : 0f;
@@ -118,7 +118,7 @@ namespace Teeth
 
         // Touching the ring's edge bites and throws the hero back toward the centre; a dash
         // stops at the teeth instead of passing through.
-        private void Teeth()
+        private void CheckTeeth()
         {
             VortexSystem v = m_Run.Vortex;
             Vector2 outward = pos - v.C;

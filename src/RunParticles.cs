@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Teeth
@@ -14,9 +15,9 @@ namespace Teeth
         }
 
         private readonly Transform m_Root;
-        private readonly System.Collections.Generic.Dictionary<(Kind, int), ParticleSystem> m_Systems =
-            new System.Collections.Generic.Dictionary<(Kind, int), ParticleSystem>();
-        private readonly System.Collections.Generic.List<Material> m_Materials = new System.Collections.Generic.List<Material>();
+        private readonly Dictionary<(Kind, int), ParticleSystem> m_Systems =
+            new Dictionary<(Kind, int), ParticleSystem>();
+        private readonly List<Material> m_Materials = new List<Material>();
         /// <summary>
         /// Starts at -1 so the first Tick never matches a real opacity and always tints the
         /// materials.
@@ -32,7 +33,7 @@ namespace Teeth
             // The dimming only lowers alpha, so a colour that arrives with zero alpha stays
             // invisible either way.
             if (Shadow.Current != null) color.a *= 0.8f;
-            var system = System(kind, order);
+            var system = SystemFor(kind, order);
             system.Emit(new ParticleSystem.EmitParams
             {
                 position = new Vector3(pos.x, pos.y, 0f),
@@ -61,7 +62,7 @@ namespace Teeth
             foreach (var system in m_Systems.Values) system.Clear();
         }
 
-        private ParticleSystem System(Kind kind, int order)
+        private ParticleSystem SystemFor(Kind kind, int order)
         {
             // The key is the pair, so the same kind at two sorting orders gets two separate
             // systems and two materials.
@@ -133,12 +134,12 @@ namespace Teeth
                     var rotation = ps.rotationOverLifetime;
                     rotation.enabled = true;
                     rotation.z = new ParticleSystem.MinMaxCurve(-0.6f, 0.6f);
-                    var noiseS = ps.noise;
-                    noiseS.enabled = true;
-                    noiseS.strength = 0.2f;
-                    noiseS.frequency = 0.5f;
-                    noiseS.scrollSpeed = 0.2f;
-                    noiseS.damping = true;
+                    var smokeNoise = ps.noise;
+                    smokeNoise.enabled = true;
+                    smokeNoise.strength = 0.2f;
+                    smokeNoise.frequency = 0.5f;
+                    smokeNoise.scrollSpeed = 0.2f;
+                    smokeNoise.damping = true;
                     Drag(ps, 2.5f);
                     Fade(ps, 0.25f, 0.55f);
                     Shrink(ps, 0.7f, 1.35f);

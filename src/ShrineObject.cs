@@ -27,7 +27,7 @@ namespace Teeth
         /// <summary>
         /// The zone ring is scaled to the diameter, twice the capture radius.
         /// </summary>
-        public ShrineObject(RunController run, Vector2 p, float captureRadius) : base()
+        public ShrineObject(RunController run, Vector2 p, float captureRadius)
         {
             pos = p;
             radius = 0.4f;

@@ -136,9 +136,9 @@ namespace Teeth
             }
 
             // 中央暗化：孔比有效半径略大并随张开度同步
-            float holeGame = (radius + 0.04f) / 1.0102564f;
-            float holeScale = holeGame / 0.39f;
-            float fill = holeScale * 0.5f;
+            float holeRadius = (radius + 0.04f) / 1.0102564f;
+            float holeScale = holeRadius / 0.39f;
+            float holeEdge = holeScale * 0.5f;
             var dark = Palette.WithAlpha(Color.black, DarknessAlpha);
             bool darkOn = DarknessAlpha > 0.01f;
 
@@ -147,13 +147,13 @@ namespace Teeth
             m_Hole.SetScale(holeScale);
             m_Hole.sr.color = dark;
 
-            // Each shade panel is 200 deep and starts at the hole's edge (fill), so it sits
-            // fill+100 from centre. Top and bottom span 2·(fill+200) to cover the corners; left
-            // and right span only 2·fill, filling the gap between them.
-            Place(m_Shades[0], c + new Vector2(0f,  fill + 100), new Vector2(2f * (fill + 200), 200), dark, darkOn);
-            Place(m_Shades[1], c - new Vector2(0f,  fill + 100), new Vector2(2f * (fill + 200), 200), dark, darkOn);
-            Place(m_Shades[2], c - new Vector2(fill + 100, 0f), new Vector2(200, 2f * fill), dark, darkOn);
-            Place(m_Shades[3], c + new Vector2(fill + 100, 0f), new Vector2(200, 2f * fill), dark, darkOn);
+            // Each shade panel is 200 deep and starts at the hole's edge, so it sits holeEdge+100
+            // from centre. Top and bottom span 2·(holeEdge+200) to cover the corners; left and
+            // right span only 2·holeEdge, filling the gap between them.
+            Place(m_Shades[0], c + new Vector2(0f,  holeEdge + 100), new Vector2(2f * (holeEdge + 200), 200), dark, darkOn);
+            Place(m_Shades[1], c - new Vector2(0f,  holeEdge + 100), new Vector2(2f * (holeEdge + 200), 200), dark, darkOn);
+            Place(m_Shades[2], c - new Vector2(holeEdge + 100, 0f), new Vector2(200, 2f * holeEdge), dark, darkOn);
+            Place(m_Shades[3], c + new Vector2(holeEdge + 100, 0f), new Vector2(200, 2f * holeEdge), dark, darkOn);
         }
 
         /// <summary>
