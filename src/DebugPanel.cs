@@ -18,7 +18,7 @@ namespace Teeth
         private bool m_Visible;
 
         // While the skip field has focus, typed keys belong to it.
-        public bool Typing => m_Visible && m_Skip.IsFocused;
+        public bool Typing => m_Visible && m_Skip.focusController.focusedElement == m_Skip;
 
         public DebugPanel(VisualElement root, IDebugHost host)
         {

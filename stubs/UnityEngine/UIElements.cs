@@ -153,6 +153,11 @@ namespace UnityEngine.UIElements
         public Painter2D painter2D { get; } = new Painter2D();
     }
 
+    public class FocusController
+    {
+        public VisualElement focusedElement { get; internal set; }
+    }
+
     public class VisualElement
     {
         readonly List<VisualElement> m_Children = new List<VisualElement>();
@@ -167,8 +172,9 @@ namespace UnityEngine.UIElements
         public IStyle style => m_Style;
         public VisualElement parent { get; private set; }
         public Action<MeshGenerationContext> generateVisualContent { get; set; }
-        /// Stand-in: set by Focus, cleared by Blur.
-        public bool IsFocused { get; private set; }
+        FocusController m_FocusController;
+        /// Stand-in: one controller for a whole tree, kept by its top element.
+        public FocusController focusController => parent != null ? parent.focusController : m_FocusController ??= new FocusController();
 
         public IEnumerable<VisualElement> Children() => m_Children;
 
@@ -198,8 +204,8 @@ namespace UnityEngine.UIElements
         }
 
         public bool ClassListContains(string className) => m_Classes.Contains(className);
-        public void Focus() => IsFocused = true;
-        public void Blur() => IsFocused = false;
+        public void Focus() => focusController.focusedElement = this;
+        public void Blur() { if (focusController.focusedElement == this) focusController.focusedElement = null; }
         public void MarkDirtyRepaint() => m_Dirty = true;
 
         /// Stand-in: runs generateVisualContent when marked dirty and returns the latest drawing.

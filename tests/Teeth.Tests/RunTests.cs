@@ -10,7 +10,7 @@ using Random = UnityEngine.Random;
 namespace Teeth.Tests
 {
     // Runs played through the host's scene and frame loop. Most empty the backpack's grid so no
-    // weapon fights (weapons are another issue's) and a run goes only as the test steers it.
+    // weapon fights (weapons have their own tests) and a run goes only as the test steers it.
     public class RunTests
     {
         static Session Begin(bool fresh = true, string script = null)
@@ -191,12 +191,12 @@ namespace Teeth.Tests
             Assert.Equal((int)RunOutcome.Abandoned, Profile.Data.runHistory[0].outcome);
 
             s.Tap(Key.R); // the results' restart
-            Assert.Equal(2, s.Scenes);
+            Assert.Equal(2, s.ScenesBuilt);
             s.Step();
             Assert.Equal(RunPhase.Playing, s.Run.Phase);
             s.Tap(Key.Escape);
             s.Tap(Key.R); // the pause's restart
-            Assert.Equal(3, s.Scenes);
+            Assert.Equal(3, s.ScenesBuilt);
             s.Step();
             s.Tap(Key.Escape);
             s.Hud.rootVisualElement.Q<Button>("hub").SimulateClick();
@@ -305,7 +305,7 @@ namespace Teeth.Tests
             s.Tap(Key.Space);
             Assert.Equal(1, run.Player.dashes); // typing, not dashing
             s.Tap(Key.Enter);
-            Assert.False(field.IsFocused);
+            Assert.Null(field.focusController.focusedElement);
             Assert.True(run.RunTime >= 30f);
             Assert.Equal(run.Difficulty.waves.RowAt(30f).hpMultiplier * run.Difficulty.hpMultiplier, run.CurrentHpMultiplier, 3);
             s.Step();
@@ -341,7 +341,7 @@ namespace Teeth.Tests
             Assert.Empty(Profile.Data.runHistory);
         }
 
-        // ---- The rules these jobs rest on ----
+        // ---- The rules these runs rest on ----
 
         [Fact]
         public void TheMawDrainsCapsSettlesAndFollowsTheHeroInsideTheArena()
