@@ -21,14 +21,14 @@ namespace Teeth.Host
         public Camera Camera { get; private set; }
         /// <summary>Simulated seconds since the session began, in frames of real time.</summary>
         public float Clock { get; private set; }
-        public int Scenes { get; private set; }
+        public int ScenesBuilt { get; private set; }
         public bool InHub { get; private set; }
         /// <summary>When the script's last entry falls due; 0 without a script.</summary>
         public float ScriptEnd => m_Script.Count > 0 ? m_Script[m_Script.Count - 1].at : 0f;
 
         private readonly List<(float at, Key key, int mode, string verb, string text)> m_Script = new List<(float, Key, int, string, string)>();
         private readonly List<Key> m_Tapped = new List<Key>();
-        private int m_NextKey;
+        private int m_NextEntry;
 
         public Session(string script = null)
         {
@@ -53,15 +53,15 @@ namespace Teeth.Host
             var go = new GameObject("Run");
             go.SetActive(false);
             Run = go.AddComponent<RunController>();
-            Serialize(Run, "hudDocument", Hud);
-            Serialize(Run, "resultsDocument", Results);
-            Serialize(Run, "debugDocument", Debug);
-            Serialize(Run, "worldCamera", Camera);
+            SetSerializedField(Run, "hudDocument", Hud);
+            SetSerializedField(Run, "resultsDocument", Results);
+            SetSerializedField(Run, "debugDocument", Debug);
+            SetSerializedField(Run, "worldCamera", Camera);
             go.SetActive(true);
-            Scenes++;
+            ScenesBuilt++;
         }
 
-        private static void Serialize(object target, string field, object value)
+        private static void SetSerializedField(object target, string field, object value)
         {
             target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
         }
@@ -72,9 +72,9 @@ namespace Teeth.Host
         {
             foreach (Key key in m_Tapped) Release(key);
             m_Tapped.Clear();
-            for (; m_NextKey < m_Script.Count && m_Script[m_NextKey].at <= Clock + 1e-4f; m_NextKey++)
+            for (; m_NextEntry < m_Script.Count && m_Script[m_NextEntry].at <= Clock + 1e-4f; m_NextEntry++)
             {
-                var (_, key, mode, verb, text) = m_Script[m_NextKey];
+                var (_, key, mode, verb, text) = m_Script[m_NextEntry];
                 if (verb != null)
                 {
                     if (!(verb == "click" ? Click(text) : Type(text)))

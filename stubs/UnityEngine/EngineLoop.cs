@@ -33,8 +33,8 @@ namespace UnityEngine
     public static class EngineLoop
     {
         internal const int AwakeMessage = 0, StartMessage = 1, UpdateMessage = 2, OnDestroyMessage = 3;
-        private static readonly string[] k_Messages = { "Awake", "Start", "Update", "OnDestroy" };
-        private static readonly Dictionary<Type, MethodInfo[]> s_Messages = new Dictionary<Type, MethodInfo[]>();
+        private static readonly string[] k_MessageNames = { "Awake", "Start", "Update", "OnDestroy" };
+        private static readonly Dictionary<Type, MethodInfo[]> s_MessageMethods = new Dictionary<Type, MethodInfo[]>();
         private static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
         private static readonly List<Object> s_Doomed = new List<Object>();
         internal static string s_NextScene;
@@ -74,14 +74,14 @@ namespace UnityEngine
         internal static void Send(Object target, int message)
         {
             Type type = target.GetType();
-            if (!s_Messages.TryGetValue(type, out MethodInfo[] found))
+            if (!s_MessageMethods.TryGetValue(type, out MethodInfo[] found))
             {
-                found = new MethodInfo[k_Messages.Length];
+                found = new MethodInfo[k_MessageNames.Length];
                 for (int i = 0; i < found.Length; i++)
                     for (Type t = type; t != typeof(Object) && found[i] == null; t = t.BaseType)
-                        found[i] = t.GetMethod(k_Messages[i], BindingFlags.Instance | BindingFlags.Public
+                        found[i] = t.GetMethod(k_MessageNames[i], BindingFlags.Instance | BindingFlags.Public
                             | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-                s_Messages[type] = found;
+                s_MessageMethods[type] = found;
             }
             found[message]?.Invoke(target, BindingFlags.DoNotWrapExceptions, null, null, null);
         }

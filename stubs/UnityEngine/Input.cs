@@ -7,24 +7,24 @@ namespace UnityEngine.InputSystem.Controls
     /// Press and Release (stand-in) set the pending state; InputSystem.Update applies it.
     public class ButtonControl
     {
-        bool m_Next, m_Hit;
+        bool m_NextDown, m_PressedSinceApply;
 
         public bool isPressed { get; private set; }
         public bool wasPressedThisFrame { get; private set; }
 
         public void Press()
         {
-            if (!m_Next) m_Hit = true;
-            m_Next = true;
+            if (!m_NextDown) m_PressedSinceApply = true;
+            m_NextDown = true;
         }
 
-        public void Release() => m_Next = false;
+        public void Release() => m_NextDown = false;
 
         // A press and release between two updates still counts as pressed this frame.
         internal void Apply()
         {
-            Set(m_Next, m_Hit);
-            m_Hit = false;
+            Set(m_NextDown, m_PressedSinceApply);
+            m_PressedSinceApply = false;
         }
 
         internal void Set(bool down, bool hit)

@@ -126,99 +126,99 @@ namespace UnityEngine
         // The modules write through to the system they were read from, as in Unity.
         public struct MainModule
         {
-            private readonly ParticleSystem m_S;
-            internal MainModule(ParticleSystem s) { m_S = s; }
-            public bool loop { get => m_S.m_Loop; set => m_S.m_Loop = value; }
-            public bool playOnAwake { get => m_S.m_PlayOnAwake; set => m_S.m_PlayOnAwake = value; }
-            public int maxParticles { get => m_S.m_MaxParticles; set => m_S.m_MaxParticles = value; }
-            public MinMaxCurve startSpeed { get => m_S.m_StartSpeed; set => m_S.m_StartSpeed = value; }
-            public ParticleSystemSimulationSpace simulationSpace { get => m_S.m_SimulationSpace; set => m_S.m_SimulationSpace = value; }
-            public ParticleSystemScalingMode scalingMode { get => m_S.m_ScalingMode; set => m_S.m_ScalingMode = value; }
+            private readonly ParticleSystem m_System;
+            internal MainModule(ParticleSystem s) { m_System = s; }
+            public bool loop { get => m_System.m_Loop; set => m_System.m_Loop = value; }
+            public bool playOnAwake { get => m_System.m_PlayOnAwake; set => m_System.m_PlayOnAwake = value; }
+            public int maxParticles { get => m_System.m_MaxParticles; set => m_System.m_MaxParticles = value; }
+            public MinMaxCurve startSpeed { get => m_System.m_StartSpeed; set => m_System.m_StartSpeed = value; }
+            public ParticleSystemSimulationSpace simulationSpace { get => m_System.m_SimulationSpace; set => m_System.m_SimulationSpace = value; }
+            public ParticleSystemScalingMode scalingMode { get => m_System.m_ScalingMode; set => m_System.m_ScalingMode = value; }
         }
 
         public struct EmissionModule
         {
-            private readonly ParticleSystem m_S;
-            internal EmissionModule(ParticleSystem s) { m_S = s; }
-            public bool enabled { get => m_S.m_EmissionEnabled; set => m_S.m_EmissionEnabled = value; }
+            private readonly ParticleSystem m_System;
+            internal EmissionModule(ParticleSystem s) { m_System = s; }
+            public bool enabled { get => m_System.m_EmissionEnabled; set => m_System.m_EmissionEnabled = value; }
         }
 
         public struct ShapeModule
         {
-            private readonly ParticleSystem m_S;
-            internal ShapeModule(ParticleSystem s) { m_S = s; }
-            public bool enabled { get => m_S.m_ShapeEnabled; set => m_S.m_ShapeEnabled = value; }
+            private readonly ParticleSystem m_System;
+            internal ShapeModule(ParticleSystem s) { m_System = s; }
+            public bool enabled { get => m_System.m_ShapeEnabled; set => m_System.m_ShapeEnabled = value; }
         }
 
         public struct VelocityOverLifetimeModule
         {
-            private readonly ParticleSystem m_S;
-            internal VelocityOverLifetimeModule(ParticleSystem s) { m_S = s; }
-            public bool enabled { get => m_S.m_VelEnabled; set => m_S.m_VelEnabled = value; }
-            public ParticleSystemSimulationSpace space { get => m_S.m_VelSpace; set => m_S.m_VelSpace = value; }
-            public MinMaxCurve x { get => m_S.m_VelX; set => m_S.m_VelX = value; }
-            public MinMaxCurve y { get => m_S.m_VelY; set => m_S.m_VelY = value; }
-            public MinMaxCurve z { get => m_S.m_VelZ; set => m_S.m_VelZ = value; }
+            private readonly ParticleSystem m_System;
+            internal VelocityOverLifetimeModule(ParticleSystem s) { m_System = s; }
+            public bool enabled { get => m_System.m_VelEnabled; set => m_System.m_VelEnabled = value; }
+            public ParticleSystemSimulationSpace space { get => m_System.m_VelSpace; set => m_System.m_VelSpace = value; }
+            public MinMaxCurve x { get => m_System.m_VelX; set => m_System.m_VelX = value; }
+            public MinMaxCurve y { get => m_System.m_VelY; set => m_System.m_VelY = value; }
+            public MinMaxCurve z { get => m_System.m_VelZ; set => m_System.m_VelZ = value; }
         }
 
         public struct NoiseModule
         {
-            private readonly ParticleSystem m_S;
-            internal NoiseModule(ParticleSystem s) { m_S = s; }
-            public bool enabled { get => m_S.m_NoiseEnabled; set => m_S.m_NoiseEnabled = value; }
-            public MinMaxCurve strength { get => m_S.m_NoiseStrength; set => m_S.m_NoiseStrength = value; }
-            public float frequency { get => m_S.m_NoiseFrequency; set => m_S.m_NoiseFrequency = value; }
-            public MinMaxCurve scrollSpeed { get => m_S.m_NoiseScrollSpeed; set => m_S.m_NoiseScrollSpeed = value; }
-            public bool damping { get => m_S.m_NoiseDamping; set => m_S.m_NoiseDamping = value; }
+            private readonly ParticleSystem m_System;
+            internal NoiseModule(ParticleSystem s) { m_System = s; }
+            public bool enabled { get => m_System.m_NoiseEnabled; set => m_System.m_NoiseEnabled = value; }
+            public MinMaxCurve strength { get => m_System.m_NoiseStrength; set => m_System.m_NoiseStrength = value; }
+            public float frequency { get => m_System.m_NoiseFrequency; set => m_System.m_NoiseFrequency = value; }
+            public MinMaxCurve scrollSpeed { get => m_System.m_NoiseScrollSpeed; set => m_System.m_NoiseScrollSpeed = value; }
+            public bool damping { get => m_System.m_NoiseDamping; set => m_System.m_NoiseDamping = value; }
         }
 
         public struct RotationOverLifetimeModule
         {
-            private readonly ParticleSystem m_S;
-            internal RotationOverLifetimeModule(ParticleSystem s) { m_S = s; }
-            public bool enabled { get => m_S.m_RotEnabled; set => m_S.m_RotEnabled = value; }
-            public MinMaxCurve z { get => m_S.m_RotZ; set => m_S.m_RotZ = value; }
+            private readonly ParticleSystem m_System;
+            internal RotationOverLifetimeModule(ParticleSystem s) { m_System = s; }
+            public bool enabled { get => m_System.m_RotEnabled; set => m_System.m_RotEnabled = value; }
+            public MinMaxCurve z { get => m_System.m_RotZ; set => m_System.m_RotZ = value; }
         }
 
         public struct LimitVelocityOverLifetimeModule
         {
-            private readonly ParticleSystem m_S;
-            internal LimitVelocityOverLifetimeModule(ParticleSystem s) { m_S = s; }
-            public bool enabled { get => m_S.m_LimitEnabled; set => m_S.m_LimitEnabled = value; }
-            public MinMaxCurve limit { get => m_S.m_Limit; set => m_S.m_Limit = value; }
-            public float dampen { get => m_S.m_Dampen; set => m_S.m_Dampen = value; }
-            public MinMaxCurve drag { get => m_S.m_Drag; set => m_S.m_Drag = value; }
-            public bool multiplyDragByParticleSize { get => m_S.m_DragBySize; set => m_S.m_DragBySize = value; }
-            public bool multiplyDragByParticleVelocity { get => m_S.m_DragByVelocity; set => m_S.m_DragByVelocity = value; }
+            private readonly ParticleSystem m_System;
+            internal LimitVelocityOverLifetimeModule(ParticleSystem s) { m_System = s; }
+            public bool enabled { get => m_System.m_LimitEnabled; set => m_System.m_LimitEnabled = value; }
+            public MinMaxCurve limit { get => m_System.m_Limit; set => m_System.m_Limit = value; }
+            public float dampen { get => m_System.m_Dampen; set => m_System.m_Dampen = value; }
+            public MinMaxCurve drag { get => m_System.m_Drag; set => m_System.m_Drag = value; }
+            public bool multiplyDragByParticleSize { get => m_System.m_DragBySize; set => m_System.m_DragBySize = value; }
+            public bool multiplyDragByParticleVelocity { get => m_System.m_DragByVelocity; set => m_System.m_DragByVelocity = value; }
         }
 
         public struct ColorOverLifetimeModule
         {
-            private readonly ParticleSystem m_S;
-            internal ColorOverLifetimeModule(ParticleSystem s) { m_S = s; }
-            public bool enabled { get => m_S.m_ColorEnabled; set => m_S.m_ColorEnabled = value; }
-            public MinMaxGradient color { get => m_S.m_Color; set => m_S.m_Color = value; }
+            private readonly ParticleSystem m_System;
+            internal ColorOverLifetimeModule(ParticleSystem s) { m_System = s; }
+            public bool enabled { get => m_System.m_ColorEnabled; set => m_System.m_ColorEnabled = value; }
+            public MinMaxGradient color { get => m_System.m_Color; set => m_System.m_Color = value; }
         }
 
         public struct SizeOverLifetimeModule
         {
-            private readonly ParticleSystem m_S;
-            internal SizeOverLifetimeModule(ParticleSystem s) { m_S = s; }
-            public bool enabled { get => m_S.m_SizeEnabled; set => m_S.m_SizeEnabled = value; }
-            public MinMaxCurve size { get => m_S.m_Size; set => m_S.m_Size = value; }
+            private readonly ParticleSystem m_System;
+            internal SizeOverLifetimeModule(ParticleSystem s) { m_System = s; }
+            public bool enabled { get => m_System.m_SizeEnabled; set => m_System.m_SizeEnabled = value; }
+            public MinMaxCurve size { get => m_System.m_Size; set => m_System.m_Size = value; }
         }
 
         public struct TextureSheetAnimationModule
         {
-            private readonly ParticleSystem m_S;
-            internal TextureSheetAnimationModule(ParticleSystem s) { m_S = s; }
-            public bool enabled { get => m_S.m_SheetEnabled; set => m_S.m_SheetEnabled = value; }
-            public ParticleSystemAnimationMode mode { get => m_S.m_SheetMode; set => m_S.m_SheetMode = value; }
-            public int numTilesX { get => m_S.m_TilesX; set => m_S.m_TilesX = value; }
-            public int numTilesY { get => m_S.m_TilesY; set => m_S.m_TilesY = value; }
-            public ParticleSystemAnimationType animation { get => m_S.m_SheetAnimation; set => m_S.m_SheetAnimation = value; }
-            public MinMaxCurve frameOverTime { get => m_S.m_FrameOverTime; set => m_S.m_FrameOverTime = value; }
-            public int cycleCount { get => m_S.m_CycleCount; set => m_S.m_CycleCount = value; }
+            private readonly ParticleSystem m_System;
+            internal TextureSheetAnimationModule(ParticleSystem s) { m_System = s; }
+            public bool enabled { get => m_System.m_SheetEnabled; set => m_System.m_SheetEnabled = value; }
+            public ParticleSystemAnimationMode mode { get => m_System.m_SheetMode; set => m_System.m_SheetMode = value; }
+            public int numTilesX { get => m_System.m_TilesX; set => m_System.m_TilesX = value; }
+            public int numTilesY { get => m_System.m_TilesY; set => m_System.m_TilesY = value; }
+            public ParticleSystemAnimationType animation { get => m_System.m_SheetAnimation; set => m_System.m_SheetAnimation = value; }
+            public MinMaxCurve frameOverTime { get => m_System.m_FrameOverTime; set => m_System.m_FrameOverTime = value; }
+            public int cycleCount { get => m_System.m_CycleCount; set => m_System.m_CycleCount = value; }
         }
     }
 

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Teeth.Tests
 {
-    // Runs from the host with a new profile set up for the job.
+    // Runs from the host with a new profile set up for the test.
     internal static class Runs
     {
         // Vows worth 10 oaths that leave the boss, the hearts and the shots' reach alone: the final tier.
@@ -164,7 +164,7 @@ namespace Teeth.Tests
             Enemy boss = Runs.ToBoss(s);
             Assert.Equal("boss_vulture", boss.cfg.id);
             run.Player.hearts = 99;
-            float hp = run.CurrentHpMultiplier / run.Spawner.StageHp;
+            float hpMultiplier = run.CurrentHpMultiplier / run.Spawner.StageHp;
             boss.hp = 10f;
             Runs.Until(s, () => run.EndlessStage == 1, 5f);
             Assert.Equal(RunPhase.Playing, run.Phase);
@@ -173,7 +173,7 @@ namespace Teeth.Tests
             Assert.Contains(run.Endless.finalBoss.Name, Runs.Texts(s.Hud));
             s.Play(2f);
             Enemy crawler = run.Enemies.Active.First(e => e.cfg.id == "crawler");
-            Assert.True(crawler.maxHp > crawler.cfg.hp * hp * 2f * 0.99f);
+            Assert.True(crawler.maxHp > crawler.cfg.hp * hpMultiplier * 2f * 0.99f);
             // Every second stage is the final boss.
             Assert.Equal(run.Endless.finalBoss, Runs.ToBoss(s).cfg);
             run.Abandon();

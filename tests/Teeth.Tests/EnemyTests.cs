@@ -97,9 +97,9 @@ namespace Teeth.Tests
         {
             Player hero = s.Run.Player;
             Enemy e = Near(s, "flyer", 6f);
-            float off = 0f;
-            Runs.Until(s, () => { off = Mathf.Max(off, Mathf.Abs(e.pos.y - hero.pos.y)); return hero.hearts < 2; }, 4f);
-            Assert.True(off > e.cfg.waveAmplitude * 0.5f);
+            float sway = 0f;
+            Runs.Until(s, () => { sway = Mathf.Max(sway, Mathf.Abs(e.pos.y - hero.pos.y)); return hero.hearts < 2; }, 4f);
+            Assert.True(sway > e.cfg.waveAmplitude * 0.5f);
         });
 
         [Fact]

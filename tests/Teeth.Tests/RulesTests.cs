@@ -112,9 +112,9 @@ namespace Teeth.Tests
             // The boss: tougher and quicker, its spit a quarter faster.
             Enemy boss = Runs.ToBoss(s);
             Assert.Equal(run.Difficulty.bossHp * 1.3f * (1f + 0.07f * oaths), boss.maxHp, 0);
-            float brain = boss.t1;
+            float spitTimer = boss.t1;
             s.Play(0.5f);
-            Assert.Equal(brain + 0.65f, boss.t1, 2);
+            Assert.Equal(spitTimer + 0.65f, boss.t1, 2);
             foreach (Enemy e in run.Enemies.Active.Where(e => !e.cfg.boss)) { run.Enemies.Despawn(e); }
             int hearts = hero.hearts;
             Runs.Until(s, () => run.Projectiles.EnemyCount > 0, 3f);

@@ -304,21 +304,21 @@ namespace Teeth.Tests
             RunController run = s.Run;
             WeaponInstance w = run.Weapons.weapons[0];
             w.timer = 99f;
-            List<Enemy> e = Foes(s, new Vector2(3f, 0f), new Vector2(3f, 1f), new Vector2(3f, 2f), new Vector2(3f, 3f));
-            e[0].Chill(4, 1f);
-            e[1].Chill(5, 1f);
-            Assert.True(e[0].freeze <= 0f && e[1].freeze > 0f);
-            foreach (Enemy x in e.Take(2)) run.Weapons.Hit(w, x, new AttackInfo(), x.pos, 1f);
-            float plain = Lost(e[0]);
+            List<Enemy> foes = Foes(s, new Vector2(3f, 0f), new Vector2(3f, 1f), new Vector2(3f, 2f), new Vector2(3f, 3f));
+            foes[0].Chill(4, 1f);
+            foes[1].Chill(5, 1f);
+            Assert.True(foes[0].freeze <= 0f && foes[1].freeze > 0f);
+            foreach (Enemy x in foes.Take(2)) run.Weapons.Hit(w, x, new AttackInfo(), x.pos, 1f);
+            float plain = Lost(foes[0]);
             Assert.Equal(w.Damage, plain, 3);
-            Assert.Equal(plain * (1f + Enemy.FrozenDamageBonus), Lost(e[1]), 3);
+            Assert.Equal(plain * (1f + Enemy.FrozenDamageBonus), Lost(foes[1]), 3);
             w.critChance = 1f;
-            run.Weapons.Hit(w, e[2], new AttackInfo { scale = 0.5f }, e[2].pos, 0.5f);
-            Assert.Equal(plain * 0.25f * (1f + w.critMultiplier), Lost(e[2]), 3);
+            run.Weapons.Hit(w, foes[2], new AttackInfo { scale = 0.5f }, foes[2].pos, 0.5f);
+            Assert.Equal(plain * 0.25f * (1f + w.critMultiplier), Lost(foes[2]), 3);
             w.critChance = 0f;
             run.Weapons.shrineDamage = 0.2f;
-            run.Weapons.Hit(w, e[3], new AttackInfo(), e[3].pos, 1f);
-            Assert.Equal(plain * 1.2f, Lost(e[3]), 3);
+            run.Weapons.Hit(w, foes[3], new AttackInfo(), foes[3].pos, 1f);
+            Assert.Equal(plain * 1.2f, Lost(foes[3]), 3);
         }
     }
 }
